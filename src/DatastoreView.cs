@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using EvteTo.CustomControls;
 using EvteTo.Vim.Ui.Framework;
 using VpxClientCommon.Localization;
-using VpxClientCommon.Widgets;
 using VpxClientCommon.DatastoreBrowserClient;
 
 namespace VpxClientCommon

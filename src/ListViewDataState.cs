@@ -2,18 +2,41 @@ using System;
 using EvteTo.Vim.Client.Common.Util;
 using EvteTo.CustomControls;
 using VpxClientCommon.Util;
-using VpxClientCommon.Service.Proxies;
 
 namespace VpxClientCommon
 {
+   //
+   // a listview data state has essentially three operations
+   // Filter: ala SearchFilterControl in VpxClientAdmin
+   // Sort: such as MonitorTabPage
+   // Clear: reset to default
+   //
+   // Filter contains filter on the combobox (such as name: falcon) 
+   // Sort contains data sorting according to the filter
+   // Clear clears both
+   //
+   // filter state is stored in the data, not ui
+   // sort state is stored in the ui, not the data
+   //
    /// <summary>
    /// State machine for a list view's filter and sort: Normal, Filtered, Sorted and FilteredSorted.
    /// A call may swap the owner's state through ChangeState.
    /// </summary>
    interface ListViewDataState
    {
+      /// <summary>
+      /// Filter state is kept in the data, so a call here changes which items are shown and not how
+      /// the columns look.
+      /// </summary>
       void Filter(ColumnHeaderCollection columns);
+      /// <summary>
+      /// Sort state is kept in the UI, so sorting by a column does not change the filter applied to
+      /// the data.
+      /// </summary>
       void Sort(ColumnHeaderEx column);
+      /// <summary>
+      /// Clears only the filter; to reset both filter and sort, go by the comment above.
+      /// </summary>
       void ClearFilter();
       void Refresh();
    }

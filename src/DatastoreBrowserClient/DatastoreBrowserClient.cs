@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Windows.Forms;
-using Vmomi.Host.DatastoreBrowser;
+using static Vmomi.Host.DatastoreBrowser;
 
 using VpxClientCommon.DatastoreBrowserClient.Private;
 using VpxClientCommon.Util;
-using DatastoreBrowserClipboard;
+using static VpxClientCommon.DatastoreBrowserClient.DatastoreBrowserClipboard;
 using VirtualInfrastructure;
 
 using VmomiSupport;

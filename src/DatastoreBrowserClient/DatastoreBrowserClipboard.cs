@@ -9,11 +9,6 @@ namespace VpxClientCommon.DatastoreBrowserClient {
    using VpxClientCommon.Util;
    using VpxClientCommon.DatastoreBrowserClient.Private;
 
-   using VmomiSupport = VimClient.VmomiSupport;
-   using VimUtil = VimUiFramework.Vim.VimUtil;
-   using Vhostservices = VimVmomi.Vhostservices;
-   using Vsdk = VimVmomi.Vsdk;
-   using Vmomi = VimVmomi.Vmomi;
 
    using VirtualInfrastructure;
 

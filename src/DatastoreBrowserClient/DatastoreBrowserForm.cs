@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 
 using Vmomi.Fault;
-using Vmomi.Host.DatastoreBrowser;
+using static Vmomi.Host.DatastoreBrowser;
 using VirtualInfrastructure;
 using VirtualInfrastructure.Utils;
 using Vmomi.Vm;

@@ -4,7 +4,6 @@ using System.Threading;			      // Reqd for Thread.CurrentThread.CurrentCulture
 using System.Globalization;	      // Reqd for CultureInfo class
 using System.Collections;           // Reqd for SortedList classes
 using EvteTo.Vim.Client.Common.Localization;
-using VimClient.Common;
 
 namespace VpxClientCommon.Localization
 {

@@ -13,7 +13,7 @@ namespace VpxClientCommon.Localization
    /// </summary>
    public class Resource
    {
-      private static StringResourceRepository sStringResources = new StringResourceRepository("VpxClientCommon.vpxClientCommonStrings",
+      private static StringResourceRepository sStringResources = new StringResourceRepository("VpxClientCommon.VpxClientCommonStrings",
                                                                    Assembly.GetExecutingAssembly());
       private static ImageResourceRepository sImageResources = new ImageResourceRepository("VpxClientCommon.images",
                                                                          Assembly.GetExecutingAssembly());

@@ -6,11 +6,8 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-using VmomiSDK = VimUiCommon.VmomiSDK;
 
 using VpxClientCommon;
-using VpxClientCommon.App;
-using VimClient = VpxClientCommon.App.VimClient;
 using EvteTo.CustomControls.Win32;
       
 namespace VpxClientCommon.Util

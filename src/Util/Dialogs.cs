@@ -7,7 +7,6 @@ using System.Security.Permissions;
 using System.Text;
 using System.Windows.Forms;
 
-using Vmomi = VimClient.Vmomi;
 using VirtualInfrastructure.Soap;
 using VpxClientCommon.Fault;
 using static VirtualInfrastructure.Utils.Log;

@@ -2,11 +2,9 @@ using System;
 using System.Diagnostics;
 using VirtualInfrastructure;
 using VirtualInfrastructure.Utils;
-using VmomiSupport = VimClient.VmomiSupport;
-using Vmomi = VimClient.Vmomi;
 using VpxClientCommon.Fault;
-using VimClient.VmomiSupport;
-using VimClient.VmomiSupport.Inventory;
+using VmomiSupport;
+using VmomiSupport.Inventory;
 
 namespace VpxClientCommon.Util
 {

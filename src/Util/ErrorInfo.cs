@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using VpxClientCommon.Localization;
-using Vmomi = VimClient.Vmomi;
 
 namespace VpxClientCommon.Util
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Vmomi = VimClient.Vmomi;
 using System.IO;
 using VpxClientCommon.Util;
 using System.Windows.Forms;
 using VirtualInfrastructure.Exceptions;
-using VpxClientCommon.Properties;
-using VmomiSupport = VimClient.VmomiSupport;
 using VirtualInfrastructure.Utils;
 using VpxClientCommon.Localization;
 

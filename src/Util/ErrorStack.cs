@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
-using VmomiSupport = VimClient.VmomiSupport;
-using Vmomi = VimClient.Vmomi;
 using System.Reflection;
-using VpxClientCommon.Properties;
 using VirtualInfrastructure;
 using VpxClientCommon.Fault;
 using System.Windows.Forms;
 using VirtualInfrastructure.Exceptions;
 using VirtualInfrastructure.Utils;
 using VpxClientCommon.Localization;
-using VpxClientCommon.Service;
-using VpxClientCommon.Content;
 
 namespace VpxClientCommon.Util
 {

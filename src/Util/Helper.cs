@@ -16,9 +16,9 @@ using System.Text;
 using System.Windows.Forms;
 using System.Reflection;
 
-using VMware.VimServices;
+using EvteTo.VimServices.Search;
 using VpxClientCommon;
-using VpxClientCommon.UiCommands;
+using static VpxClientCommon.UiCommands;
 using VpxClientCommon.Util;
 
 using Vim = Vmomi;
@@ -29,12 +29,11 @@ using VirtualInfrastructure.Utils;
 using VmomiSupport;
 using VmomiSupport.Inventory;
 
-using ICSharpCode.SharpZipLib.Checksums;
 using ICSharpCode.SharpZipLib.Zip;
 using VpxClientCommon.Localization;
 
-using VMware.CustomControls;
-using VMware.CustomControls.Win32;
+using EvteTo.CustomControls;
+using EvteTo.CustomControls.Win32;
 
 namespace VpxClientCommon.Util
 {
@@ -139,7 +138,7 @@ namespace VpxClientCommon.Util
             string strVarWord = unitsBase == "bps" ? "Var2" : "Var";
             string resKey = "VpxClientCommon.Util." + unitsStr + unitsBase + strVarWord;
 
-            StringResourceRepository rm = new StringResourceRepository("VpxClientCommon.vpxClientCommonStrings", Assembly.GetExecutingAssembly());
+            StringResourceRepository rm = new StringResourceRepository("VpxClientCommon.VpxClientCommonStrings", Assembly.GetExecutingAssembly());
             return string.Format(rm.GetString(resKey), value.ToString(strPrecision));
          }
 
@@ -255,7 +254,7 @@ namespace VpxClientCommon.Util
          IList<Vim.ManagedEntity> children = null;
          
          // Switch names are collected from the whole inventory, not the parent's children.
-         if (entityType == typeof(Vim.Dvs.VmwareDistributedVirtualSwitch))
+         if (entityType == typeof(Vim.Dvs.EvtetoDistributedVirtualSwitch))
          {
             // Bug#608145 DVS names must be unique across datacenters
             // localized topology only cares about one DC, so work off the global inventory
@@ -424,7 +423,7 @@ namespace VpxClientCommon.Util
             switch (about.ProductLineId)
             {
                case "gsx":
-                  serverType = VpxClientCommonStrings.ServerType_VMwareServer;
+                  serverType = VpxClientCommonStrings.ServerType_EvteToServer;
                   break;
                case "embeddedEsx":
                   serverType = VpxClientCommonStrings.ServerType_ESXi;
@@ -2062,8 +2061,8 @@ namespace VpxClientCommon.Util
          }
          else if (mo is Vim.DistributedVirtualSwitch)
          {
-            warning = VpxClientCommonStrings.UICommand_VmwareDistributedVirtualSwitch_RemoveWarning;
-            caption = VpxClientCommonStrings.UICommand_VmwareDistributedVirtualSwitch_RemoveCaption;
+            warning = VpxClientCommonStrings.UICommand_EvtetoDistributedVirtualSwitch_RemoveWarning;
+            caption = VpxClientCommonStrings.UICommand_EvtetoDistributedVirtualSwitch_RemoveCaption;
          }
          else if (mo is Vim.VirtualMachine)
          {  // is VM or Template

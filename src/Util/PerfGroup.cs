@@ -30,6 +30,7 @@ namespace VpxClientCommon.Util
         /// </summary>
         public PerfGroup(string group, string unit, string unitLabel)
         {
+            mGroup = group;
             mLines = new ArrayList();
         }
 

@@ -6,7 +6,6 @@ using VirtualInfrastructure;
 using VirtualInfrastructure.Exceptions;
 using VirtualInfrastructure.Utils;
 using VirtualInfrastructure.Utils.ClientHub;
-using Vmomi = VirtualInfrastructure.Inventory.Vmomi;
 using V = VirtualInfrastructure;
 
 using Fr=VpxClientCommon.Fault.Strings;

@@ -9,7 +9,6 @@ using EvteTo.CustomControls;
 
 using VpxClient.Common;
 using Res=VpxClient.Resources.VpxClientResources;
-using Vmomi = VirtualInfrastructure.Inventory.Vmomi;
 namespace VpxClientCommon.Util
 {
    /// <summary>

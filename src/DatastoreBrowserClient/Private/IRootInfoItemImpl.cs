@@ -1,4 +1,4 @@
-using Vmomi.Host.DatastoreBrowser;
+using static Vmomi.Host.DatastoreBrowser;
 using VpxClientCommon;
 
 namespace VpxClientCommon.DatastoreBrowserClient.Private {

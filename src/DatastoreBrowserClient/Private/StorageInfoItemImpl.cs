@@ -56,7 +56,7 @@ namespace VpxClientCommon.DatastoreBrowserClient.Private
          {
             string resourceString = string.Format("DatastoreBrowser.{0}", mQuery.GetType().Name);
             StringResourceRepository repository = 
-               new StringResourceRepository("vpxClientCommon.VpxClientCommonStrings", Assembly.GetExecutingAssembly());
+               new StringResourceRepository("VpxClientCommon.VpxClientCommonStrings", Assembly.GetExecutingAssembly());
             displayName = repository.GetString(resourceString);
             if (displayName == null)
             {

@@ -1,0 +1,245 @@
+// Stand-in for the client runtime (VirtualInfrastructure): data objects, arrays, property paths,
+// method names, asynchronous invocations and faults as the server's object model hands them out.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+
+namespace VirtualInfrastructure
+{
+   /// <summary>Marks a value that the server sends by value.</summary>
+   public interface IDataObject { }
+
+   public interface IValueEssential
+   {
+      bool IsEquivalent(object other);
+   }
+
+   /// <summary>A value sent by the server; clones and compares itself field by field.</summary>
+   public class DataObject : IDataObject, IValueEssential
+   {
+      public virtual object ValueClone()
+      {
+         DataObject copy = (DataObject)MemberwiseClone();
+         foreach (PropertyInfo p in GetType().GetProperties()) {
+            if (p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0) {
+               ArrayObject array = p.GetValue(this, null) as ArrayObject;
+               if (array != null) {
+                  p.SetValue(copy, array.ValueClone(), null);
+               }
+            }
+         }
+         return copy;
+      }
+
+      public virtual bool IsEquivalent(object other)
+      {
+         if (other == null || other.GetType() != GetType()) {
+            return false;
+         }
+         foreach (PropertyInfo p in GetType().GetProperties()) {
+            if (p.GetIndexParameters().Length == 0 && !Equivalent(p.GetValue(this, null), p.GetValue(other, null))) {
+               return false;
+            }
+         }
+         return true;
+      }
+
+      internal static bool Equivalent(object a, object b)
+      {
+         if (a == null || b == null) {
+            return a == null && b == null;
+         }
+         IValueEssential v = a as IValueEssential;
+         return v != null ? v.IsEquivalent(b) : a.Equals(b);
+      }
+   }
+
+   /// <summary>An array of values sent by the server.</summary>
+   public abstract class ArrayObject : IEnumerable, IValueEssential
+   {
+      protected readonly ArrayList mItems = new ArrayList();
+
+      public abstract Type ElementType { get; }
+      public int Count { get { return mItems.Count; } }
+      public IEnumerator GetEnumerator() { return mItems.GetEnumerator(); }
+
+      public object ValueClone()
+      {
+         ArrayObject copy = (ArrayObject)Activator.CreateInstance(GetType());
+         foreach (object item in mItems) {
+            DataObject d = item as DataObject;
+            copy.mItems.Add(d != null ? d.ValueClone() : item);
+         }
+         return copy;
+      }
+
+      public bool IsEquivalent(object other)
+      {
+         ArrayObject o = other as ArrayObject;
+         if (o == null || o.Count != Count) {
+            return false;
+         }
+         for (int i = 0; i < Count; i++) {
+            if (!DataObject.Equivalent(mItems[i], o.mItems[i])) {
+               return false;
+            }
+         }
+         return true;
+      }
+   }
+
+   public class ArrayObject<T> : ArrayObject, IEnumerable<T>
+   {
+      public ArrayObject() { }
+      public ArrayObject(int capacity) { mItems.Capacity = capacity; }
+      public ArrayObject(IEnumerable<T> items) { foreach (T item in items) { mItems.Add(item); } }
+
+      public override Type ElementType { get { return typeof(T); } }
+      public T this[int index] { get { return (T)mItems[index]; } set { mItems[index] = value; } }
+      public void Append(T item) { mItems.Add(item); }
+      public void Remove(T item) { mItems.Remove(item); }
+      public bool Contains(T item) { return mItems.Contains(item); }
+      public T[] ToArray() { return mItems.Cast<T>().ToArray(); }
+      IEnumerator<T> IEnumerable<T>.GetEnumerator() { return mItems.Cast<T>().GetEnumerator(); }
+   }
+
+   public class StringArray : ArrayObject<string>
+   {
+      public StringArray() { }
+      public StringArray(int capacity) : base(capacity) { }
+      public StringArray(IEnumerable<string> items) : base(items) { }
+   }
+
+   public class TypeArray : ArrayObject<Type>
+   {
+      public TypeArray() { }
+      public TypeArray(int capacity) : base(capacity) { }
+   }
+
+   /// <summary>A dotted path to a property of a managed object or data object, e.g. "config.hardware.device".</summary>
+   public class PropertyPath
+   {
+      public readonly string Path;
+      public PropertyPath(string path) { Path = path; }
+      public PropertyPath Child(string name) { return new PropertyPath(Path.Length == 0 ? name : Path + "." + name); }
+      public string[] Parts { get { return Path.Length == 0 ? new string[0] : Path.Split('.'); } }
+      public override string ToString() { return Path; }
+      public override bool Equals(object obj) { PropertyPath p = obj as PropertyPath; return p != null && p.Path == Path; }
+      public override int GetHashCode() { return Path.GetHashCode(); }
+      public static bool operator ==(PropertyPath a, PropertyPath b) { return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b); }
+      public static bool operator !=(PropertyPath a, PropertyPath b) { return !(a == b); }
+      public static implicit operator PropertyPath(string path) { return path == null ? null : new PropertyPath(path); }
+   }
+
+   /// <summary>A server method: the managed type that declares it and its name.</summary>
+   public class MethodName
+   {
+      public readonly Type Type;
+      public readonly string Name;
+      public MethodName(Type type, string name) { Type = type; Name = name; }
+      /// <summary>The stand-in's client method of that name, if any.</summary>
+      public MethodInfo MethodInfo
+      {
+         get { return Type == null ? null : Type.GetMethods().FirstOrDefault(m => m.Name == Name); }
+      }
+      public override string ToString() { return Name; }
+      /// <summary>Two names are equal when their method names are: a method keeps its name in every type that has it.</summary>
+      public override bool Equals(object obj) { MethodName m = obj as MethodName; return m != null && m.Name == Name; }
+      public override int GetHashCode() { return Name.GetHashCode(); }
+      public static bool operator ==(MethodName a, MethodName b) { return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b); }
+      public static bool operator !=(MethodName a, MethodName b) { return !(a == b); }
+   }
+
+   /// <summary>A call that may be cancelled.</summary>
+   public interface Invocation
+   {
+      void Cancel();
+      bool IsCanceled { get; }
+      StackTrace StackTrace { get; }
+   }
+
+   /// <summary>An asynchronous call to the server and, once it returns, its result or error.</summary>
+   public interface MethodInvocation
+   {
+      ManagedObject Target { get; }
+      MethodName MethodName { get; }
+      string ActionName { get; }
+      object[] Args { get; set; }
+      object ReturnValue { get; set; }
+      Type ReturnType { get; }
+      Exception Error { get; set; }
+      bool ReturnNotificationEnabled { get; set; }
+      bool IsCanceled { get; }
+   }
+
+   public delegate void MethodInvocationReturnHandler(MethodInvocation mi);
+
+   /// <summary>What was called when a fault was raised.</summary>
+   public class MethodInvocationInfo
+   {
+      public ManagedObject Target { get; set; }
+      public MethodName MethodName { get; set; }
+      public object[] Args { get; set; }
+   }
+
+   /// <summary>An error raised by the server, with its localizable messages.</summary>
+   public class FaultObject : Exception, IDataObject
+   {
+      public FaultObject() { }
+      public FaultObject(string message) : base(message) { }
+      public FaultObject(string message, Exception inner) : base(message, inner) { }
+
+      public VmomiSupport.Service Service { get; set; }
+      public MethodInvocationInfo InvocationInfo { get; set; }
+      public Vmomi.LocalizableMessageArray FaultMessage { get; set; }
+
+      /// <summary>The faults this one holds: each fault-typed property, or element of an array property.</summary>
+      public List<FaultObject> GetNestedFaultList()
+      {
+         List<FaultObject> list = new List<FaultObject>();
+         foreach (PropertyInfo p in GetType().GetProperties()) {
+            if (p.DeclaringType == typeof(Exception) || p.GetIndexParameters().Length > 0) {
+               continue;
+            }
+            object value = p.GetValue(this, null);
+            if (value is FaultObject) {
+               list.Add((FaultObject)value);
+            } else if (value is ArrayObject) {
+               list.AddRange(((ArrayObject)value).OfType<FaultObject>());
+            }
+         }
+         return list;
+      }
+   }
+
+   /// <summary>The server's message catalog: keys to localized texts with "{name}" arguments.</summary>
+   public class CatalogManager
+   {
+      protected readonly Dictionary<string, string> mMessages = new Dictionary<string, string>();
+
+      public void Add(string key, string text) { mMessages[key] = text; }
+
+      public virtual string LocalizedMessageFor(string key, Vmomi.KeyAnyValueArray args)
+      {
+         string text;
+         if (key == null || !mMessages.TryGetValue(key, out text)) {
+            return "XXX " + key + " Common-localizedException";
+         }
+         if (args != null) {
+            foreach (Vmomi.KeyAnyValue kv in args) {
+               string name = kv.Key.StartsWith("$") ? kv.Key : "$" + kv.Key;
+               text = text.Replace("{" + name + "}", Convert.ToString(kv.Value));
+            }
+         }
+         return text;
+      }
+   }
+
+   public class CatalogManager2 : CatalogManager
+   {
+      public bool HasKey(string key) { return key != null && mMessages.ContainsKey(key); }
+   }
+}
