@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 using EvteTo.CustomControls;
 using Vmomi;
-using Vmomi.Core.PropertyCollector;
+using static Vmomi.Core.PropertyCollector;
 using Vmomi.Fault;
 using Vmomi.Host;
 using VmomiSupport;

@@ -7,7 +7,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using VirtualInfrastructure;
 using VirtualInfrastructure.Utils;
-using Vmomi.Core.PropertyCollector;
+using static Vmomi.Core.PropertyCollector;
 using VmomiSupport;
 using VmomiSupport.Inventory;
 using EvteTo.CustomControls;
