@@ -120,7 +120,7 @@ namespace VpxClientCommon {
 
       private int mSortIndex = -1;
 
-      private ColumnHeaderCollection mFilterColumns;
+      private EvteTo.CustomControls.ColumnHeaderCollection mFilterColumns;
       private string mFilterText = "";
 
       private bool mAddingItems = false;
@@ -386,7 +386,7 @@ namespace VpxClientCommon {
          }
       }
 
-      protected void CreateHistoryCollector(ManagedObject mgr, DataObject spec) {
+      protected void CreateHistoryCollector(ManagedObject mgr, VirtualInfrastructure.DataObject spec) {
           // Only one collector creation may be in flight. A second request made while one is
           // pending is dropped, not queued.
           if (IsCollectorCreationInProgress) {
@@ -863,7 +863,7 @@ namespace VpxClientCommon {
          }
       }
 
-      private void DoFilterHelper(ColumnHeaderCollection columns, string text) {
+      private void DoFilterHelper(EvteTo.CustomControls.ColumnHeaderCollection columns, string text) {
          DisablePaint();
          // When filtered items are not cached, everything is reloaded before filtering, so items
          // hidden earlier can match.
@@ -880,7 +880,7 @@ namespace VpxClientCommon {
       /// the calls to setting item values because we now support
       /// show item meta info
       /// </summary>
-      private void DoFilter_(ColumnHeaderCollection cols, string text) {
+      private void DoFilter_(EvteTo.CustomControls.ColumnHeaderCollection cols, string text) {
          ResetInViewItems(false, false);
          this.DoFilterHelper(cols, text);
          if (this.Items.Count > 0) {
@@ -896,7 +896,7 @@ namespace VpxClientCommon {
          }
       }
 
-      public override void DoFilter(ColumnHeaderCollection columns, string text) {
+      public override void DoFilter(EvteTo.CustomControls.ColumnHeaderCollection columns, string text) {
          if (EnableShowInView == false) {
             DoFilterHelper(columns, text);
             return;
@@ -929,7 +929,7 @@ namespace VpxClientCommon {
           return CreateFilterCriterion(prop, string.Join(" ", keys));
       }
 
-      private void ConfigureFiltering(ColumnHeaderCollection columns, string text) {
+      private void ConfigureFiltering(EvteTo.CustomControls.ColumnHeaderCollection columns, string text) {
          if (mFilterOrderRetriever == null) {
             mFilterOrderRetriever = this.CreateFilterOrderRetriever();
          }
@@ -962,7 +962,7 @@ namespace VpxClientCommon {
       /// </summary>
       /// <param name="columns"></param>
       /// <returns></returns>
-      private static Utils.Set<PropertyPath> CreateFilterCriteriaForCalculatedColumns(ColumnHeaderCollection columns) {
+      private static Utils.Set<PropertyPath> CreateFilterCriteriaForCalculatedColumns(EvteTo.CustomControls.ColumnHeaderCollection columns) {
           Utils.Set<PropertyPath> properties = new Utils.Set<PropertyPath>();
           foreach (ColumnHeader header in columns) {
              ColumnInfo info = Helper.GetColumnMetaData(header);
@@ -975,7 +975,7 @@ namespace VpxClientCommon {
           return properties;
       }
 
-      private static Utils.Set<FilterCriterion> CreateFilterCriteriaForNonCalculatedColumns(ColumnHeaderCollection columns, string text) {
+      private static Utils.Set<FilterCriterion> CreateFilterCriteriaForNonCalculatedColumns(EvteTo.CustomControls.ColumnHeaderCollection columns, string text) {
           Utils.Set<FilterCriterion> crit = new Utils.Set<FilterCriterion>();
           foreach (ColumnHeader header in columns) {
              ColumnInfo info = Helper.GetColumnMetaData(header);
@@ -1004,7 +1004,7 @@ namespace VpxClientCommon {
       }
 
       // Check if we at least have one calculated column in the set
-      private static bool HaveCalculatedColumns(ColumnHeaderCollection columns) {
+      private static bool HaveCalculatedColumns(EvteTo.CustomControls.ColumnHeaderCollection columns) {
           foreach (ColumnHeader header in columns) {
               ColumnInfo info = Helper.GetColumnMetaData(header);
               if (info != null && info.IsCalculated) {
@@ -1931,7 +1931,7 @@ namespace VpxClientCommon {
             ch.Custom = true;
             ch.CanEdit = true;
             ch.CanDrag = true;
-            ch.ColumnStyle = ColumnStyle.Text;
+            ch.ColumnStyle = EvteTo.CustomControls.ColumnStyle.Text;
             // Each existing item gets an empty subitem, so subitem counts still match the column
             // count.
             for (int i = 0; i < this.Items.Count; ++i) {
@@ -2826,7 +2826,7 @@ namespace VpxClientCommon {
                      } else if (o.m_text.IndexOf('%') != -1) {
                         if (sfdlDialog.FilterIndex == 2 || sfdlDialog.FilterIndex == 3) {
                            // In HTML, meter-style cells with a '%' are drawn as a meter bar.
-                           if (o.m_columnStyle == ColumnStyle.Meter || o.m_columnStyle == ColumnStyle.StorageMeter) {
+                           if (o.m_columnStyle == EvteTo.CustomControls.ColumnStyle.Meter || o.m_columnStyle == EvteTo.CustomControls.ColumnStyle.StorageMeter) {
                               file.Add(HtmlFile.FontStyle(HtmlFile.CenterJustify(new HtmlFile.HtmlMeter(o.m_text, "#008100", true, false).ToString()), null, "-2", "Arial"));
                               continue;
                            }

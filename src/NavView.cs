@@ -2076,7 +2076,7 @@ namespace VpxClientCommon
          }
 
          // dump the log
-         rootEntity.Service.Log.Trace("NavView: finished building the inventory tree", Log.TraceType.NavView);
+         rootEntity.Service.Log.Trace("NavView: finished building the inventory tree", VirtualInfrastructure.Utils.Log.TraceType.NavView);
          return treeNode;
       }
 
@@ -2344,7 +2344,7 @@ namespace VpxClientCommon
          node = NavViewUtils.ToDataNode(actualNode);
          if (node == null)
          {
-            Log.Trace(string.Format("Orphaned managed entity '{0}' ({1}) passed to DoBuildTree", requestedNode.Name, requestedNode.ToString()), Log.TraceType.Errors);
+            Log.Trace(string.Format("Orphaned managed entity '{0}' ({1}) passed to DoBuildTree", requestedNode.Name, requestedNode.ToString()), VirtualInfrastructure.Utils.Log.TraceType.Errors);
             return null;
          }
 
@@ -3850,7 +3850,7 @@ namespace VpxClientCommon
                      return;
                   }
                   Task task = entity.Rename(newName);
-                  TaskMonitor.Watch(task, OnRenameComplete, TaskMonitor.Options.ShowResult);
+                  TaskMonitor.Watch(task, new TaskMonitor.TaskCompletionHandler(OnRenameComplete), TaskMonitor.Options.ShowResult);
                }
             }
          }

@@ -9,7 +9,6 @@ using VirtualInfrastructure;
 using VirtualInfrastructure.Utils;
 using VmomiSupport;
 using VmomiSupport.Inventory;
-using VimUiFramework.Commands;
 using VpxClientCommon.Util;
 using Type = VpxClientCommon.Util.Inventory.Types;
 using VpxClientCommon.Localization;

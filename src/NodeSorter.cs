@@ -71,7 +71,7 @@ internal class NodeSorter : System.Collections.IComparer
       // through the topology further down.
       Vmomi.DistributedVirtualSwitch dvs1 = null, dvs2 = null;
       Vmomi.Dvs.DistributedVirtualPortgroup dvpg1 = null, dvpg2 = null;
-      Inventory.Topology tplgy = tn1.Entity.Service.Inventory.Topology;
+      VmomiSupport.Inventory.Topology tplgy = tn1.Entity.Service.Inventory.Topology;
 
       if(tn1.Entity is Vmomi.DistributedVirtualSwitch) {
          dvs1 = (tn1.Entity as Vmomi.DistributedVirtualSwitch);

@@ -550,8 +550,8 @@ namespace VpxClientCommon.DatastoreBrowserClient
 
                      // Both size columns switch to Numeric style only after the items are added.
                      // Sorting then compares them as numbers rather than text.
-                     mListViewEx.ColumnsEx[COLUMN_INDEX_SIZE].ColumnStyle = ColumnStyle.Numeric;
-                     mListViewEx.ColumnsEx[COLUMN_INDEX_PROVISIONED].ColumnStyle = ColumnStyle.Numeric;
+                     mListViewEx.ColumnsEx[COLUMN_INDEX_SIZE].ColumnStyle = EvteTo.CustomControls.ColumnStyle.Numeric;
+                     mListViewEx.ColumnsEx[COLUMN_INDEX_PROVISIONED].ColumnStyle = EvteTo.CustomControls.ColumnStyle.Numeric;
                   }
                   catch (Exception) {
                   }

@@ -13,7 +13,6 @@ using VpxClientCommon.DatastoreBrowserClient.Private;
 
 namespace VpxClientCommon.DatastoreBrowserClient
 {
-   delegate void ProcessCollectionDelegate(ICollection collection);
 
    internal class IDatastoreBrowserAdapterImpl : IDatastoreBrowserAdapterInit, IDatastoreBrowserAdapter
    {

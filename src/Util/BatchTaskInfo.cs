@@ -215,7 +215,7 @@ namespace VpxClientCommon.Util
         private void PopulateFromTask(Vmomi.Task task)
         {
             // Completion is asynchronous; the batch is notified when the monitor calls back.
-            VpxClientCommon.TaskMonitor.Watch(task, PopulateFromMonitor, TaskMonitor.Options.None);
+            VpxClientCommon.TaskMonitor.Watch(task, new TaskMonitor.TaskCompletionHandler(PopulateFromMonitor), TaskMonitor.Options.None);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ namespace VpxClientCommon.Util
    using System.IO;
 
    using VirtualInfrastructure.Utils;
+   using EvteTo.CustomControls;
 
    /// <summary>
    /// Setup default properties for the forms.

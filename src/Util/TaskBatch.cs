@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using VirtualInfrastructure;
 using VirtualInfrastructure.Exceptions;
 using VirtualInfrastructure.Utils;
-using VirtualInfrastructure.Utils.ClientHub;
 using V = VirtualInfrastructure;
 
 using Fr=VpxClientCommon.Fault.Strings;
@@ -23,7 +22,7 @@ namespace VpxClientCommon.Util
    /// Collects tasks, waits until adding is closed and every task has reported, then raises
    /// Completed once, or shows the error dialog when no handler is attached.
    /// </summary>
-   public class TaskBatch : V.Utils.ClientHub.ITaskBatchInfo, TaskCompletionNotifier
+   public class TaskBatch : ITaskBatchInfo, TaskCompletionNotifier
    {
       public TaskBatch()
       {
@@ -69,7 +68,7 @@ namespace VpxClientCommon.Util
          set { _title = value; }
       }
 
-      string V.Utils.ClientHub.ITaskBatchInfo.Message
+      string ITaskBatchInfo.Message
       {
          get
          {
@@ -248,7 +247,7 @@ namespace VpxClientCommon.Util
             Title = Dialogs.EmbedHostNameInCaption(Title);
 
             System.Text.StringBuilder details = new System.Text.StringBuilder();
-            details.AppendFormat("{0}: {1}", Title, ((V.Utils.ClientHub.ITaskBatchInfo)this).Message);
+            details.AppendFormat("{0}: {1}", Title, ((ITaskBatchInfo)this).Message);
             details.AppendLine();
 
             int errorNum = 0;

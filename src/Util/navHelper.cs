@@ -8,7 +8,6 @@ using VmomiSupport;
 using EvteTo.CustomControls;
 
 using VpxClient.Common;
-using Res=VpxClient.Resources.VpxClientResources;
 namespace VpxClientCommon.Util
 {
    /// <summary>
