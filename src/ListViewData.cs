@@ -710,7 +710,7 @@ namespace VpxClientCommon {
       private string GetSelfListHierarchyInfo(bool bShow, bool menuText) {
          string desc = string.Empty;
 
-         if( (this.mManagedOwnerType == Inventory.Types.Host) ||
+         if( (this.mManagedOwnerType == Inventory.Types.StandaloneHost) ||
              (this.mManagedOwnerType == Inventory.Types.ClusterComputeResource) ) {
             if (menuText) {
                if (bShow) {

@@ -622,7 +622,7 @@ namespace VpxClientCommon
          TreeFilters filterSetting = TreeFilters.None;
          if (mSettings != null)
          {
-            mSettings.GetFilterSettingForTreeStyle(mTreeStyle);
+            filterSetting = mSettings.GetFilterSettingForTreeStyle(mTreeStyle);
          }
          if (filterSetting != TreeFilters.None)
          {

@@ -65,7 +65,7 @@ internal class NodeSorter : System.Collections.IComparer
    /// <param name="tn1"></param>
    /// <param name="tn2"></param>
    /// <returns></returns>
-   private int CompareDVSEntities(TopologyNode tn1, TopologyNode tn2)
+   private int CompareDVSEntities(VmomiSupport.Inventory.TopologyNode tn1, VmomiSupport.Inventory.TopologyNode tn2)
    {
       // Only one of each switch/port group pair is set from the nodes; the other is looked up
       // through the topology further down.

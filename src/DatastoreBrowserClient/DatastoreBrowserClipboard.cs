@@ -169,7 +169,8 @@ namespace VpxClientCommon.DatastoreBrowserClient {
       public enum ItemType {
          Folder,
          File,
-         Disk
+         Disk,
+         Unknown
       }
       public enum OperationType {
          Upload,

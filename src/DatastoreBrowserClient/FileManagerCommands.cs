@@ -131,7 +131,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
         public static void HandleError(Service service, DatastoreBrowserClipboard.FileTaskInfo taskTypeInfo, TaskInfo info, DatastoreBrowserClipboard clipb)
         {
             // Tasks in any state other than Error are ignored.
-            if (info.State_ == TaskInfo.State.Error)
+            if (info.State_ == TaskInfo.State.error)
             {
                 if ((info.Error as FileAlreadyExists) != null)
                 {

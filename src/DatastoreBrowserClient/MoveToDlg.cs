@@ -327,8 +327,8 @@ namespace VpxClientCommon.DatastoreBrowserClient
          this.mHelpButton = new System.Windows.Forms.Button();
          this.mButtonsPanel = new System.Windows.Forms.Panel();
          this.splitContainer1 = new System.Windows.Forms.SplitContainer();
-         this.mDatastoreView = new VpxClientCommon.DatastoreBrowserClient.DatastoreView();
-         this.mNavViewCopy = new VpxClientCommon.DatastoreBrowserClient.NavView();
+         this.mDatastoreView = new VpxClientCommon.DatastoreView();
+         this.mNavViewCopy = new VpxClientCommon.NavView();
          this.mBrowsePermissionLabel = new System.Windows.Forms.Label();
          this.mFolderViewTree = new VpxClientCommon.DatastoreBrowserClient.FolderView();
          this.mDatastoreBrowsePanel.SuspendLayout();
@@ -467,11 +467,11 @@ namespace VpxClientCommon.DatastoreBrowserClient
          this.mNavViewCopy.TabStyleButtons = false;
          this.mNavViewCopy.ToolbarProp = "";
          this.mNavViewCopy.TopSeparator = false;
-         this.mNavViewCopy.TreeFilter = VpxClientCommon.DatastoreBrowserClient.TreeFilters.StorageOnly;
-         this.mNavViewCopy.TreeStyle = VpxClientCommon.DatastoreBrowserClient.TreeStyles.VMandHosts;
+         this.mNavViewCopy.TreeFilter = VpxClientCommon.TreeFilters.StorageOnly;
+         this.mNavViewCopy.TreeStyle = VpxClientCommon.TreeStyles.VMandHosts;
          this.mNavViewCopy.ViewID = EvteTo.CustomControls.ViewID.VIEW_EXTENSION_0;
          this.mNavViewCopy.ViewType = EvteTo.CustomControls.ViewType.Tile;
-         this.mNavViewCopy.SelectionChanged += new VpxClientCommon.DatastoreBrowserClient.SelectionChangedEventHandler(mNavViewCopy_SelectionChanged);
+         this.mNavViewCopy.SelectionChanged += new VpxClientCommon.SelectionChangedEventHandler(mNavViewCopy_SelectionChanged);
          // 
          // mBrowsePermissionLabel
          // 

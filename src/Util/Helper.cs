@@ -34,6 +34,7 @@ using VpxClientCommon.Localization;
 
 using EvteTo.CustomControls;
 using EvteTo.CustomControls.Win32;
+using AppUtil;
 
 namespace VpxClientCommon.Util
 {
@@ -2206,7 +2207,7 @@ namespace VpxClientCommon.Util
 
                      // Folders use UnregisterAndDestroy and every other type uses Destroy. Each
                      // call reports through its own task entry in the batch.
-                     if (Inventory.GetType(node.Entity) == Inventory.Types.Folder)
+                     if (Inventory.GetType(node.Entity) == Inventory.Types.Host)
                      {
                         Vim.Folder folder = (Vim.Folder)node.Entity;
                         folder.UnregisterAndDestroy(new MethodInvocationReturnHandler(
@@ -3227,7 +3228,7 @@ namespace VpxClientCommon.Util
          try
          {
             //since folders in the Vm folder view all contain the same entity type we can just check the first one
-            bool isVmFolderMode = (Inventory.GetType((ManagedObject)folders[0]) == Inventory.Types.Folder);
+            bool isVmFolderMode = (Inventory.GetType((ManagedObject)folders[0]) == Inventory.Types.Host);
 
             bool userCancelsRemove = false;
             bool removeFiles = true;

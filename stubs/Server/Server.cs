@@ -1,40 +1,81 @@
 // The stand-in management server: a plain in-memory model of a virtual infrastructure (objects,
 // their properties and the parent links between them) that the stand-ins of the server's object
 // model (Vmomi, VmomiSupport) read and change. It is not a rebuilt server: it answers only what
-// the library asks, computed from the inventory it was given.
+// the library asks, computed from the inventory it was given (see InventoryFile.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using VirtualInfrastructure;
+using Vmomi;
 
 namespace StandInServer
 {
    public partial class Server
    {
+      private static readonly List<Server> sServers = new List<Server>();
+
       private readonly Dictionary<string, ManagedObject> mObjects = new Dictionary<string, ManagedObject>();
+      private readonly List<KeyValuePair<ManagedEntity, string>> mWithheld = new List<KeyValuePair<ManagedEntity, string>>();
       private int mNextId;
 
       public Server(string name)
       {
          Name = name;
          Uuid = Guid.NewGuid().ToString();
+         Host = "localhost";
          Catalog = new CatalogManager2();
+         About = new AboutInfo {
+            Name = "Management Server", FullName = "Management Server 1.0.0 build-1", Version = "1.0.0",
+            Build = "1", ApiType = "VirtualCenter", ApiVersion = "1.0", ProductLineId = "vpx",
+            OsType = Environment.OSVersion.Platform.ToString(), InstanceUuid = Uuid
+         };
          Service = new VmomiSupport.VcService(this);
          PropertyCollector = Create<Vmomi.Core.PropertyCollector>("propertyCollector");
          ServiceDirectory = Create<Vmomi.ServiceDirectory.ServiceDirectory>("serviceDirectory");
          ServiceDirectory.Properties["serviceEndpointList"] = new Vmomi.ServiceDirectory.ServiceEndpointArray();
+         Setting = Create<Vmomi.Option.OptionManager>("VpxSettings");
+         Setting.Properties["setting"] = new Vmomi.Option.OptionValueArray();
+         CustomFieldsManager = Create<CustomFieldsManager>("CustomFieldsManager");
+         CustomFieldsManager.Properties["field"] = new CustomFieldsManager.FieldDefArray();
+         ExtensionManager = Create<Vmomi.ExtensionManager>("ExtensionManager");
+         ExtensionManager.Properties["extensionList"] = new Vmomi.ExtensionArray();
+         RootFolder = Create<Folder>("group-d1");
+         RootFolder.Properties["name"] = "Datacenters";
+         RootFolder.Properties["childType"] = typeof(Datacenter);
+         RootFolder.Properties["overallStatus"] = ManagedEntity.Status.green;
+         lock (sServers) {
+            sServers.Add(this);
+         }
+         VmomiSupport.VcExtensionManager.GetExtensionManager(Service);
       }
 
       public string Name { get; private set; }
       public string Uuid { get; private set; }
+      /// <summary>The host name clients reach the server at; "*" in extension icon URLs stands for it.</summary>
+      public string Host { get; set; }
       /// <summary>The one client connection to this server.</summary>
       public VmomiSupport.VcService Service { get; private set; }
       public CatalogManager2 Catalog { get; private set; }
+      public AboutInfo About { get; set; }
       public Vmomi.Core.PropertyCollector PropertyCollector { get; private set; }
       public Vmomi.ServiceDirectory.ServiceDirectory ServiceDirectory { get; private set; }
+      public Vmomi.Option.OptionManager Setting { get; private set; }
+      public CustomFieldsManager CustomFieldsManager { get; private set; }
+      public Vmomi.ExtensionManager ExtensionManager { get; private set; }
+      /// <summary>The top folder of the inventory; its children are the datacenters.</summary>
+      public Folder RootFolder { get; private set; }
+      /// <summary>True for a connection to one host rather than to a server managing many.</summary>
+      public bool IsSingleHost { get; set; }
+
+      /// <summary>Every server started in this process, in the order they were made.</summary>
+      public static Server[] All { get { lock (sServers) { return sServers.ToArray(); } } }
 
       /// <summary>Raised after a property of an object changed: the object and the property's name.</summary>
       public event Action<ManagedObject, string> PropertyChanged;
+      /// <summary>Raised after an object was made.</summary>
+      public event Action<ManagedObject> ObjectAdded;
+      /// <summary>Raised after an object was taken out of the model.</summary>
+      public event Action<ManagedObject> ObjectRemoved;
 
       public IEnumerable<ManagedObject> Objects { get { return mObjects.Values; } }
 
@@ -45,16 +86,28 @@ namespace StandInServer
          mo.Service = Service;
          mo.Id = id ?? (typeof(T).Name.ToLowerInvariant() + "-" + (++mNextId));
          mObjects.Add(mo.Id, mo);
+         if (ObjectAdded != null) {
+            ObjectAdded(mo);
+         }
          return mo;
       }
 
       public ManagedObject Find(string id)
       {
          ManagedObject mo;
-         return mObjects.TryGetValue(id, out mo) ? mo : null;
+         return id != null && mObjects.TryGetValue(id, out mo) ? mo : null;
       }
 
-      /// <summary>Reads a property as the server would send it; "childEntity" follows the parent links.</summary>
+      public bool Contains(ManagedObject mo)
+      {
+         ManagedObject found;
+         return mo != null && mObjects.TryGetValue(mo.Id, out found) && found == mo;
+      }
+
+      /// <summary>
+      /// Reads a property as the server would send it; "childEntity" follows the parent links (and
+      /// a folder also holds the vApps whose "parentFolder" it is).
+      /// </summary>
       public object Read(ManagedObject mo, string name)
       {
          object value;
@@ -62,7 +115,7 @@ namespace StandInServer
             return value;
          }
          if (name == "childEntity") {
-            return new Vmomi.ManagedEntityArray(ChildrenOf(mo).ToList());
+            return new ManagedEntityArray(ChildEntitiesOf(mo).ToList());
          }
          return null;
       }
@@ -76,9 +129,146 @@ namespace StandInServer
       }
 
       /// <summary>The entities whose parent is mo, in the order they were made.</summary>
-      public IEnumerable<Vmomi.ManagedEntity> ChildrenOf(ManagedObject mo)
+      public IEnumerable<ManagedEntity> ChildrenOf(ManagedObject mo)
       {
-         return mObjects.Values.OfType<Vmomi.ManagedEntity>().Where(e => Read(e, "parent") == mo);
+         return mObjects.Values.OfType<ManagedEntity>().Where(e => Read(e, "parent") == mo);
       }
+
+      /// <summary>The children of mo, and for a folder the vApps it holds as well.</summary>
+      public IEnumerable<ManagedEntity> ChildEntitiesOf(ManagedObject mo)
+      {
+         return mObjects.Values.OfType<ManagedEntity>()
+            .Where(e => Read(e, "parent") == mo || (mo is Folder && e is VirtualApp && Read(e, "parentFolder") == mo));
+      }
+
+      /// <summary>The inventory's root entity: the root folder, or for a single host its compute resource.</summary>
+      public ManagedEntity Root
+      {
+         get
+         {
+            if (IsSingleHost) {
+               ComputeResource cr = Descendants(RootFolder).OfType<ComputeResource>().FirstOrDefault();
+               if (cr != null) {
+                  return cr;
+               }
+            }
+            return RootFolder;
+         }
+      }
+
+      /// <summary>Every entity below e, parents before children.</summary>
+      public IEnumerable<ManagedEntity> Descendants(ManagedEntity e)
+      {
+         foreach (ManagedEntity child in ChildrenOf(e).ToList()) {
+            yield return child;
+            foreach (ManagedEntity below in Descendants(child)) {
+               yield return below;
+            }
+         }
+      }
+
+      /// <summary>Whether e hangs below the root folder through its parent links.</summary>
+      public bool InInventory(ManagedEntity e)
+      {
+         for (int depth = 0; e != null && depth < 1000 && Contains(e); depth++) {
+            if (e == RootFolder) {
+               return true;
+            }
+            e = Read(e, "parent") as ManagedEntity;
+         }
+         return false;
+      }
+
+      /// <summary>
+      /// Takes an object out of the model: an entity with everything below it, children first.
+      /// Every array property of the remaining objects that listed a removed object loses it.
+      /// </summary>
+      public void Remove(ManagedObject mo)
+      {
+         if (!Contains(mo)) {
+            return;
+         }
+         List<ManagedObject> gone = new List<ManagedObject>();
+         if (mo is ManagedEntity) {
+            gone.AddRange(Descendants((ManagedEntity)mo).Reverse());
+         }
+         gone.Add(mo);
+         foreach (ManagedObject o in gone) {
+            mObjects.Remove(o.Id);
+            mWithheld.RemoveAll(w => w.Key == o);
+         }
+         foreach (ManagedObject o in mObjects.Values.ToList()) {
+            foreach (KeyValuePair<string, object> p in o.Properties.ToList()) {
+               ArrayObject array = p.Value as ArrayObject;
+               if (array != null && array.Cast<object>().Any(gone.Contains)) {
+                  ArrayObject kept = (ArrayObject)Activator.CreateInstance(array.GetType());
+                  System.Reflection.MethodInfo append = kept.GetType().GetMethod("Append");
+                  foreach (object item in array.Cast<object>().Where(i => !gone.Contains(i))) {
+                     append.Invoke(kept, new[] { item });
+                  }
+                  Set(o, p.Key, kept);
+               }
+            }
+         }
+         foreach (ManagedObject o in gone) {
+            if (ObjectRemoved != null) {
+               ObjectRemoved(o);
+            }
+         }
+      }
+
+      #region Privileges
+
+      /// <summary>Withholds a privilege: everywhere when entity is null, else on entity and everything under it.</summary>
+      public void WithholdPrivilege(string privilegeId, ManagedEntity entity = null)
+      {
+         mWithheld.Add(new KeyValuePair<ManagedEntity, string>(entity, privilegeId));
+      }
+
+      /// <summary>Gives back a privilege withheld with WithholdPrivilege.</summary>
+      public void GrantPrivilege(string privilegeId, ManagedEntity entity = null)
+      {
+         mWithheld.RemoveAll(w => w.Key == entity && w.Value == privilegeId);
+      }
+
+      /// <summary>Every privilege is granted unless withheld globally, on the entity or on an ancestor of it.</summary>
+      public bool IsPrivilegeGranted(ManagedEntity entity, string privilegeId)
+      {
+         foreach (KeyValuePair<ManagedEntity, string> w in mWithheld.Where(w => w.Value == privilegeId)) {
+            if (w.Key == null || IsSelfOrAncestor(w.Key, entity)) {
+               return false;
+            }
+         }
+         return true;
+      }
+
+      /// <summary>Refuses with NoPermission when the privilege is not granted on the entity.</summary>
+      public void CheckPrivilege(ManagedEntity entity, string privilegeId)
+      {
+         if (!IsPrivilegeGranted(entity, privilegeId)) {
+            string name = entity == null ? "" : Read(entity, "name") as string;
+            throw new Vmomi.Fault.NoPermission("Permission to perform this operation was denied: " + privilegeId + " on '" + name + "'.") {
+               Object = entity, PrivilegeId = privilegeId, Service = Service
+            };
+         }
+      }
+
+      /// <summary>Whether ancestor is e or lies above it, through the parent links and a vApp's folder.</summary>
+      private bool IsSelfOrAncestor(ManagedEntity ancestor, ManagedEntity e)
+      {
+         for (int depth = 0; e != null && depth < 1000; depth++) {
+            if (e == ancestor) {
+               return true;
+            }
+            ManagedEntity folder = e is VirtualApp ? Read(e, "parentFolder") as ManagedEntity : null;
+            if (folder != null && IsSelfOrAncestor(ancestor, folder)) {
+               return true;
+            }
+            e = Read(e, "parent") as ManagedEntity;
+         }
+         return false;
+      }
+
+      #endregion
    }
 }

@@ -119,13 +119,149 @@ namespace VirtualInfrastructure
       public TypeArray(int capacity) : base(capacity) { }
    }
 
-   /// <summary>A dotted path to a property of a managed object or data object, e.g. "config.hardware.device".</summary>
+   /// <summary>
+   /// A dotted path to a property of a managed object or data object, e.g. "config.hardware.device".
+   /// A part may name one element of an array property by its key: customValue[3], triggeredAlarmState["alarm-1"].
+   /// </summary>
    public class PropertyPath
    {
+      private const string MetaPrefix = "VmomiSupport.MetaTypes.Vmomi.";
+      private static readonly Lazy<Dictionary<string, Type>> sServerTypes = new Lazy<Dictionary<string, Type>>(
+         () => typeof(PropertyPath).Assembly.GetTypes()
+                  .Where(t => t.Namespace != null && (t.Namespace == "Vmomi" || t.Namespace.StartsWith("Vmomi.")))
+                  .GroupBy(t => t.FullName.Replace('+', '.'))
+                  .ToDictionary(g => g.Key, g => g.First()));
+
       public readonly string Path;
-      public PropertyPath(string path) { Path = path; }
-      public PropertyPath Child(string name) { return new PropertyPath(Path.Length == 0 ? name : Path + "." + name); }
+      /// <summary>The server type whose property the path starts at; null for a path made from text alone.</summary>
+      public readonly Type DeclaringType;
+
+      /// <summary>A path of one of MetaTypes' path classes takes the server type its class is named after.</summary>
+      public PropertyPath(string path) { Path = path; DeclaringType = TypeOfPathClass(GetType()); }
+      public PropertyPath(string path, Type declaringType) { Path = path; DeclaringType = declaringType; }
+      /// <summary>Another path's text and declaring type, for path classes built on a child path.</summary>
+      protected PropertyPath(PropertyPath path)
+      {
+         Path = path.Path;
+         DeclaringType = path.DeclaringType ?? TypeOfPathClass(GetType());
+      }
+
+      public PropertyPath Child(string name) { return new PropertyPath(Path.Length == 0 ? name : Path + "." + name, DeclaringType); }
       public string[] Parts { get { return Path.Length == 0 ? new string[0] : Path.Split('.'); } }
+
+      /// <summary>The path to the element of this array property whose key is given, or whose Key property is.</summary>
+      public PropertyPath this[object element]
+      {
+         get { return new PropertyPath(Path + "[" + KeyText(element) + "]", DeclaringType); }
+      }
+
+      /// <summary>The first part, e.g. customValue[3] of customValue[3].value.</summary>
+      public PropertyPath Top
+      {
+         get { return new PropertyPath(Segments()[0], DeclaringType); }
+      }
+
+      /// <summary>The rest after the first part; the path itself when it has one part only.</summary>
+      public PropertyPath NestedProperty
+      {
+         get
+         {
+            List<string> segments = Segments();
+            return segments.Count < 2 ? this : new PropertyPath(string.Join(".", segments.Skip(1).ToArray()), null);
+         }
+      }
+
+      /// <summary>The key of the array element the path ends at, without quotes; null when it ends at no element.</summary>
+      public string ArrayKey
+      {
+         get
+         {
+            List<string> segments = Segments();
+            string last = segments[segments.Count - 1];
+            int open = last.IndexOf('[');
+            if (open < 0 || !last.EndsWith("]")) {
+               return null;
+            }
+            string key = last.Substring(open + 1, last.Length - open - 2);
+            return key.Length >= 2 && key[0] == '"' && key[key.Length - 1] == '"'
+               ? key.Substring(1, key.Length - 2).Replace("\\\"", "\"").Replace("\\\\", "\\") : key;
+         }
+      }
+
+      /// <summary>True when this path is the other one or lies beneath it (a property or an element of it).</summary>
+      public bool IsSubPropertyOf(PropertyPath other)
+      {
+         if (other == null) {
+            return false;
+         }
+         return other.Path.Length == 0 || Path == other.Path ||
+                Path.StartsWith(other.Path + ".") || Path.StartsWith(other.Path + "[");
+      }
+
+      /// <summary>The parts, split at dots outside keys.</summary>
+      private List<string> Segments()
+      {
+         List<string> segments = new List<string>();
+         int start = 0;
+         bool inKey = false, inQuotes = false;
+         for (int i = 0; i < Path.Length; i++) {
+            char c = Path[i];
+            if (inQuotes) {
+               if (c == '\\') {
+                  i++;
+               } else if (c == '"') {
+                  inQuotes = false;
+               }
+            } else if (c == '"' && inKey) {
+               inQuotes = true;
+            } else if (c == '[') {
+               inKey = true;
+            } else if (c == ']') {
+               inKey = false;
+            } else if (c == '.' && !inKey) {
+               segments.Add(Path.Substring(start, i - start));
+               start = i + 1;
+            }
+         }
+         segments.Add(Path.Substring(start));
+         return segments;
+      }
+
+      /// <summary>Whole numbers as they are; any other key quoted; a data object by its Key property.</summary>
+      private static string KeyText(object element)
+      {
+         if (element == null) {
+            throw new ArgumentNullException("element");
+         }
+         if (element is int || element is long || element is short) {
+            return Convert.ToString(element);
+         }
+         if (element is string || element.GetType().IsPrimitive || element is Enum) {
+            return "\"" + Convert.ToString(element).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+         }
+         PropertyInfo key = element.GetType().GetProperty("Key", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+         if (key == null) {
+            throw new ArgumentException(element.GetType().Name + " has no key to name an array element by");
+         }
+         return KeyText(key.GetValue(element, null));
+      }
+
+      /// <summary>The server type a MetaTypes path class (or the class it is nested in) is named after.</summary>
+      private static Type TypeOfPathClass(Type pathClass)
+      {
+         for (Type t = pathClass; t != null; t = t.DeclaringType) {
+            string name = t.FullName.Replace('+', '.');
+            if (!name.StartsWith(MetaPrefix)) {
+               return null;
+            }
+            Type serverType;
+            if (sServerTypes.Value.TryGetValue("Vmomi." + name.Substring(MetaPrefix.Length), out serverType)) {
+               return serverType;
+            }
+         }
+         return null;
+      }
+
       public override string ToString() { return Path; }
       public override bool Equals(object obj) { PropertyPath p = obj as PropertyPath; return p != null && p.Path == Path; }
       public override int GetHashCode() { return Path.GetHashCode(); }
@@ -145,6 +281,8 @@ namespace VirtualInfrastructure
       {
          get { return Type == null ? null : Type.GetMethods().FirstOrDefault(m => m.Name == Name); }
       }
+      /// <summary>The method's name.</summary>
+      public string Value { get { return Name; } }
       public override string ToString() { return Name; }
       /// <summary>Two names are equal when their method names are: a method keeps its name in every type that has it.</summary>
       public override bool Equals(object obj) { MethodName m = obj as MethodName; return m != null && m.Name == Name; }

@@ -18,6 +18,8 @@ namespace VirtualInfrastructure
       public virtual string WsdlTypeName { get { return GetType().Name; } }
       /// <summary>A server-wide unique text: server uuid, type and id.</summary>
       public string Guid { get { return ServerUuid + "/" + WsdlTypeName + "/" + Id; } }
+      /// <summary>The same unique text, as the object's key in lists.</summary>
+      public string Suid { get { return Guid; } }
 
       /// <summary>Reads a property path ("config.hardware.device") from the server.</summary>
       public object GetPropertyValue(string path)

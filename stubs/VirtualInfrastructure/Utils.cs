@@ -1,5 +1,6 @@
 // Stand-in for the client runtime's utility library (VirtualInfrastructure.Utils): logging,
-// assertions and the read-only/immutable collection types the library passes around.
+// assertions, tree options, string helpers, and the read-only/immutable collection
+// types the library passes around.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,18 +61,65 @@ namespace VirtualInfrastructure.Utils
       public void Trace(string message) { Log.Trace(Name + ": " + message); }
       public void Trace(string message, Log.TraceType type) { Log.Trace(Name + ": " + message, type); }
       public void Trace(Exception e) { Log.Trace(Name, e); }
+      public void Trace(Exception e, string message) { Log.Trace(Name + ": " + message, e); }
+      public void Trace(string message, Exception e) { Log.Trace(Name + ": " + message, e); }
    }
 
-   /// <summary>Assertions that log, and throw in debug builds.</summary>
+   /// <summary>Assertions that log a failure to their logger.</summary>
    public class Diagnostics
    {
+      public static readonly Diagnostics Unknown = new Diagnostics(Logger.Unknown);
       private readonly Logger mLogger;
       public Diagnostics(Logger logger) { mLogger = logger ?? Logger.Unknown; }
+      public Logger Log { get { return mLogger; } }
+      public void Assert(bool condition) { Assert(condition, "(no message)"); }
       public void Assert(bool condition, string message)
       {
          if (!condition) {
-            mLogger.Trace("Assertion failed: " + message, Log.TraceType.Error);
+            mLogger.Trace("Assertion failed: " + message + Environment.NewLine + new StackTrace(1, true),
+                          VirtualInfrastructure.Utils.Log.TraceType.Error);
          }
+      }
+   }
+
+   /// <summary>How the inventory tree behaves: follow finished tasks, show several servers.</summary>
+   [Flags]
+   public enum Options
+   {
+      Default = 0,
+      AutoRefreshOnTaskCompletion = 1,
+      SupportMultipleServices = 2
+   }
+
+   /// <summary>Text helpers for what the server sends and the client saves.</summary>
+   public static class StringOps
+   {
+      /// <summary>Undoes the server's escapes in names: %2f is '/', %5c is '\\', %25 is '%'.</summary>
+      public static string ReformatWebCode(string text)
+      {
+         if (string.IsNullOrEmpty(text)) {
+            return text;
+         }
+         System.Text.StringBuilder sb = new System.Text.StringBuilder(text.Length);
+         for (int i = 0; i < text.Length; i++) {
+            string code = i + 3 <= text.Length ? text.Substring(i, 3).ToLowerInvariant() : null;
+            if (code == "%2f" || code == "%5c" || code == "%25") {
+               sb.Append(code == "%2f" ? '/' : code == "%5c" ? '\\' : '%');
+               i += 2;
+            } else {
+               sb.Append(text[i]);
+            }
+         }
+         return sb.ToString();
+      }
+
+      /// <summary>The text with every line ending made CR LF.</summary>
+      public static string ToCrLf(string text)
+      {
+         if (text == null) {
+            return null;
+         }
+         return text.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\r\n");
       }
    }
 

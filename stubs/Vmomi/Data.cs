@@ -50,13 +50,6 @@ namespace Vmomi
       public TagArray(int capacity) : base(capacity) { }
    }
 
-   /// <summary>A server fault: raised as an exception, sent inside task results.</summary>
-   public class MethodFault : FaultObject
-   {
-      public MethodFault() { }
-      public MethodFault(string message) : base(message) { }
-   }
-
    public class DynamicProperty : DataObject
    {
       public PropertyPath Name { get; set; }
@@ -67,6 +60,18 @@ namespace Vmomi
    {
       public DynamicPropertyArray() { }
       public DynamicPropertyArray(int capacity) : base(capacity) { }
+   }
+}
+
+// The callers reach these through the client runtime's namespace (VirtualInfrastructure), some of
+// them without importing Vmomi, so they are declared there once.
+namespace VirtualInfrastructure
+{
+   /// <summary>A server fault: raised as an exception, sent inside task results.</summary>
+   public class MethodFault : FaultObject
+   {
+      public MethodFault() { }
+      public MethodFault(string message) : base(message) { }
    }
 
    public class PropertyPathArray : ArrayObject<PropertyPath>

@@ -73,6 +73,27 @@ namespace Vmomi.Fault
       public InvalidPowerState() { }
       public InvalidPowerState(string message) : base(message) { }
    }
+   /// <summary>The server refuses the method on this object (it is in the object's disabledMethod).</summary>
+   public class MethodDisabled : RuntimeFault
+   {
+      public MethodDisabled() { }
+      public MethodDisabled(string message) : base(message) { }
+      public string Source { get; set; }
+   }
+   /// <summary>The object is still used by others (a datastore or network by virtual machines).</summary>
+   public class ResourceInUse : MethodFault
+   {
+      public ResourceInUse() { }
+      public ResourceInUse(string message) : base(message) { }
+      public string Name { get; set; }
+   }
+   /// <summary>A folder cannot take the object (wrong kind, or the folder lies below it).</summary>
+   public class InvalidFolder : MethodFault
+   {
+      public InvalidFolder() { }
+      public InvalidFolder(string message) : base(message) { }
+      public ManagedEntity Target { get; set; }
+   }
    public class NotEnoughLicenses : RuntimeFault
    {
       public NotEnoughLicenses() { }

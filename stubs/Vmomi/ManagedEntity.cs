@@ -1,50 +1,128 @@
 // Stand-in for the server's object model (Vmomi): the managed entities of the inventory. Each
-// call is carried out by the stand-in server (stubs/Server) against its model.
+// call is carried out by the stand-in server (stubs/Server, the operations in Operations.cs)
+// against its model.
 using System;
+using System.Linq;
 using VirtualInfrastructure;
 
 namespace Vmomi
 {
-   public class ManagedEntity : ManagedObject
+   public partial class ManagedEntity : ManagedObject
    {
       public enum Status { gray, green, yellow, red }
 
+
       public CustomFieldsManager.ValueArray GetCustomValue() { return Get<CustomFieldsManager.ValueArray>("customValue"); }
       public ManagedEntity GetParent() { return Get<ManagedEntity>("parent"); }
+
+      /// <summary>The first child entity of type T, or null.</summary>
+      public T AnyChildOfType<T>() where T : ManagedEntity
+      {
+         return Service.Server.ChildEntitiesOf(this).OfType<T>().FirstOrDefault();
+      }
+
+      /// <summary>The child folder that holds entities of type T (a datacenter's vm, host, datastore or network folder).</summary>
+      public Folder ChildFolderOfType<T>() where T : ManagedEntity
+      {
+         return Service.Server.ChildrenOf(this).OfType<Folder>()
+            .FirstOrDefault(f => f.GetPropertyValue("childType") as Type == typeof(T));
+      }
+
+      /// <summary>Renames the entity; the task fails with InvalidName or DuplicateName.</summary>
+      public Task Rename(string newName) { return Service.Server.RenameEntity(this, newName); }
+
+      /// <summary>Removes the entity and what it holds; the task fails where the server refuses.</summary>
+      public Task Destroy() { return Service.Server.DestroyEntity(this); }
+
+      public MethodInvocation Destroy(MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "Destroy", new object[0], handler, () => Service.Server.DestroyEntity(this));
+      }
    }
 
-   public class Folder : ManagedEntity { }
-   public class Datacenter : ManagedEntity { }
-   public class ComputeResource : ManagedEntity
+   public partial class Folder : ManagedEntity
+   {
+      /// <summary>Takes the folder's machines out of the inventory, keeping their files, and removes the folders.</summary>
+      public MethodInvocation UnregisterAndDestroy(MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "UnregisterAndDestroy", new object[0], handler,
+            () => Service.Server.UnregisterAndDestroyFolder(this));
+      }
+
+      /// <summary>Moves the entities into this folder.</summary>
+      public MethodInvocation MoveInto(ManagedEntityArray list, MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "MoveInto", new object[] { list }, handler,
+            () => Service.Server.MoveIntoFolder(this, list));
+      }
+   }
+
+   public partial class Datacenter : ManagedEntity { }
+   public partial class ComputeResource : ManagedEntity
    {
       public ResourcePool GetResourcePool() { return Get<ResourcePool>("resourcePool"); }
    }
-   public class ClusterComputeResource : ComputeResource { }
+   public partial class ClusterComputeResource : ComputeResource { }
 
-   public class HostSystem : ManagedEntity
+   public partial class HostSystem : ManagedEntity
    {
       public enum ConnectionState { connected, notResponding, disconnected }
       public enum PowerState { poweredOn, poweredOff, standBy, unknown }
    }
 
-   public class ResourcePool : ManagedEntity
+   public partial class ResourcePool : ManagedEntity
    {
       public ResourcePoolArray GetResourcePool() { return Get<ResourcePoolArray>("resourcePool"); }
    }
-   public class VirtualApp : ResourcePool { }
+   public partial class VirtualApp : ResourcePool { }
 
-   public class VirtualMachine : ManagedEntity
+   public partial class VirtualMachine : ManagedEntity
    {
       public enum PowerState { poweredOff, poweredOn, suspended }
       public enum ConnectionState { connected, disconnected, orphaned, inaccessible, invalid }
       public enum FaultToleranceState { notConfigured, disabled, enabled, needSecondary, starting, running }
 
       public Vm.ConfigInfo GetConfig() { return Get<Vm.ConfigInfo>("config"); }
+
+      /// <summary>Takes the machine out of the inventory; its files stay.</summary>
+      public MethodInvocation Unregister(MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "Unregister", new object[0], handler, delegate {
+            Service.Server.UnregisterVm(this);
+            return null;
+         });
+      }
+
+      public MethodInvocation PowerOn(MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "PowerOn", new object[0], handler,
+            () => Service.Server.PowerVm(this, PowerState.poweredOn));
+      }
+
+      public MethodInvocation PowerOff(MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "PowerOff", new object[0], handler,
+            () => Service.Server.PowerVm(this, PowerState.poweredOff));
+      }
    }
 
    public partial class Datastore : ManagedEntity { }
-   public class StoragePod : Folder { }
-   public class Network : ManagedEntity { }
+
+   public partial class StoragePod : Folder
+   {
+      public class Summary : DataObject
+      {
+         public long Capacity { get; set; }
+         public long FreeSpace { get; set; }
+      }
+   }
+
+   public partial class Network : ManagedEntity
+   {
+      public HostSystemArray GetHost() { return Get<HostSystemArray>("host"); }
+      public VirtualMachineArray GetVm() { return Get<VirtualMachineArray>("vm"); }
+   }
+
    public partial class DistributedVirtualSwitch : ManagedEntity { }
 
    public class VirtualMachineArray : ArrayObject<VirtualMachine>
@@ -56,6 +134,7 @@ namespace Vmomi
    {
       public HostSystemArray() { }
       public HostSystemArray(int capacity) : base(capacity) { }
+      public void Clear() { mItems.Clear(); }
    }
    public class ResourcePoolArray : ArrayObject<ResourcePool>
    {
@@ -114,11 +193,22 @@ namespace Vmomi
          public ValueArray() { }
          public ValueArray(int capacity) : base(capacity) { }
       }
+
+      /// <summary>Sets the entity's value of the attribute key; an empty value clears it.</summary>
+      public void SetField(ManagedEntity entity, int key, string value) { Service.Server.SetCustomField(entity, key, value); }
+
+      /// <summary>Defines an attribute for entities of moType (null: every type).</summary>
+      public FieldDef AddCustomFieldDef(string name, Type moType) { return Service.Server.AddCustomFieldDef(name, moType); }
+
+      public void RenameCustomFieldDef(int key, string name) { Service.Server.RenameCustomFieldDef(key, name); }
+
+      /// <summary>Removes the attribute and every entity's value of it.</summary>
+      public void RemoveCustomFieldDef(int key) { Service.Server.RemoveCustomFieldDef(key); }
    }
 }
 
 namespace Vmomi.Dvs
 {
-   public class EvtetoDistributedVirtualSwitch : DistributedVirtualSwitch { }
-   public class DistributedVirtualPortgroup : Network { }
+   public partial class EvtetoDistributedVirtualSwitch : DistributedVirtualSwitch { }
+   public partial class DistributedVirtualPortgroup : Network { }
 }

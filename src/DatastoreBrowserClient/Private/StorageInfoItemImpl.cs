@@ -3,6 +3,7 @@ using System.Text;
 using VirtualInfrastructure.Utils;
 using System.Reflection;
 using VmomiSupport;
+using AppUtil;
 using System.Windows.Forms;
 
 namespace VpxClientCommon.DatastoreBrowserClient.Private

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Tests
+{
+   /// <summary>Drives the message loop and the modal windows a call opens.</summary>
+   internal static class Ui
+   {
+      /// <summary>Pumps messages until the condition holds; false when the time ran out.</summary>
+      public static bool PumpUntil(Func<bool> condition, int milliseconds = 5000)
+      {
+         DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+         while (!condition()) {
+            if (DateTime.Now > end) {
+               return false;
+            }
+            Application.DoEvents();
+            Thread.Sleep(10);
+         }
+         return true;
+      }
+
+      /// <summary>
+      /// Runs show, which opens a modal window, and hands each window of type T that opens to
+      /// answer, which reads it and closes it. Returns how many windows were answered.
+      /// </summary>
+      public static int Answer<T>(Action show, Action<T> answer) where T : Form
+      {
+         int answered = 0;
+         using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 }) {
+            timer.Tick += delegate {
+               T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal);
+               if (form != null) {
+                  answered++;
+                  answer(form);
+                  if (form.Visible) {
+                     form.Close();
+                  }
+               }
+            };
+            timer.Start();
+            show();
+         }
+         return answered;
+      }
+
+      /// <summary>The control of type T with the name, anywhere under parent.</summary>
+      public static T Find<T>(Control parent, string name) where T : Control
+      {
+         return parent.Controls.Find(name, true).OfType<T>().First();
+      }
+   }
+}
