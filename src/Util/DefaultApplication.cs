@@ -24,13 +24,13 @@ namespace VpxClientCommon.Util
     public static ApplicationCommandTupule DefaultApplicationCommand(string extension) 
     {
         // the HKEY to look up the extension in
-        RegistryKey extensionRootKey = Registry.ClassesRoot.OpenSubKey("\\" + extension);
+        RegistryKey extensionRootKey = Registry.ClassesRoot.OpenSubKey(extension);
         // No registry entry for the extension means no default application, and null is returned.
         if ( extensionRootKey == null  ) 
           return null;
         
         // lookup a shell command to run in the default value
-        string extensionShellCommand = "\\" + extensionRootKey.GetValue(null).ToString() + @"\shell\open\command";
+        string extensionShellCommand = extensionRootKey.GetValue(null).ToString() + @"\shell\open\command";
         // The default value names a file-type class; its shell\open\command default value is the
         // command line. A missing default value would fail at ToString.
         extensionRootKey = Registry.ClassesRoot.OpenSubKey(extensionShellCommand);
