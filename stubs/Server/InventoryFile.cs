@@ -6,7 +6,7 @@
 //     <endpoint key= protocol= url=/>              a service of the service directory
 //     <customField name= type= key=/>              a custom attribute (type: entity kind, e.g. VirtualMachine)
 //     <extension key= label= summary= version=>    a plug-in, and the entities it manages with their icons
-//       <managedEntity type= smallIconUrl= description=/>
+//       <managedEntity type= icon= smallIconUrl= description=/>   icon: a local image the server serves over HTTP
 //     <withhold privilege=/>                       a privilege withheld everywhere
 //     <folder name=> ... </folder>                 a folder of datacenters
 //     <datacenter name=>
@@ -99,7 +99,7 @@ namespace StandInServer
                      });
                      break;
                   case "customField": DefineField(e); break;
-                  case "extension": mServer.AddExtension(ReadExtension(e)); break;
+                  case "extension": mServer.AddExtension(ReadExtension(e, mServer, mBase)); break;
                   case "withhold": mServer.WithholdPrivilege(Required(e, "privilege")); break;
                   case "folder":
                   case "datacenter": ReadDatacenterLevel(e, mServer.RootFolder); break;
@@ -332,7 +332,7 @@ namespace StandInServer
             List<string> networks = List(e, "networks").ToList();
             int index = 0;
             foreach (XElement nic in e.Elements("nic")) {
-               string mac = Text(nic, "mac") ?? string.Format("00:50:56:00:{0:x2}:{1:x2}", mEntities.Count % 256, index);
+               string mac = Text(nic, "mac") ?? string.Format("02:00:00:00:{0:x2}:{1:x2}", mEntities.Count % 256, index);
                devices.Append(new Vmomi.Vm.Device.VirtualEthernetCard { Key = 4000 + index, Label = "Network adapter " + (index + 1), MacAddress = mac });
                nics.Append(new Vmomi.Vm.GuestInfo.NicInfo {
                   MacAddress = mac, Network = Text(nic, "network"), IpAddress = new StringArray(List(nic, "ip"))
@@ -497,12 +497,15 @@ namespace StandInServer
             return about;
          }
 
-         private static Extension ReadExtension(XElement e)
+         /// <summary>An extension; a managed entity's icon= (a local image) is served by the server, smallIconUrl= is taken as it is.</summary>
+         private static Extension ReadExtension(XElement e, Server server, string baseFolder)
          {
             Vmomi.Ext.ManagedEntityInfoArray infos = new Vmomi.Ext.ManagedEntityInfoArray();
             foreach (XElement m in e.Elements("managedEntity")) {
+               string icon = Text(m, "icon");
                infos.Append(new Vmomi.Ext.ManagedEntityInfo {
-                  Type = Required(m, "type"), SmallIconUrl = Text(m, "smallIconUrl"), Description = Text(m, "description")
+                  Type = Required(m, "type"), Description = Text(m, "description"),
+                  SmallIconUrl = icon != null ? server.ServeIcon(Required(e, "key"), Path.Combine(baseFolder, icon)) : Text(m, "smallIconUrl")
                });
             }
             return new Extension {

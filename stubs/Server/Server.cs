@@ -26,7 +26,7 @@ namespace StandInServer
          Catalog = new CatalogManager2();
          About = new AboutInfo {
             Name = "Management Server", FullName = "Management Server 1.0.0 build-1", Version = "1.0.0",
-            Build = "1", ApiType = "VirtualCenter", ApiVersion = "1.0", ProductLineId = "vpx",
+            Build = "1", ApiType = "ManagementServer", ApiVersion = "1.0", ProductLineId = "vpx",
             OsType = Environment.OSVersion.Platform.ToString(), InstanceUuid = Uuid
          };
          Service = new VmomiSupport.VcService(this);

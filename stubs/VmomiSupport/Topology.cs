@@ -77,13 +77,20 @@ namespace VmomiSupport.Inventory
       public bool Exists(ManagedEntity entity) { return mInventory.Contains(entity); }
       public TopologyNode GetNode(ManagedEntity entity) { return mInventory.GetNode(entity); }
 
-      /// <summary>The entities under entity that are in the inventory; a folder also holds its vApps.</summary>
+      /// <summary>
+      /// The entities under entity that are in the inventory: those it is the parent of; a folder
+      /// also holds its vApps, a resource pool also the machines it runs.
+      /// </summary>
       public IList<ManagedEntity> ChildrenOf(ManagedEntity entity)
       {
          if (entity == null || !Exists(entity)) {
             return new List<ManagedEntity>();
          }
-         return mInventory.Server.ChildEntitiesOf(entity).Where(mInventory.Contains).ToList();
+         IEnumerable<ManagedEntity> children = mInventory.Server.ChildEntitiesOf(entity);
+         if (entity is ResourcePool) {
+            children = children.Concat((mInventory.Server.Read(entity, "vm") as VirtualMachineArray ?? new VirtualMachineArray()));
+         }
+         return children.Distinct().Where(mInventory.Contains).ToList();
       }
 
       /// <summary>The type of entities the folder holds.</summary>
