@@ -1,19 +1,28 @@
 // The start: `Example <job> [args]` opens the job's form or control, or prints what the call
-// returned.
+// returned. Jobs that act on the stand-in management server load it from an inventory file.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using VpxClientCommon;
 using VpxClientCommon.Localization;
+using VpxClientCommon.Util;
 using ImageAnimator = VpxClientCommon.ImageAnimator;
 
 namespace Example
 {
    internal static class Program
    {
-      private const string Usage = "Example <job> [args]\n" +
+      private const string Usage = "Example <job> [args] [--inventory FILE]\n" +
          "  alarms RED YELLOW   the alarm counter with those counts\n" +
-         "  animate             the busy throbber\n";
+         "  animate             the busy throbber\n" +
+         "  datastores ENTITY   the live datastore list of an inventory object (host, cluster, VM, ...)\n" +
+         "  properties ENTITY   the property panel of an inventory object\n" +
+         "  error               the error form for a fault the stand-in server raised\n" +
+         "  --inventory FILE    the stand-in server's inventory (default: inventory.xml by the program)\n";
 
       [STAThread]
       private static int Main(string[] args)
@@ -38,10 +47,114 @@ namespace Example
                Show("Animate", animator);
                return 0;
             }
+            case "error": {
+               // Renames a machine to a sibling's name: the server's task ends in a DuplicateName fault.
+               VmomiSupport.VcService service = Connect(ref args);
+               VmomiSupport.Inventory.Topology topology = service.Inventory.Topology;
+               Vmomi.VirtualMachine[] vms = Entities(service).OfType<Vmomi.VirtualMachine>().ToArray();
+               Vmomi.VirtualMachine vm = vms.First(v => vms.Any(o => o != v && topology.ParentOf(o) == topology.ParentOf(v)));
+               string taken = topology.NameOf(vms.First(o => o != vm && topology.ParentOf(o) == topology.ParentOf(vm)));
+               Vmomi.Task task = vm.Rename(taken);
+               Vmomi.TaskInfo info;
+               while ((info = (Vmomi.TaskInfo)task.GetPropertyValue("info")).State_ != Vmomi.TaskInfo.State.error &&
+                      info.State_ != Vmomi.TaskInfo.State.success) {
+                  Application.DoEvents();
+                  Thread.Sleep(10);
+               }
+               Dialogs.ShowTaskError(info);
+               return 0;
+            }
+            case "datastores": {
+               // The entity's datastores as a live list with its filter bar; prints the rows each
+               // time the server's updates change them.
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.ManagedEntity entity = EntityNamed(service, args[1]);
+               DatastoreView view = new DatastoreView { Dock = DockStyle.Fill };
+               view.List.RawUpdatesListeners = delegate {
+                  foreach (ListViewItem row in view.List.Items) {
+                     Console.WriteLine(string.Join(" | ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text)));
+                  }
+                  Console.Out.Flush();
+               };
+               Show("Datastores of " + args[1], view, new Size(900, 300), () => {
+                  view.Init(view.FindForm(), view.Parent, 0);
+                  view.VimContext = ContextOf(service, entity);
+               });
+               return 0;
+            }
+            case "properties": {
+               // The entity's property panel: its name and alarm counter over a datastores tab
+               // and an empty getting-started tab; prints the header as the name comes.
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.ManagedEntity entity = EntityNamed(service, args[1]);
+               PropViewBase panel = new PropViewBase { Dock = DockStyle.Fill };
+               panel.AddTabButton("Datastores", EvteTo.CustomControls.ViewID.VM, typeof(DatastoreView));
+               panel.AddTabButton("Getting Started", EvteTo.CustomControls.ViewID.GettingStarted, typeof(ViewData));
+               panel.NeedHeaderText += delegate {
+                  Console.WriteLine(panel.HeaderText);
+                  Console.Out.Flush();
+               };
+               Show("Properties of " + args[1], panel, new Size(900, 340), () => panel.VimContext = ContextOf(service, entity));
+               return 0;
+            }
             default:
                Console.Error.Write(Usage);
                return 2;
          }
+      }
+
+      /// <summary>
+      /// Starts the stand-in management server and returns the client's connection to it; its
+      /// inventory comes from the file after "--inventory" (taken out of args), else from the
+      /// inventory.xml by the program.
+      /// </summary>
+      private static VmomiSupport.VcService Connect(ref string[] args)
+      {
+         string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "inventory.xml");
+         int at = Array.IndexOf(args, "--inventory");
+         if (at >= 0 && at + 1 < args.Length) {
+            path = args[at + 1];
+            args = args.Take(at).Concat(args.Skip(at + 2)).ToArray();
+         }
+         return StandInServer.Server.Load(path).Service;
+      }
+
+      /// <summary>Every entity of the server's inventory, parents before children.</summary>
+      private static IEnumerable<Vmomi.ManagedEntity> Entities(VmomiSupport.VcService service)
+      {
+         VmomiSupport.Inventory.Topology topology = service.Inventory.Topology;
+         Stack<Vmomi.ManagedEntity> left = new Stack<Vmomi.ManagedEntity>();
+         left.Push(topology.Root);
+         while (left.Count > 0) {
+            Vmomi.ManagedEntity entity = left.Pop();
+            yield return entity;
+            foreach (Vmomi.ManagedEntity child in topology.ChildrenOf(entity).Reverse()) {
+               left.Push(child);
+            }
+         }
+      }
+
+      /// <summary>The inventory entity with the name.</summary>
+      private static Vmomi.ManagedEntity EntityNamed(VmomiSupport.VcService service, string name)
+      {
+         return Entities(service).First(e => service.Inventory.Topology.NameOf(e) == name);
+      }
+
+      /// <summary>A view's context: the connection and the entity it shows.</summary>
+      private static EvteTo.Vim.Ui.Framework.VimContext ContextOf(VmomiSupport.Service service, Vmomi.ManagedEntity entity)
+      {
+         EvteTo.Vim.Ui.Framework.VimContextImpl context = new EvteTo.Vim.Ui.Framework.VimContextImpl { Service = service };
+         ((EvteTo.Vim.Ui.Framework.DynamicPropertySetImpl)context.Data).AddProperty(entity);
+         return context;
+      }
+
+      /// <summary>Shows the control in a window of the size; shown runs once the window is on screen.</summary>
+      private static void Show(string title, Control control, Size size, Action shown)
+      {
+         Form form = new Form { Text = title, ClientSize = size };
+         form.Controls.Add(control);
+         form.Shown += delegate { shown(); };
+         Application.Run(form);
       }
 
       private static void Show(string title, Control control)

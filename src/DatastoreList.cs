@@ -38,6 +38,15 @@ namespace VpxClientCommon
       public const int CONGESTION_THRESHOLD_COLUMN_INDEX = 11;
       public const int HARDWARE_ACCELERATION_COLUMN_INDEX = 12;
 
+      /// <summary>
+      /// Columns by role: ID is the name column, which identifies a datastore.
+      /// </summary>
+      public enum ColumnIndex
+      {
+         ID = NAME_COLUMN_INDEX,
+         Status = STATUS_COLUMN_INDEX
+      }
+
 
       public const int DATASTORE_NORMAL_IMAGE = 0;
       public const int DATASTORE_SVA_IMAGE = 1;

@@ -42,7 +42,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
             string newPath = path.TrimEnd('\\');
             // The last local segment is appended with '/': for "C:\data\vm1" under "dir" this
             // gives "dir/vm1".
-            String pwd = folderInfo.DestinationPath + "/" + newPath.Substring(path.LastIndexOf('\\') + 1);
+            String pwd = folderInfo.DestinationPath + "/" + Path.GetFileName(newPath);
             
             // Subfolder tasks serve only for the recursion and are never queued. The source
             // datacenter is null because the source is local.
@@ -54,7 +54,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
 
          foreach (string file in Directory.GetFiles(folderInfo.SourcePath)) {
             // For example, "C:\data\a.vmx" under "dir" becomes "dir/a.vmx".
-            string pwd = folderInfo.DestinationPath + "/" + file.Substring(file.LastIndexOf('\\') + 1);
+            string pwd = folderInfo.DestinationPath + "/" + Path.GetFileName(file);
             FileTaskInfo fInfo = new FileTaskInfo(file, null, pwd, folderInfo.DestinationDatacenter, ItemType.File, folderInfo.OpType);
             filetaskInfoArray.Add(fInfo);
          }
@@ -141,9 +141,9 @@ namespace VpxClientCommon.DatastoreBrowserClient {
                   path += "/";
                }
                String sPath = path + fileInf.Path;
-               String MyFolder = fInfo.DestinationPath.Substring(fInfo.DestinationPath.LastIndexOf('\\') + 1);
+               String MyFolder = Path.GetFileName(fInfo.DestinationPath);
                int index = sPath.LastIndexOf(MyFolder + "/") + MyFolder.Length;
-               String dPath = sPath.Substring(index).Replace('/', '\\');
+               String dPath = sPath.Substring(index).Replace('/', Path.DirectorySeparatorChar);
                dPath = fInfo.DestinationPath + dPath;
 
                // Entries whose mapped path resolves outside the target folder are skipped, for

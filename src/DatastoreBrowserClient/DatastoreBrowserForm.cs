@@ -502,7 +502,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          mDatastoreBrowserAdapter = datastoreBrowserAdapter;
 
          // Specify 'this' as the execution object for callbacks
-         (mDatastoreBrowserAdapter as VpxClientCommon.DatastoreBrowserClient.Private.IDatastoreBrowserAdapterImpl).ExecuteOnObject = this;
+         (mDatastoreBrowserAdapter as VpxClientCommon.DatastoreBrowserClient.IDatastoreBrowserAdapterImpl).ExecuteOnObject = this;
 
          mDatastoreBrowserAdapter.GetDatastoresAsyncCompletedHandler += new ProcessCollectionDelegate(GetDatastoresAsyncCompleted);
          mDatastoreBrowserAdapter.GetDatastoreViewAsyncCompletedHandler += new ProcessCollectionDelegate(GetDatastoreViewAsyncCompleted);

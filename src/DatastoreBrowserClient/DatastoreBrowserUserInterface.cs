@@ -366,7 +366,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
     {
       IDatastoreBrowserAdapter adapter =
         new IDatastoreBrowserAdapterImpl(VIService);
-      adapter.DatastoreBrowser = this.mDatastoreBrowser;
+      ((IDatastoreBrowserAdapterImpl)adapter).DatastoreBrowser = this.mDatastoreBrowser;
 
       Vmomi.Host.DatastoreBrowser.QueryArray queries = new Vmomi.Host.DatastoreBrowser.QueryArray();
       // Each flag adds its own query. If neither flag is set, the adapter gets an empty query

@@ -619,7 +619,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
             }
             Vmomi.Datacenter dc = info.SourceDatacenter ?? DatacenterOf(mDatastore);
             long size;
-            using (Stream source = StandInServer.Server.OpenDatastoreFile(mService, dc, info.SourcePath, FileMode.Open)) {
+            using (Stream source = mService.OpenDatastoreFile(dc, info.SourcePath, FileMode.Open)) {
                size = source.Length;
             }
             if (File.Exists(info.DestinationPath) &&
@@ -662,7 +662,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
                }
                string path = JoinDatastorePath(folder, extent.Groups[4].Value);
                long length;
-               using (Stream file = StandInServer.Server.OpenDatastoreFile(mService, dc, path, FileMode.Open)) {
+               using (Stream file = mService.OpenDatastoreFile(dc, path, FileMode.Open)) {
                   length = file.Length;
                }
                long missing = long.Parse(extent.Groups[2].Value) * 512 - length;
@@ -753,17 +753,17 @@ namespace VpxClientCommon.DatastoreBrowserClient {
             case OperationType.Upload:
                mFileLabel.Text = string.Format(VpxClientCommonStrings.DatastoreBrowserClient_MoveProgressBarSrcDest, piece.Source, piece.Target);
                mSource = new FileStream(piece.Source, FileMode.Open, FileAccess.Read, FileShare.Read);
-               mTarget = StandInServer.Server.OpenDatastoreFile(mService, piece.Datacenter, piece.Target, FileMode.Create);
+               mTarget = mService.OpenDatastoreFile(piece.Datacenter, piece.Target, FileMode.Create);
                break;
             case OperationType.Download:
                mFileLabel.Text = string.Format(VpxClientCommonStrings.DatastoreBrowserClient_MoveProgressBarSrcDest, piece.Source, piece.Target);
-               mSource = StandInServer.Server.OpenDatastoreFile(mService, piece.Datacenter, piece.Source, FileMode.Open);
+               mSource = mService.OpenDatastoreFile(piece.Datacenter, piece.Source, FileMode.Open);
                mTarget = new FileStream(piece.Target, FileMode.Create, FileAccess.Write, FileShare.None);
                break;
             default:
                mFileLabel.Text = string.Format(VpxClientCommonStrings.DatastoreBrowserClient_ProgressBar_InflateLoc, piece.Info.SourcePath);
                mTarget = piece.Target == null ? Stream.Null
-                  : StandInServer.Server.OpenDatastoreFile(mService, piece.Datacenter, piece.Target, FileMode.Append);
+                  : mService.OpenDatastoreFile(piece.Datacenter, piece.Target, FileMode.Append);
                break;
          }
          return true;
@@ -874,7 +874,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
 
       private bool DatastoreFileExists(Vmomi.Datacenter dc, string path) {
          try {
-            StandInServer.Server.OpenDatastoreFile(mService, dc, path, FileMode.Open).Dispose();
+            mService.OpenDatastoreFile(dc, path, FileMode.Open).Dispose();
             return true;
          } catch (Vmomi.Fault.FileNotFound) {
             return false;
@@ -882,7 +882,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
       }
 
       private string ReadDescriptor(Vmomi.Datacenter dc, string path) {
-         using (Stream stream = StandInServer.Server.OpenDatastoreFile(mService, dc, path, FileMode.Open)) {
+         using (Stream stream = mService.OpenDatastoreFile(dc, path, FileMode.Open)) {
             if (stream.Length > 65536) {
                return string.Empty;
             }
@@ -904,7 +904,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          if (thick == text) {
             return;
          }
-         using (Stream stream = StandInServer.Server.OpenDatastoreFile(mService, dc, path, FileMode.Create)) {
+         using (Stream stream = mService.OpenDatastoreFile(dc, path, FileMode.Create)) {
             using (StreamWriter writer = new StreamWriter(stream)) {
                writer.Write(thick);
             }

@@ -420,6 +420,7 @@ namespace VpxClientCommon.Forms
          // to the selected task.
          mException = failedTask.Error;
          mTaskInfo = failedTask.TaskInfo;
+         mAskEvteTo = null;
 
          this.SetErrorStack( failedTask.ErrorStack );
 

@@ -559,10 +559,9 @@ namespace VpxClientCommon.Util
       /// </summary>
       public static int CompareVersions(string version, string comparison)
       {
-         // A null comparison yields -1, so the version counts as older. The loop only walks the
-         // sections of comparison, and each section overwrites the result, so the last section
-         // compared decides it. For example "4.1" against "4.0.1" gives 0, then 1, then -1, and
-         // returns -1. Every section must parse as an Int32, or Convert.ToInt32 throws.
+         // A null comparison yields -1, so the version counts as older. The first section that
+         // differs decides, so "4.1" against "4.0.1" gives 1. Every section must parse as an
+         // Int32, or Convert.ToInt32 throws.
          if (comparison == null)
          {
             return -1;
@@ -572,7 +571,7 @@ namespace VpxClientCommon.Util
          int equal = 0;
          string[] versionArr = version.Split('.');
          string[] comparisonArr = comparison.Split('.');
-         for (int i = 0; i < comparisonArr.Length; i++)
+         for (int i = 0; i < Math.Max(versionArr.Length, comparisonArr.Length) && equal == 0; i++)
          {
             int iVersion = -1;
             if (i < versionArr.Length)

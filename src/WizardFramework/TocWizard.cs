@@ -444,7 +444,7 @@ namespace VpxClientCommon.WizardFramework {
             this.lblSubtitle = new System.Windows.Forms.Label();
             this.pnlButtons = new System.Windows.Forms.Panel();
             this.mPnlWait = new System.Windows.Forms.Panel();
-            this.mWait = new VpxClientCommon.WizardFramework.ImageAnimator();
+            this.mWait = new VpxClientCommon.ImageAnimator();
             this.mHelpButton = new System.Windows.Forms.Button();
             this.btnNext = new System.Windows.Forms.Button();
             this.BtnCancel = new System.Windows.Forms.Button();

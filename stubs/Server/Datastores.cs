@@ -164,10 +164,28 @@ namespace StandInServer
          Set(ds, "browser", browser);
          Set(ds, "vm", new VirtualMachineArray());
          Set(ds, "capability", new Datastore.Capability { StorageIORMSupported = false });
+         Set(ds, "alarmActionsEnabled", true);
          Refresh(store);
          Set(ds, "parent", Read(dc, "datastoreFolder") as Folder ?? (ManagedEntity)dc);
          AppendTo(dc, "datastore", ds);
          return ds;
+      }
+
+      /// <summary>
+      /// Makes a storage pod in the folder: a folder of datastores (move them in with
+      /// Folder.MoveInto) whose summary adds up theirs.
+      /// </summary>
+      public StoragePod AddStoragePod(Folder parent, string name)
+      {
+         StoragePod pod = NewEntity<StoragePod>(name, parent);
+         Set(pod, "childType", typeof(Datastore));
+         return pod;
+      }
+
+      private StoragePod.Summary PodSummary(StoragePod pod)
+      {
+         Datastore.Summary[] summaries = ChildrenOf(pod).OfType<Datastore>().Select(d => (Datastore.Summary)Read(d, "summary")).ToArray();
+         return new StoragePod.Summary { Capacity = summaries.Sum(s => s.Capacity), FreeSpace = summaries.Sum(s => s.FreeSpace) };
       }
 
       /// <summary>Mounts the datastore on a host: the host lists it, and it lists the host with its mount.</summary>

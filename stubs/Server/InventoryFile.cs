@@ -1,7 +1,8 @@
 // The stand-in server's inventory file: an XML file naming what the server manages. Elements are
 // named after the kinds of entity, attributes carry their values:
 //
-//   <inventory name= host= singleHost=>            the server (host: its host name, default localhost)
+//   <inventory name= host= singleHost= vmimages=>  the server (host: its host name, default localhost;
+//                                                  vmimages: the local folder of its vmimages store)
 //     <about name= fullName= version= build= productLineId= apiType= apiVersion= osType=/>
 //     <endpoint key= protocol= url=/>              a service of the service directory
 //     <customField name= type= key=/>              a custom attribute (type: entity kind, e.g. VirtualMachine)
@@ -88,6 +89,8 @@ namespace StandInServer
          {
             mServer.Host = Text(root, "host") ?? mServer.Host;
             mServer.IsSingleHost = Bool(root, "singleHost", false);
+            string vmimages = Text(root, "vmimages");
+            mServer.VmimagesFolder = vmimages == null ? null : Path.Combine(mBase, vmimages);
             mServer.Service.InstanceName = mServer.Name;
             SetOption("VirtualCenter.InstanceName", mServer.Name);
             foreach (XElement e in root.Elements()) {

@@ -56,8 +56,42 @@ namespace StandInServer
          if (fault != null) {
             fault.Service = Service;
             fault.InvocationInfo = new MethodInvocationInfo { Target = mi.Target, MethodName = mi.MethodName, Args = mi.Args };
+            Described(fault);
          }
          return e;
+      }
+
+      /// <summary>
+      /// Gives the fault its localizable message as the server's catalog words it: the key
+      /// "fault.TYPE.summary", whose text names the kind of fault and holds the fault's own text.
+      /// </summary>
+      internal FaultObject Described(FaultObject fault)
+      {
+         if (fault.FaultMessage == null) {
+            string key = "fault." + fault.GetType().Name + ".summary";
+            if (!Catalog.HasKey(key)) {
+               Catalog.Add(key, Words(fault.GetType().Name) + ": {$message}");
+            }
+            KeyAnyValueArray args = new KeyAnyValueArray();
+            args.Append(new KeyAnyValue { Key = "message", Value = fault.Message });
+            fault.FaultMessage = new LocalizableMessageArray();
+            fault.FaultMessage.Append(new LocalizableMessage { Key = key, Arg = args, Message = fault.Message });
+         }
+         return fault;
+      }
+
+      /// <summary>A name in words: "DuplicateName" is "Duplicate name".</summary>
+      internal static string Words(string name)
+      {
+         System.Text.StringBuilder words = new System.Text.StringBuilder();
+         foreach (char c in name) {
+            if (char.IsUpper(c) && words.Length > 0) {
+               words.Append(' ').Append(char.ToLowerInvariant(c));
+            } else {
+               words.Append(c);
+            }
+         }
+         return words.ToString();
       }
 
       /// <summary>Starts a task of entity that runs work after the current call; work's result is the task's result.</summary>

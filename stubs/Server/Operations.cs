@@ -86,7 +86,7 @@ namespace StandInServer
          if (fault.InvocationInfo == null) {
             fault.InvocationInfo = new MethodInvocationInfo { Target = target, MethodName = new MethodName(target.GetType(), method) };
          }
-         return fault;
+         return Described(fault);
       }
 
       private static string RenamePrivilege(ManagedEntity e)

@@ -106,7 +106,8 @@ namespace StandInServer
 
       /// <summary>
       /// Reads a property as the server would send it; "childEntity" follows the parent links (and
-      /// a folder also holds the vApps whose "parentFolder" it is).
+      /// a folder also holds the vApps whose "parentFolder" it is); a storage pod's "summary" adds
+      /// up its datastores'.
       /// </summary>
       public object Read(ManagedObject mo, string name)
       {
@@ -116,6 +117,9 @@ namespace StandInServer
          }
          if (name == "childEntity") {
             return new ManagedEntityArray(ChildEntitiesOf(mo).ToList());
+         }
+         if (name == "summary" && mo is StoragePod) {
+            return PodSummary((StoragePod)mo);
          }
          return null;
       }
@@ -223,6 +227,14 @@ namespace StandInServer
       public void WithholdPrivilege(string privilegeId, ManagedEntity entity = null)
       {
          mWithheld.Add(new KeyValuePair<ManagedEntity, string>(entity, privilegeId));
+         // The catalog labels the privilege and its groups ("privilege.A.B.label") for the faults that name it.
+         string[] parts = privilegeId.Split('.');
+         for (int i = 1; i <= parts.Length; i++) {
+            string key = "privilege." + string.Join(".", parts, 0, i) + ".label";
+            if (!Catalog.HasKey(key)) {
+               Catalog.Add(key, Words(parts[i - 1]));
+            }
+         }
       }
 
       /// <summary>Gives back a privilege withheld with WithholdPrivilege.</summary>

@@ -44,6 +44,7 @@ namespace VirtualInfrastructure.Utils
       public static void Trace(string message, Exception e) { Trace(message + ": " + e, TraceType.Error); }
       public static void Trace(string message, Exception e, string category) { Trace(category + ": " + message + ": " + e, TraceType.Error); }
       public static void Trace(string message, string category, TraceType type) { Trace(category + ": " + message, type); }
+      public static void Trace(string message, string category) { Trace(category + ": " + message, TraceType.Trace); }
       public static void Trace(string format, params object[] args) { Trace(args.Length == 0 ? format : string.Format(format, args), TraceType.Trace); }
 
       public static void WriteStackTrace(TextWriter writer, StackTrace trace, bool withFileInfo)

@@ -125,6 +125,13 @@ namespace Vmomi.Core
          return result;
       }
 
+      /// <summary>The same, asynchronously: the handler gets the ObjectContentArray as the return value.</summary>
+      public MethodInvocation RetrieveContents(FilterSpecArray specSet, MethodInvocationReturnHandler handler)
+      {
+         return Service.Server.Invoke(this, "RetrieveContents", new object[] { specSet }, handler,
+                                      () => RetrieveContents(specSet));
+      }
+
       /// <summary>The objects a filter spec reaches, each once, in the order they are reached.</summary>
       internal static List<ManagedObject> Select(FilterSpec spec)
       {

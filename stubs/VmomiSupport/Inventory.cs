@@ -52,8 +52,12 @@ namespace VmomiSupport
       public Topology Topology { get; private set; }
       /// <summary>Set by a view that shows this inventory.</summary>
       public bool Activated { get; set; }
-      /// <summary>True: the stand-in holds every entity, so nothing is fetched node by node.</summary>
-      public bool RetrievesEntireInventory { get { return true; } }
+      /// <summary>
+      /// False: views ask for children node by node (SetChildrenDataSubscription), and a view's
+      /// expansion follows the tree's masking (a datacenter expands into its folders). The stand-in
+      /// holds every entity, so the children are there when asked for.
+      /// </summary>
+      public bool RetrievesEntireInventory { get { return false; } }
 
       /// <summary>The node of the inventory's root: the root folder, or a single host's compute resource.</summary>
       public InventoryTreeNode Root { get { return GetNode(Server.Root); } }

@@ -126,7 +126,8 @@ namespace VmomiSupport
       public Service(StandInServer.Server server)
       {
          Server = server;
-         if (SynchronizationContext.Current == null) {
+         // A test runner's own context would post to the thread pool: the callbacks need this thread.
+         if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext)) {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
          }
          mContext = SynchronizationContext.Current;
@@ -174,6 +175,15 @@ namespace VmomiSupport
                StorageResourceManager = Server.StorageResourceManager
             };
          }
+      }
+
+      /// <summary>
+      /// Opens a datastore file through the server's file access (what the client gets or puts
+      /// over HTTP): FileMode.Open reads it, any other mode writes it. datacenter null: any.
+      /// </summary>
+      public System.IO.Stream OpenDatastoreFile(Vmomi.Datacenter datacenter, string datastorePath, System.IO.FileMode mode)
+      {
+         return StandInServer.Server.OpenDatastoreFile(this, datacenter, datastorePath, mode);
       }
 
       /// <summary>Connection and inventory happenings, posted to the service's thread.</summary>

@@ -112,6 +112,11 @@ namespace Vmomi.Host
       }
    }
 
+   /// <summary>The partitions of a disk, as the host describes them.</summary>
+   public class DiskPartitionInfo : DataObject { }
+
+   public class DiskPartitionInfoArray : ArrayObject<DiskPartitionInfo> { }
+
    /// <summary>The disks a host sees.</summary>
    public class StorageDeviceInfo : DataObject
    {
