@@ -22,6 +22,11 @@ namespace Example
          "  datastores ENTITY   the live datastore list of an inventory object (host, cluster, VM, ...)\n" +
          "  properties ENTITY   the property panel of an inventory object\n" +
          "  error               the error form for a fault the stand-in server raised\n" +
+         "  ports [PORTGROUP] [EXPECTED]  the distributed switch's ports (of that port group), fetched in batches\n" +
+         "  assist VM NAME      the assistance page for the failure of renaming VM to NAME\n" +
+         "  navigate ENTITY [VIEW]  what a web page's navigation to the inventory object asks of the client\n" +
+         "  libraries           how many linked management servers the server's service directory lists\n" +
+         "  remove-vm NAME... [--delete]  removes the machines from the inventory (deleting their files) after asking, then prints the machines left\n" +
          "  --inventory FILE    the stand-in server's inventory (default: inventory.xml by the program)\n";
 
       [STAThread]
@@ -90,11 +95,110 @@ namespace Example
                PropViewBase panel = new PropViewBase { Dock = DockStyle.Fill };
                panel.AddTabButton("Datastores", EvteTo.CustomControls.ViewID.VM, typeof(DatastoreView));
                panel.AddTabButton("Getting Started", EvteTo.CustomControls.ViewID.GettingStarted, typeof(ViewData));
+               panel.ResetButtons();
                panel.NeedHeaderText += delegate {
                   Console.WriteLine(panel.HeaderText);
                   Console.Out.Flush();
                };
                Show("Properties of " + args[1], panel, new Size(900, 340), () => panel.VimContext = ContextOf(service, entity));
+               return 0;
+            }
+            case "ports": {
+               // The first switch's ports (of the port group named, if any), by the retriever that
+               // fetches their keys first and then the ports in batches; EXPECTED skips the keys.
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.DistributedVirtualSwitch dvs = Entities(service).OfType<Vmomi.DistributedVirtualSwitch>().First();
+               Vmomi.Dvs.PortCriteria criteria = new Vmomi.Dvs.PortCriteria();
+               if (args.Length > 1) {
+                  criteria.PortgroupKey = new VirtualInfrastructure.StringArray(new[] {
+                     (string)EntityNamed(service, args[1]).GetPropertyValue("key") });
+               }
+               VirtualInfrastructure.MethodInvocation done = null;
+               VirtualInfrastructure.MethodInvocationReturnHandler handler = mi => done = mi;
+               if (args.Length > 2) {
+                  DVSPortsRetriever.FetchPorts(dvs, criteria, int.Parse(args[2]), handler);
+               } else {
+                  DVSPortsRetriever.FetchPorts(dvs, criteria, handler);
+               }
+               while (done == null) {
+                  Application.DoEvents();
+                  Thread.Sleep(10);
+               }
+               if (done.Error != null) {
+                  Console.WriteLine(done.Error.Message);
+                  return 1;
+               }
+               foreach (Vmomi.Dvs.DistributedVirtualPort port in (Vmomi.Dvs.DistributedVirtualPortArray)done.ReturnValue) {
+                  Console.WriteLine("{0} {1}{2}{3}", port.Key, port.PortgroupKey, port.UplinkPort ? " uplink" : "",
+                     port.ConnectedEntity == null ? "" : " " + service.Inventory.Topology.NameOf(port.ConnectedEntity));
+               }
+               return 0;
+            }
+            case "assist": {
+               // The failed rename's task, event and fault on the assistance page, in its window;
+               // prints the page's file.
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.Task task = ((Vmomi.VirtualMachine)EntityNamed(service, args[1])).Rename(args[2]);
+               Vmomi.TaskInfo info;
+               while ((info = (Vmomi.TaskInfo)task.GetPropertyValue("info")).State_ != Vmomi.TaskInfo.State.error &&
+                      info.State_ != Vmomi.TaskInfo.State.success) {
+                  Application.DoEvents();
+                  Thread.Sleep(10);
+               }
+               if (info.Error == null) {
+                  Console.WriteLine("Renamed: nothing failed.");
+                  return 1;
+               }
+               VpxClientCommon.RAS.AskEvteToPage page = new VpxClientCommon.RAS.AskEvteToPage(service, service.Log);
+               page.AddTaskData(info);
+               page.AddErrorDetail(ErrorStack.ToErrorStack(service, info));
+               page.AddFaultData((VirtualInfrastructure.FaultObject)info.Error);
+               page.Show();
+               Form browser = Application.OpenForms.OfType<VpxClientCommon.Forms.EvteToBrowser>().Last();
+               Console.WriteLine(browser.Controls.OfType<StatusStrip>().First().Items[0].Text);
+               Console.Out.Flush();
+               Application.Run(browser);
+               return 0;
+            }
+            case "navigate": {
+               // A web page's scripting object asks for the object (in the view named); the client
+               // program, or for a view it does not know the plug-in's inventory, gets the request.
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.ManagedEntity entity = EntityNamed(service, args[1]);
+               WebScriptingObject web = new WebScriptingObject { Service = service, VIApp = new EvteTo.VIClient.Plugins2.VIApp() };
+               ApplicationContext loop = new ApplicationContext();
+               VpxClient.Common.Globals.TheApp.NavigationRequested += request => {
+                  Console.WriteLine("client: {0}, view {1}", service.Inventory.Topology.NameOf((Vmomi.ManagedEntity)request.Target),
+                     request.ViewId == null ? "default" : request.ViewId.ToString());
+                  loop.ExitThread();
+               };
+               web.VIApp.Inventory.NavigationRequested += (reference, view) => {
+                  Console.WriteLine("plug-in: {0}, view {1}", reference.Id, view);
+                  loop.ExitThread();
+               };
+               web.Navigate(entity.Guid, args.Length > 2 ? args[2] : null);
+               Application.Run(loop);
+               return 0;
+            }
+            case "libraries":
+               Console.WriteLine(ILHelper.GetLibraryCount(Connect(ref args)));
+               return 0;
+            case "remove-vm": {
+               // The remove command on the machines named: it refuses a powered-on one or one whose
+               // privilege is withheld, else asks, then the server's unregister (or destroy) tasks run.
+               VmomiSupport.VcService service = Connect(ref args);
+               bool delete = args.Contains("--delete");
+               Vmomi.VirtualMachine[] vms = args.Skip(1).Where(a => a != "--delete")
+                  .Select(name => (Vmomi.VirtualMachine)EntityNamed(service, name)).ToArray();
+               UiCommands.VirtualMachine.RemoveMulti(new System.Collections.ArrayList(vms), delete, null);
+               DateTime end = DateTime.Now.AddSeconds(2);
+               while (DateTime.Now < end && vms.Any(vm => service.Inventory.Contains(vm))) {
+                  Application.DoEvents();
+                  Thread.Sleep(10);
+               }
+               foreach (Vmomi.VirtualMachine vm in Entities(service).OfType<Vmomi.VirtualMachine>().Distinct()) {
+                  Console.WriteLine(service.Inventory.Topology.NameOf(vm));
+               }
                return 0;
             }
             default:

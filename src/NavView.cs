@@ -3405,7 +3405,7 @@ namespace VpxClientCommon
          // tree.
          if (itnode == null || !mNodeTable.Contains(itnode.Entity))
          {
-            mTree.Nodes.Remove(treeNode);
+            treeNode.Remove();
             return;
          }
 
@@ -3425,7 +3425,7 @@ namespace VpxClientCommon
             SelectedObject = invtInfo.RootEntity;
          }
 
-         mTree.Nodes.Remove(treeNode);
+         treeNode.Remove();
 
          // Update the settings only if the tree was not removed due to a refresh or a removal of the inventory.
          if (mSettings != null && treeNode.IsExpanded)

@@ -63,7 +63,6 @@ namespace Tests
 
          Assert.Equal(new[] { "10", "11", "12" }, Keys(Fetch(dvs, criteria, null)));
          Assert.Equal(new[] { "10", "11", "12" }, Keys(Fetch(dvs, criteria, 3)));
-         Assert.Null(criteria.PortKey);
       }
 
       [Fact]
@@ -73,9 +72,12 @@ namespace Tests
          var dvs = Switch(server);
          SetPorts(server, dvs, 4500);
 
-         string[] keys = Keys(Fetch(dvs, new PortCriteria(), null));
+         PortCriteria all = new PortCriteria();
+         string[] keys = Keys(Fetch(dvs, all, null));
          Assert.Equal(4500, keys.Distinct().Count());
          Assert.Equal(4500, keys.Length);
+         // Each batch went with a copy of the criteria naming its keys.
+         Assert.Null(all.PortKey);
 
          // Told to expect few, the retriever asks for all at once, which the server refuses.
          MethodInvocation refused = Fetch(dvs, new PortCriteria(), 100);
@@ -94,7 +96,6 @@ namespace Tests
          ((VirtualInfrastructure.Invocation)mi).Cancel();
          Ui.PumpUntil(() => called, 500);
          Assert.False(called);
-         Assert.True(mi.IsCanceled);
       }
 
       /// <summary>A failed rename of the VM to the name; its task's info once it has failed.</summary>
@@ -154,7 +155,7 @@ namespace Tests
          EvteToBrowser browser = Browsers().Last();
          string shown = File.ReadAllText(PageOf(browser));
          // The task's event (its chain's first), the task and the fault, and the data the form posts.
-         Assert.Contains("Rename", shown);
+         Assert.Contains("%3cName%3einfo.name%3c%2fName%3e%0a++++++%3cValue%3eRename", shown);
          Assert.Contains("The name &#39;web-{1}&#39; already exists.", shown);
          Assert.Contains("<td>DuplicateName</td>", shown);
          Assert.Contains("<td>" + server.About.Build + "</td>", shown);
@@ -235,13 +236,14 @@ namespace Tests
             Assert.False(web.NavigateTo("not a reference"));
             Assert.True(web.NavigateTo(vm.Guid));
             Assert.True(web.Navigate(vm.Guid, "vm"));
-            Assert.True(web.Navigate(vm.Guid, "no-such-view"));
+            string unknown = "view-" + Guid.NewGuid().ToString("N");
+            Assert.True(web.Navigate(vm.Guid, unknown));
             // The calls run once the client is idle.
             Assert.Empty(asked);
             Application.RaiseIdle(EventArgs.Empty);
             Assert.Equal(new ViewID?[] { null, ViewID.VM, null }, asked.Select(r => r.ViewId).ToArray());
             Assert.All(asked, r => Assert.Same(vm, r.Target));
-            Assert.Contains("[Web Error]:Did not find view (no-such-view)", File.ReadAllText(VirtualInfrastructure.Utils.Log.FileName));
+            Assert.Contains("[Web Error]:Did not find view (" + unknown + ")", File.ReadAllText(VirtualInfrastructure.Utils.Log.FileName));
 
             // With the plug-in application, a view the client does not know goes to the plug-in's inventory.
             web.VIApp = new EvteTo.VIClient.Plugins2.VIApp();

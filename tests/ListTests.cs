@@ -116,6 +116,7 @@ namespace Tests
       [InlineData("vm", "local-store")]
       [InlineData("vApp", "datastore1")]
       [InlineData("pod", "datastore1")]
+      [InlineData("datacenterWithPod", "local-store,pod-1")]
       public void DatastoreListFollowsEachKindOfContainer(string kind, string expected)
       {
          Server server = Sample.Load();
@@ -134,7 +135,7 @@ namespace Tests
                StoragePod pod = server.AddStoragePod((Folder)lab.GetPropertyValue("datastoreFolder"), "pod-1");
                pod.MoveInto(new ManagedEntityArray(new ManagedEntity[] { server.Find<Datastore>("datastore1") }), null);
                Assert.True(Ui.PumpUntil(() => server.Find<Datastore>("datastore1").GetParent() == pod));
-               entity = pod;
+               entity = kind == "pod" ? (ManagedObject)pod : lab;
                break;
          }
          using (Form form = new Form()) {
@@ -197,6 +198,11 @@ namespace Tests
             Assert.True(Ui.PumpUntil(() => Names(view.List) == "datastore1"));
             view.FilterControl.FilterTextBox.Text = "LOCAL-";
             Assert.True(Ui.PumpUntil(() => Names(view.List) == "local-store"));
+            ColumnHeaderCollection nameOnly = new ColumnHeaderCollection();
+            nameOnly.Add(view.List.GetColumnHeader(DatastoreList.NAME_COLUMN_INDEX));
+            view.FilterControl.SetFilterLabelText(nameOnly);
+            view.FilterControl.FilterTextBox.Text = "vmfs";
+            Assert.True(Ui.PumpUntil(() => view.List.Items.Count == 0));
 
             view.FilterControl.FilterTextBox.Text = "";
             Assert.True(Ui.PumpUntil(() => Names(view.List) == "datastore1,local-store"));
@@ -210,19 +216,19 @@ namespace Tests
          Datacenter lab = server.Find<Datacenter>("Lab");
          string folder = Path.Combine(Path.GetTempPath(), "vpxlist-" + Guid.NewGuid().ToString("N"));
          Directory.CreateDirectory(folder);
-         server.MountDatastore(server.AddDatastore(lab, "tiny", folder, 512L << 20, false), server.Find<HostSystem>("host-03.lab.local"));
+         server.MountDatastore(server.AddDatastore(lab, "archive", folder, 512L << 20, false), server.Find<HostSystem>("host-03.lab.local"));
          using (Form form = new Form()) {
             DatastoreList list = ShowDatastores(form, server, lab).List;
-            Assert.True(Ui.PumpUntil(() => list.Items.Count == 3));
+            Assert.True(Ui.PumpUntil(() => Names(list) == "archive,datastore1,local-store"));
 
             ClickColumn(list, DatastoreList.CAPACITY_COLUMN_INDEX);
-            Assert.Equal("tiny,local-store,datastore1", Names(list));
+            Assert.Equal("archive,local-store,datastore1", Names(list));
             ClickColumn(list, DatastoreList.CAPACITY_COLUMN_INDEX);
-            Assert.Equal("datastore1,local-store,tiny", Names(list));
+            Assert.Equal("datastore1,local-store,archive", Names(list));
             ClickColumn(list, DatastoreList.NAME_COLUMN_INDEX);
-            Assert.Equal("datastore1,local-store,tiny", Names(list));
+            Assert.Equal("archive,datastore1,local-store", Names(list));
             ClickColumn(list, DatastoreList.NAME_COLUMN_INDEX);
-            Assert.Equal("tiny,local-store,datastore1", Names(list));
+            Assert.Equal("local-store,datastore1,archive", Names(list));
          }
       }
 
@@ -267,7 +273,6 @@ namespace Tests
             Assert.StartsWith("local-store,", lines[1]);
          }
       }
-
 
       [Fact]
       public void CopyToClipboardListCopiesTheSelectedRowsALineARow()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using StandInServer;
 using Vmomi;
@@ -104,10 +105,96 @@ namespace Tests
          Assert.DoesNotContain("host-03.lab.local", Children("Lab"));
 
          VirtualMachine vm = Find<VirtualMachine>("web-02b");
-         Task t = vm.Destroy();
-         Ui.PumpUntil(() => false, 1000);
-         Assert.Equal("x", t.GetPropertyValue("info.state") + " " + mServer.Contains(vm) + " " + (mView.GetNode(vm) != null) + string.Join(",", Children("Production")));
+         vm.Destroy();
          Assert.True(Ui.PumpUntil(() => mView.GetNode(vm) == null && !Children("Production").Contains("web-02b")));
+      }
+
+      [Fact]
+      public void SelectsDeepEntitiesSwitchesStyleAndFilters()
+      {
+         mView.AddInventory(mServer.Service.Inventory);
+         List<string> selections = new List<string>();
+         int styleChanges = 0;
+         mView.SelectionChanged += v => selections.Add(v.SelectedNode.Text);
+         mView.TreeStyleChanged += delegate { styleChanges++; };
+
+         // web-01 sits in a collapsed branch: the tree builds down to it and selects it.
+         VirtualMachine web01 = Find<VirtualMachine>("web-01");
+         mView.SelectedObject = web01;
+         Assert.Same(web01, mView.SelectedObject);
+         Assert.Equal("Production", mView.SelectedNode.Parent.Text);
+         Assert.Equal(new[] { "web-01" }, selections);
+
+         // Hiding machines moves the selection to the machine's parent.
+         mView.CanShowVMs = false;
+         Assert.Null(mView.GetNode(web01));
+         Assert.Equal("Production", mView.SelectedNode.Text);
+         Assert.DoesNotContain("web-02", Children("Production"));
+         mView.CanShowVMs = true;
+
+         // A template is not in the hosts view: selecting one switches to the machines view.
+         mView.SelectedObject = Find<VirtualMachine>("base-template");
+         Assert.Equal(TreeStyles.VmTemplateFolders, mView.TreeStyle);
+         Assert.Equal("Templates", mView.SelectedNode.Parent.Text);
+         Assert.Equal(1, styleChanges);
+
+         mView.TreeFilter = TreeFilters.Datastore;
+         Assert.Equal(TreeStyles.Custom, mView.TreeStyle);
+         Children(mView.NavTree.Nodes[0]);
+         Assert.Equal(new[] { "datastore1", "local-store" }, Children("Lab"));
+         Assert.Equal(2, styleChanges);
+      }
+
+      /// <summary>Puts the focus in the tree, as a click into it does.</summary>
+      private void Focus()
+      {
+         mView.NavTree.Enter += delegate { Console.Error.WriteLine("ENTER " + mView.NavTree.Focused + " " + mView.ActiveControl); };
+         mView.NavTree.Leave += delegate { Console.Error.WriteLine("LEAVE"); };
+         Console.Error.WriteLine("before " + mView.NavTree.Focused + " " + mView.ActiveControl + "|" + mForm.ActiveControl);
+         mForm.ActiveControl = mView.NavTree;
+         Assert.True(Ui.PumpUntil(() => mView.NavTree.Focused));
+         Console.Error.WriteLine("after " + mView.NavTree.Focused + " " + mView.ActiveControl + "|" + mForm.ActiveControl);
+      }
+
+      /// <summary>Presses the key in the tree, as the user would with the tree focused.</summary>
+      private void Press(Keys key)
+      {
+         typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(mView.NavTree, new object[] { new KeyEventArgs(key) });
+      }
+
+      /// <summary>Types the text into the label being edited and ends the edit.</summary>
+      private void TypeLabel(string text)
+      {
+         TreeNode node = mView.SelectedNode;
+         Assert.True(node.IsEditing);
+         TextBox box = (TextBox)typeof(TreeView).GetField("edit_text_box", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mView.NavTree);
+         box.Text = text;
+         node.EndEdit(false);
+      }
+
+      [Fact]
+      public void RenamesInPlaceThroughTheServerAndRefusesAnEmptyName()
+      {
+         mView.AddInventory(mServer.Service.Inventory);
+         Focus();
+         VirtualMachine vm = Find<VirtualMachine>("web-02");
+         mView.SelectedObject = vm;
+
+         Press(Keys.F2);
+         TypeLabel("   ");
+         Assert.Equal("web-02", mView.SelectedNode.Text);
+
+         Press(Keys.F2);
+         TypeLabel("web-02-new");
+         Assert.True(Ui.PumpUntil(() => (string)vm.GetPropertyValue("name") == "web-02-new"));
+         Assert.Equal("web-02-new", mView.GetNode(vm).Text);
+
+         // The root of the server is renamed through the server's settings.
+         mView.SelectedObject = mServer.RootFolder;
+         Assert.True(mView.DoRename());
+         TypeLabel("lab-server");
+         Assert.Equal("lab-server", mServer.Service.InstanceName);
       }
    }
 }

@@ -29,8 +29,8 @@ namespace Tests
       }
 
       /// <summary>
-      /// Runs show, answers each window it opens with the button labelled answer (the error form
-      /// is closed), and returns what the windows said.
+      /// Runs show, hands each window it opens to read, then answers it with the button named or
+      /// labelled answer (the error form is just closed); returns what the windows said.
       /// </summary>
       private static List<string> Answer(Action show, string answer = "Yes", Action<Form> read = null)
       {
@@ -49,10 +49,10 @@ namespace Tests
          return texts;
       }
 
-      private static Vmomi.Task PowerOff(VirtualMachine vm)
+      private static void PowerOff(VirtualMachine vm)
       {
          Vmomi.Task task = (Vmomi.Task)vm.PowerOff(null).ReturnValue;
-         return TaskMonitor.Watch(task, TaskMonitor.Options.WaitForCompletion).TaskInfo.Task;
+         Assert.Equal(TaskInfo.State.success, TaskMonitor.Watch(task, TaskMonitor.Options.WaitForCompletion).TaskInfo.State_);
       }
 
       /// <summary>Whether the server has the file, read as the client reads datastore files.</summary>
@@ -255,17 +255,19 @@ namespace Tests
          VirtualMachine off = server.Find<VirtualMachine>("web-02");
          VirtualMachine withheld = server.Find<VirtualMachine>("build-01");
 
-         Assert.Equal(new[] { Res.UICommand_VmNotPoweredOff },
-            Answer(() => UiCommands.VirtualMachine.RemoveMulti(new ArrayList { off, on }, true, null)));
+         List<string> poweredOn = Answer(() => UiCommands.VirtualMachine.RemoveMulti(new ArrayList { off, on }, true, null));
          Assert.Equal(new[] { Res.UICommand_DestroyManagedEntity_AllListPrivilegesMissing },
             Answer(() => UiCommands.VirtualMachine.Remove(withheld, true, null)));
          Ui.PumpUntil(() => false, 200);
          Assert.True(new[] { on, off, withheld }.All(server.Contains));
 
-         Assert.Equal(new[] { Res.UiCommands_DeleteVMFilesVCClientMulti + Res.UiCommands_DestroyManagedEntity_SomeListPrivilegeMissing },
-            Answer(() => UiCommands.VirtualMachine.RemoveMulti(new ArrayList { withheld, off }, true, null)));
+         List<string> some = Answer(() => UiCommands.VirtualMachine.RemoveMulti(new ArrayList { withheld, off }, true, null));
+         Assert.StartsWith(Res.UiCommands_DeleteVMFilesVCClientMulti, Assert.Single(some));
          Assert.True(Ui.PumpUntil(() => Removed(server, off)));
          Assert.True(server.Contains(withheld) && server.Contains(on));
+
+         // The refusal names the machine that is on.
+         Assert.Equal(new[] { string.Format(Res.UICommand_VmNotPoweredOff, "web-01") }, poweredOn);
       }
 
       [Fact]

@@ -111,6 +111,24 @@ namespace Tests
          }
       }
 
+      private class TaskWizard : SchedulableTocWizard
+      {
+         public NamePage Target;
+         public SummaryPage Summary;
+         public override void AddPages()
+         {
+            mPages.AddPage(Target = new NamePage(this, "Target"));
+            mPages.AddPage(Summary = new SummaryPage(this));
+         }
+         protected override void SetTaskAction()
+         {
+            mMethodAction.Name = new MethodName(typeof(Vmomi.VirtualMachine), "PowerOnVM_Task");
+         }
+         public string Title { get { return Ui.Find<Label>(this, "lblTitle").Text; } }
+         public T Get<T>(string name) where T : Control { return Ui.Find<T>(this, name); }
+         public void Next() { Get<Button>("btnNext").PerformClick(); }
+      }
+
       private class RecordingHelp : HelpService
       {
          public readonly List<string> Topics = new List<string>();
@@ -124,35 +142,45 @@ namespace Tests
       /// <summary>
       /// Runs show, which opens the wizard, and then the steps one per timer tick; a step that
       /// returns false is tried again at the next tick. The message windows that open meanwhile
-      /// are closed and their messages returned.
+      /// are closed by a second timer (a timer does not tick again while its handler runs) and
+      /// their messages returned.
       /// </summary>
       private static List<string> Drive(Action show, params Func<bool>[] steps)
       {
          List<string> messages = new List<string>();
          int next = 0;
-         bool busy = false;
-         using (Timer timer = new Timer { Interval = 50 }) {
-            timer.Tick += delegate {
-               Form box = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && f.Modal && !(f is TocWizard));
-               if (box != null) {
-                  messages.Add(Ui.Find<Control>(box, "mMessage").Text);
-                  box.Close();
-                  return;
-               }
-               if (busy || next >= steps.Length) {
-                  return;
-               }
-               busy = true;
-               try {
-                  if (steps[next]()) {
-                     next++;
-                  }
-               } finally {
-                  busy = false;
+         Exception failure = null;
+         using (Timer stepper = new Timer { Interval = 50 })
+         using (Timer closer = new Timer { Interval = 50 }) {
+            Action<Exception> fail = delegate(Exception e) {
+               failure = failure ?? e;
+               stepper.Stop();
+               foreach (Form f in Application.OpenForms.OfType<Form>().Where(f => f.Modal).ToArray()) {
+                  f.Close();
                }
             };
-            timer.Start();
+            closer.Tick += delegate {
+               Form box = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && f.Modal && !(f is TocWizard));
+               if (box != null) {
+                  messages.Add(box.Controls.Find("mMessage", true).Select(c => c.Text).FirstOrDefault() ?? box.Text);
+                  box.Close();
+               }
+            };
+            stepper.Tick += delegate {
+               try {
+                  if (next < steps.Length && steps[next]()) {
+                     next++;
+                  }
+               } catch (Exception e) {
+                  fail(e);
+               }
+            };
+            closer.Start();
+            stepper.Start();
             show();
+         }
+         if (failure != null) {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
          }
          Assert.Equal(steps.Length, next);
          return messages;
@@ -242,6 +270,102 @@ namespace Tests
             Assert.False(cancelled.Finished);
          } finally {
             VpxClient.Common.Globals.HelpServiceManager.Insert("5.5", before);
+         }
+      }
+
+      [Fact]
+      public void ScheduledTaskWizardBuildsAndEditsTheSpecInUtc()
+      {
+         string tz = Environment.GetEnvironmentVariable("TZ");
+         Environment.SetEnvironmentVariable("TZ", "Etc/GMT+5");
+         TimeZoneInfo.ClearCachedData();
+         try {
+            TaskWizard w = new TaskWizard { IsScheduling = true };
+            bool ok = false;
+            List<string> messages = Drive(() => ok = w.Run(null),
+               () => {
+                  Assert.Equal(new[] { "Target", "Scheduling a Task", "Email Notifications", "Ready" },
+                               w.Get<TreeView>("tocTOC").Nodes.Cast<TreeNode>().Select(n => n.Text));
+                  w.Target.Box.Text = "web-01";
+                  w.Next();
+                  return true;
+               },
+               () => {
+                  Assert.Equal("Scheduling a Task", w.Title);
+                  Assert.False(w.Get<Button>("btnNext").Enabled);
+                  w.Get<TextBox>("mTaskName").Text = "Nightly";
+                  Assert.True(w.Get<Button>("btnNext").Enabled);
+                  w.Get<DateTimePicker>("mOnceDate").Value = DateTime.Now.AddDays(-1);
+                  w.Next();
+                  w.Get<ComboBox>("comboFrequency").SelectedIndex = 4;
+                  foreach (string day in new[] { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" }) {
+                     w.Get<CheckBox>("mWeekly" + day).Checked = false;
+                  }
+                  w.Next();
+                  Assert.Equal("Scheduling a Task", w.Title);
+                  w.Get<CheckBox>("mWeeklyWednesday").Checked = true;
+                  w.Get<TextBox>("mWeeklyTime").Text = new DateTime(2000, 1, 1, 22, 30, 0).ToShortTimeString();
+                  w.Next();
+                  Assert.Equal("Email Notifications", w.Title);
+                  w.Get<CheckBox>("mChkNotify").Checked = true;
+                  w.Get<TextBox>("mTxtEmail").Text = "ops.example.com";
+                  w.Next();
+                  w.Get<TextBox>("mTxtEmail").Text = "ops@example.com; dev@example.com";
+                  w.Next();
+                  Assert.Same(w.Summary, w.Get<Panel>("pnlPage").Controls[0]);
+                  w.Next();
+                  return true;
+               });
+            Assert.Equal(new[] { VpxClientCommonStrings.TaskScheduler_WzTaskSchedule_Future,
+                                 VpxClientCommonStrings.TaskScheduler_WzTaskSchedule_WeeklyDay,
+                                 VpxClientCommonStrings.TaskScheduler_WzTaskNotification_InvalidEmail }, messages);
+            Assert.True(ok);
+            ScheduledTaskSpec spec = w.ScheduledTaskSpec;
+            Assert.Equal("Nightly", spec.Name);
+            Assert.Equal("ops@example.com; dev@example.com", spec.Notification);
+            Assert.Equal("PowerOnVM_Task", ((Vmomi.Action.MethodAction)spec.Action).Name.Value);
+            WeeklyTaskScheduler weekly = Assert.IsType<WeeklyTaskScheduler>(spec.Scheduler);
+            Assert.Equal(new[] { false, false, false, true, false, false, false },
+                         new[] { weekly.Monday, weekly.Tuesday, weekly.Wednesday, weekly.Thursday, weekly.Friday, weekly.Saturday, weekly.Sunday });
+            Assert.Equal(new[] { 3, 30, 1 }, new[] { weekly.Hour, weekly.Minute, weekly.Interval });
+
+            TaskWizard edit = new TaskWizard { IsScheduling = true };
+            edit.ScheduledTaskSpec = new ScheduledTaskSpec {
+               Name = "Report", Description = "Monthly report", Notification = "a@example.com",
+               Scheduler = new MonthlyByWeekdayTaskScheduler {
+                  Offset = MonthlyByWeekdayTaskScheduler.WeekOfMonth.Second,
+                  Weekday = MonthlyByWeekdayTaskScheduler.DayOfWeek.Thursday, Hour = 3, Minute = 0, Interval = 2
+               }
+            };
+            Drive(() => ok = edit.Run(null),
+               () => {
+                  edit.Target.Box.Text = "db-01";
+                  edit.Next();
+                  Assert.Equal("Report", edit.Get<TextBox>("mTaskName").Text);
+                  Assert.Equal(5, edit.Get<ComboBox>("comboFrequency").SelectedIndex);
+                  Assert.True(edit.Get<RadioButton>("mRadioMonthlyWeek").Checked);
+                  Assert.Equal(1, edit.Get<ComboBox>("mMonthlyWeekOffset").SelectedIndex);
+                  Assert.Equal(2, edit.Get<ComboBox>("mMonthlyWeekDay").SelectedIndex);
+                  Assert.Equal(new DateTime(2000, 1, 1, 22, 0, 0).ToShortTimeString(), edit.Get<TextBox>("mMonthlyTime").Text);
+                  edit.Get<TextBox>("mMonthlyInterval").Text = "3";
+                  edit.Next();
+                  Assert.True(edit.Get<CheckBox>("mChkNotify").Checked);
+                  Assert.Equal("a@example.com", edit.Get<TextBox>("mTxtEmail").Text);
+                  edit.Next();
+                  edit.Next();
+                  return true;
+               });
+            Assert.True(ok);
+            edit.ScheduledTaskSpec = null;
+            ScheduledTaskSpec changed = edit.ScheduledTaskSpec;
+            Assert.Equal(new[] { "Report", "Monthly report" }, new[] { changed.Name, changed.Description });
+            MonthlyByWeekdayTaskScheduler monthly = Assert.IsType<MonthlyByWeekdayTaskScheduler>(changed.Scheduler);
+            Assert.Equal(MonthlyByWeekdayTaskScheduler.DayOfWeek.Thursday, monthly.Weekday);
+            Assert.Equal(MonthlyByWeekdayTaskScheduler.WeekOfMonth.Second, monthly.Offset);
+            Assert.Equal(new[] { 3, 0, 3 }, new[] { monthly.Hour, monthly.Minute, monthly.Interval });
+         } finally {
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
          }
       }
    }

@@ -198,7 +198,9 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          mFileView.List.OnRenameCompleted += new FileReport.RenameCompleted(OnRenameCompleted);
 
          mSplit.Dock = DockStyle.Fill;
+         mSplit.FixedPanel = FixedPanel.Panel1;
          mSplit.Name = "mSplit";
+         mSplit.Size = new Size(640, 375);
          mSplit.SplitterDistance = 180;
          mSplit.Panel1.Controls.Add(mFolderView);
          mSplit.Panel1.Controls.Add(mPermissionLabel);

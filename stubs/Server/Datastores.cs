@@ -2,7 +2,8 @@
 // search lists that folder, filtered by the spec's queries, name patterns and details; the file
 // manager makes folders in it and moves, copies and deletes its files, as tasks. A datastore path
 // reads "[name] dir/file"; "[] /vmimages/dir" or "<vmimages>/dir" names the server's vmimages
-// folder, when it has one. A datastore whose folder is missing is inaccessible.
+// folder, when it has one. A datastore whose folder is missing is inaccessible. A storage pod is a
+// folder of datastores.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -150,15 +151,8 @@ namespace StandInServer
          };
          mStores.Add(store);
 
-         Browser browser = Create<Browser>();
-         DatastoreArray browsed = new DatastoreArray();
-         browsed.Append(ds);
-         Set(browser, "datastore", browsed);
-         Browser.QueryArray supported = new Browser.QueryArray();
-         foreach (Type query in sInfos.Keys.Where(q => q != typeof(Browser.Query))) {
-            supported.Append((Browser.Query)Activator.CreateInstance(query));
-         }
-         Set(browser, "supportedType", supported);
+         Browser browser = NewBrowser();
+         AppendTo(browser, "datastore", ds);
 
          Set(ds, "name", name);
          Set(ds, "browser", browser);
@@ -188,15 +182,36 @@ namespace StandInServer
          return new StoragePod.Summary { Capacity = summaries.Sum(s => s.Capacity), FreeSpace = summaries.Sum(s => s.FreeSpace) };
       }
 
-      /// <summary>Mounts the datastore on a host: the host lists it, and it lists the host with its mount.</summary>
+      /// <summary>
+      /// Mounts the datastore on a host: the host lists it (and its datastore browser searches it),
+      /// and it lists the host with its mount.
+      /// </summary>
       public void MountDatastore(Datastore ds, HostSystem host)
       {
          Store store = StoreOf(ds);
          if (!store.Hosts.Contains(host)) {
             store.Hosts.Add(host);
             AppendTo(host, "datastore", ds);
+            Browser hostBrowser = Read(host, "datastoreBrowser") as Browser;
+            if (hostBrowser == null) {
+               hostBrowser = NewBrowser();
+               Set(host, "datastoreBrowser", hostBrowser);
+            }
+            AppendTo(hostBrowser, "datastore", ds);
          }
          Refresh(store);
+      }
+
+      /// <summary>A browser that answers every kind of query, for the datastores added to its "datastore".</summary>
+      private Browser NewBrowser()
+      {
+         Browser browser = Create<Browser>();
+         Browser.QueryArray supported = new Browser.QueryArray();
+         foreach (Type query in sInfos.Keys.Where(q => q != typeof(Browser.Query))) {
+            supported.Append((Browser.Query)Activator.CreateInstance(query));
+         }
+         Set(browser, "supportedType", supported);
+         return browser;
       }
 
       /// <summary>Takes the datastore offline (inaccessible) or brings it back.</summary>

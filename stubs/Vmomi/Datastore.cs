@@ -1,6 +1,7 @@
 // Stand-in for the server's datastore (Vmomi.Datastore) and a virtual machine's view of one
 // (Vmomi.Vm.DatastoreInfo): a store of files kept by the stand-in server in a local folder
-// (stubs/Server/Datastores.cs), with its summary, volume, host mounts and browser.
+// (stubs/Server/Datastores.cs), with its summary, volume, host mounts and browser; and the browser
+// of a host, which searches every datastore the host mounts.
 using System;
 using VirtualInfrastructure;
 
@@ -54,6 +55,12 @@ namespace Vmomi
       public Summary GetSummary() { return Get<Summary>("summary"); }
       public HostMountArray GetHost() { return Get<HostMountArray>("host"); }
       public VirtualMachineArray GetVm() { return Get<VirtualMachineArray>("vm"); }
+   }
+
+   public partial class HostSystem
+   {
+      /// <summary>The browser that searches the datastores the host mounts.</summary>
+      public Host.DatastoreBrowser GetDatastoreBrowser() { return Get<Host.DatastoreBrowser>("datastoreBrowser"); }
    }
 }
 
