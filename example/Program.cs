@@ -27,6 +27,7 @@ namespace Example
          "  navigate ENTITY [VIEW]  what a web page's navigation to the inventory object asks of the client\n" +
          "  libraries           how many linked management servers the server's service directory lists\n" +
          "  remove-vm NAME... [--delete]  removes the machines from the inventory (deleting their files) after asking, then prints the machines left\n" +
+         "  wizard              schedules powering on a virtual machine through the scheduled-task wizard, then prints the task's spec\n" +
          "  --inventory FILE    the stand-in server's inventory (default: inventory.xml by the program)\n";
 
       [STAThread]
@@ -199,6 +200,19 @@ namespace Example
                foreach (Vmomi.VirtualMachine vm in Entities(service).OfType<Vmomi.VirtualMachine>().Distinct()) {
                   Console.WriteLine(service.Inventory.Topology.NameOf(vm));
                }
+               return 0;
+            }
+            case "wizard": {
+               // The example's own wizard (PowerOnWizard.cs) with scheduling on: its page, then the
+               // library's schedule and notification pages; prints the spec a caller would send.
+               VmomiSupport.VcService service = Connect(ref args);
+               PowerOnWizard wizard = new PowerOnWizard(name => Entities(service).OfType<Vmomi.VirtualMachine>()
+                  .FirstOrDefault(vm => service.Inventory.Topology.NameOf(vm) == name)) { IsScheduling = true };
+               if (!wizard.Run(null)) {
+                  Console.WriteLine("Cancelled.");
+                  return 1;
+               }
+               wizard.Print(Console.Out);
                return 0;
             }
             default:

@@ -89,7 +89,7 @@ namespace VpxClientCommon
                   // One powered-on VM stops the whole command before any privilege check or
                   // prompt, so nothing in the selection is removed or deleted.
                   if( vmNode.PowerState == Vim.VirtualMachine.PowerState.poweredOn ) {
-                     U.Dialogs.ShowError( VpxClientCommonStrings.UICommand_VmNotPoweredOff );
+                     U.Dialogs.ShowError( string.Format( VpxClientCommonStrings.UICommand_VmNotPoweredOff, service.Inventory.Topology.NameOf( (Vim.ManagedEntity)vmNode.ManagedObject ) ) );
                      return;
                   }
                }

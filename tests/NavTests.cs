@@ -20,7 +20,10 @@ namespace Tests
       public NavTests()
       {
          mForm.Controls.Add(mView);
+         int images = mView.NavTree.ImageList.Images.Count;
          mForm.Show();
+         // The server's extension icons arrive (and rebuild the tree) once, soon after it starts.
+         Assert.True(Ui.PumpUntil(() => mView.NavTree.ImageList.Images.Count > images));
       }
 
       public void Dispose()
@@ -148,12 +151,9 @@ namespace Tests
       /// <summary>Puts the focus in the tree, as a click into it does.</summary>
       private void Focus()
       {
-         mView.NavTree.Enter += delegate { Console.Error.WriteLine("ENTER " + mView.NavTree.Focused + " " + mView.ActiveControl); };
-         mView.NavTree.Leave += delegate { Console.Error.WriteLine("LEAVE"); };
-         Console.Error.WriteLine("before " + mView.NavTree.Focused + " " + mView.ActiveControl + "|" + mForm.ActiveControl);
          mForm.ActiveControl = mView.NavTree;
          Assert.True(Ui.PumpUntil(() => mView.NavTree.Focused));
-         Console.Error.WriteLine("after " + mView.NavTree.Focused + " " + mView.ActiveControl + "|" + mForm.ActiveControl);
+
       }
 
       /// <summary>Presses the key in the tree, as the user would with the tree focused.</summary>
@@ -195,6 +195,63 @@ namespace Tests
          Assert.True(mView.DoRename());
          TypeLabel("lab-server");
          Assert.Equal("lab-server", mServer.Service.InstanceName);
+      }
+
+      [Fact]
+      public void RemovesAfterTheConfirmationAndTellsListenersFirst()
+      {
+         Show();
+         Focus();
+         VirtualMachine vm = Find<VirtualMachine>("web-02");
+         mView.SelectedObject = vm;
+         List<string> steps = new List<string>();
+         mView.OnRemoveManagedObject += mo => steps.Add("told " + mo.GetPropertyValue("name"));
+         Ui.Answer<Form>(() => Press(Keys.Delete), f => {
+            steps.Add("asked");
+            f.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick();
+         });
+         Assert.Equal(new[] { "told web-02", "asked" }, steps);
+         Assert.True(Ui.PumpUntil(() => !mServer.Contains(vm) && mView.GetNode(vm) == null));
+
+         // The root of the inventory is never removed.
+         mView.SelectedObject = mServer.RootFolder;
+         Assert.False(mView.DoRemove());
+         Assert.Equal(2, steps.Count);
+      }
+
+      /// <summary>Drags the object over the node (dropping it when drop is set); the effect the tree shows.</summary>
+      private DragDropEffects Drag(object dragged, string target, bool drop = false)
+      {
+         TreeNode node = Node(target);
+         Console.Error.WriteLine("drag to " + target + " " + (node != null));
+         node.EnsureVisible();
+         System.Drawing.Point at = mView.NavTree.PointToScreen(new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + node.Bounds.Height / 2));
+         DragEventArgs args = new DragEventArgs(new DataObject(new DragEventData(new[] { dragged })), 0, at.X, at.Y, DragDropEffects.Move, DragDropEffects.None);
+         foreach (string step in drop ? new[] { "OnDragEnter", "OnDragOver", "OnDragDrop" } : new[] { "OnDragEnter", "OnDragOver" }) {
+            typeof(NavTree).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mView.NavTree, new object[] { args });
+         }
+         return args.Effect;
+      }
+
+      [Fact]
+      public void AcceptsDropsOnlyWhereTypeAndPrivilegesAllow()
+      {
+         Show();
+         Children("Lab");
+         Children("Cluster-A");
+         VirtualMachine vm = Find<VirtualMachine>("web-02");
+         Assert.Equal(DragDropEffects.Move, Drag(vm, "Production"));
+         Assert.Equal(DragDropEffects.Move, Drag(vm, "datastore1"));
+         Assert.Equal(DragDropEffects.None, Drag(vm, "Lab"));
+         Assert.Equal(DragDropEffects.None, Drag(vm, "web-02"));
+         Assert.Equal(DragDropEffects.Move, Drag(Find<HostSystem>("host-03.lab.local"), "Cluster-A"));
+
+         List<string> drops = new List<string>();
+         mView.OnDrop += (view, dragged, node) => drops.Add(((ManagedEntity)dragged).GetPropertyValue("name") + " on " + node.Text);
+         mServer.WithholdPrivilege("Resource.AssignVMToPool", Find<ResourcePool>("Production"));
+         Assert.Equal(DragDropEffects.None, Drag(vm, "Production", true));
+         Assert.Equal(DragDropEffects.Move, Drag(vm, "Cluster-A", true));
+         Assert.Equal(new[] { "web-02 on Cluster-A" }, drops);
       }
    }
 }

@@ -139,9 +139,9 @@ namespace VpxClientCommon.Util
 
       private void OnAllTasksCompleted()
       {
-         // Named failures are sorted by target name after unnamed ones. Two failures with the same
-         // target name make SortedList.Add throw.
-         SortedList<string, BatchTaskInfo> namedTasks = new SortedList<string, BatchTaskInfo>();
+         // Named failures are sorted by target name after unnamed ones; failures with the same
+         // target name keep the order they were added in.
+         List<BatchTaskInfo> namedTasks = new List<BatchTaskInfo>();
          foreach (BatchTaskInfo task in _tasks)
          {
             if (task.Error != null)
@@ -150,10 +150,10 @@ namespace VpxClientCommon.Util
                if (targetName == null)
                   AddFailedTask(task);
                else
-                  namedTasks.Add(targetName, task);
+                  namedTasks.Add(task);
             }
          }
-         foreach (BatchTaskInfo task in namedTasks.Values)
+         foreach (BatchTaskInfo task in System.Linq.Enumerable.OrderBy(namedTasks, t => t.TargetName, Comparer<string>.Default))
          {
             AddFailedTask(task);
          }

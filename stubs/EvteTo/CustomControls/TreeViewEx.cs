@@ -44,6 +44,7 @@ namespace EvteTo.CustomControls
       private bool mPropagateUp;
       private bool mSettingChecks;
       private bool mIsSelectionOnly;
+      private bool mEntered;
       private bool mNeedRedrawOptimizations = true;
       private int mUpdateCount;
       private bool mUpdateSuspended;
@@ -137,6 +138,30 @@ namespace EvteTo.CustomControls
       {
          Form form = FindForm();
          DialogDelegate.ShowError(DisplayMessage, form != null ? form.Text : "", MessageBoxIcon.Error);
+      }
+
+      #endregion
+
+      #region Focus
+
+      /// <summary>
+      /// Enter is raised once each time the focus comes into the tree, as the native tree does: the
+      /// label editor handing the focus back to the tree (on starting an edit) is not an entry.
+      /// </summary>
+      protected override void OnEnter(EventArgs e)
+      {
+         if (mEntered)
+         {
+            return;
+         }
+         mEntered = true;
+         base.OnEnter(e);
+      }
+
+      protected override void OnLeave(EventArgs e)
+      {
+         mEntered = false;
+         base.OnLeave(e);
       }
 
       #endregion
