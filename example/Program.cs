@@ -28,6 +28,7 @@ namespace Example
          "  libraries           how many linked management servers the server's service directory lists\n" +
          "  remove-vm NAME... [--delete]  removes the machines from the inventory (deleting their files) after asking, then prints the machines left\n" +
          "  wizard              schedules powering on a virtual machine through the scheduled-task wizard, then prints the task's spec\n" +
+         "  inventory [STYLE]   the inventory tree (Hosts, VmTemplateFolders, Datastores, Networks), live; prints it once shown and each selection\n" +
          "  --inventory FILE    the stand-in server's inventory (default: inventory.xml by the program)\n";
 
       [STAThread]
@@ -215,6 +216,33 @@ namespace Example
                wizard.Print(Console.Out);
                return 0;
             }
+            case "inventory": {
+               // The inventory tree in the style named, following the server live; prints its three
+               // top levels once shown, then each node the user selects.
+               VmomiSupport.VcService service = Connect(ref args);
+               NavView view = new NavView { Dock = DockStyle.Fill };
+               if (args.Length > 1) {
+                  view.TreeStyle = (TreeStyles)Enum.Parse(typeof(TreeStyles), args[1], true);
+               }
+               string selected = null;
+               view.SelectionChanged += v => {
+                  // A rebuild of the tree (the extension icons arriving) selects the same node again.
+                  if (v.SelectedNode.Text != selected) {
+                     Console.WriteLine("selected: " + (selected = v.SelectedNode.Text));
+                  }
+               };
+               view.VimContext = new EvteTo.Vim.Ui.Framework.VimContextImpl { Service = service };
+               Show("Inventory", view, new Size(320, 640), delegate {
+                  TreeNode root = view.NavTree.Nodes[0];
+                  root.Expand();
+                  foreach (TreeNode node in root.Nodes) {
+                     node.Expand();
+                  }
+                  PrintTree(view.NavTree.Nodes, "");
+                  Console.Out.Flush();
+               });
+               return 0;
+            }
             default:
                Console.Error.Write(Usage);
                return 2;
@@ -264,6 +292,17 @@ namespace Example
          EvteTo.Vim.Ui.Framework.VimContextImpl context = new EvteTo.Vim.Ui.Framework.VimContextImpl { Service = service };
          ((EvteTo.Vim.Ui.Framework.DynamicPropertySetImpl)context.Data).AddProperty(entity);
          return context;
+      }
+
+      /// <summary>Prints the nodes, and the children of those expanded, one a line and indented.</summary>
+      private static void PrintTree(TreeNodeCollection nodes, string indent)
+      {
+         foreach (TreeNode node in nodes) {
+            Console.WriteLine(indent + node.Text);
+            if (node.IsExpanded) {
+               PrintTree(node.Nodes, indent + "  ");
+            }
+         }
       }
 
       /// <summary>Shows the control in a window of the size; shown runs once the window is on screen.</summary>

@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using StandInServer;
 using Vmomi;
 using VpxClientCommon;
+using VpxClientCommon.Util;
 using Xunit;
 
 namespace Tests
@@ -35,13 +37,11 @@ namespace Tests
 
       private TreeNode Node(string name) { return mView.GetNode(Find<ManagedEntity>(name)); }
 
-      /// <summary>The texts of the node's children (of the roots for null), after expanding it.</summary>
+      /// <summary>The texts of the node's children, after expanding it.</summary>
       private string[] Children(TreeNode node)
       {
-         if (node != null) {
-            node.Expand();
-         }
-         return (node == null ? mView.NavTree.Nodes : node.Nodes).Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t, StringComparer.Ordinal).ToArray();
+         node.Expand();
+         return node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t, StringComparer.Ordinal).ToArray();
       }
 
       private string[] Children(string name) { return Children(Node(name)); }
@@ -67,6 +67,7 @@ namespace Tests
          Assert.Equal(TreeImages.ComputeResource, Node("Cluster-A").ImageIndex);
          Assert.Equal(TreeImages.VirtualMachineOn, Node("web-01").ImageIndex);
          Assert.Equal(TreeImages.VirtualMachine, Node("web-02").ImageIndex);
+         Assert.Equal(TreeImages.VirtualMachineOnPrimaryFT, Node("db-01").ImageIndex);
 
          mView.TreeStyle = TreeStyles.VmTemplateFolders;
          Children(mView.NavTree.Nodes[0]);
@@ -93,6 +94,8 @@ namespace Tests
          Assert.Equal(1, cluster.Nodes.Count);
          Assert.Null(NavViewUtils.ToManagedObject(cluster.Nodes[0]));
          Assert.Contains("Production", Children(cluster));
+         // What is on screen is followed on the server: the cluster's children, and its pool's.
+         Assert.True(Ui.PumpUntil(() => mServer.Service.Inventory.IsSubscribed(Find<ClusterComputeResource>("Cluster-A"))));
 
          Folder hostFolder = Find<Folder>("host");
          Folder rack = mServer.AddFolder(hostFolder, "Rack", typeof(ComputeResource));
@@ -153,7 +156,6 @@ namespace Tests
       {
          mForm.ActiveControl = mView.NavTree;
          Assert.True(Ui.PumpUntil(() => mView.NavTree.Focused));
-
       }
 
       /// <summary>Presses the key in the tree, as the user would with the tree focused.</summary>
@@ -223,7 +225,6 @@ namespace Tests
       private DragDropEffects Drag(object dragged, string target, bool drop = false)
       {
          TreeNode node = Node(target);
-         Console.Error.WriteLine("drag to " + target + " " + (node != null));
          node.EnsureVisible();
          System.Drawing.Point at = mView.NavTree.PointToScreen(new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + node.Bounds.Height / 2));
          DragEventArgs args = new DragEventArgs(new DataObject(new DragEventData(new[] { dragged })), 0, at.X, at.Y, DragDropEffects.Move, DragDropEffects.None);
@@ -239,6 +240,7 @@ namespace Tests
          Show();
          Children("Lab");
          Children("Cluster-A");
+         Children("Production");
          VirtualMachine vm = Find<VirtualMachine>("web-02");
          Assert.Equal(DragDropEffects.Move, Drag(vm, "Production"));
          Assert.Equal(DragDropEffects.Move, Drag(vm, "datastore1"));
@@ -252,6 +254,150 @@ namespace Tests
          Assert.Equal(DragDropEffects.None, Drag(vm, "Production", true));
          Assert.Equal(DragDropEffects.Move, Drag(vm, "Cluster-A", true));
          Assert.Equal(new[] { "web-02 on Cluster-A" }, drops);
+      }
+
+      [Fact]
+      public void HidesDisablesAndLabelsNodesByDisplayRules()
+      {
+         Show();
+         Children("Lab");
+         // The secondary of a fault-tolerant pair is not shown; its primary is.
+         Assert.Contains("db-01", Children("Cluster-A"));
+         Assert.DoesNotContain("db-01 (secondary)", Children("Cluster-A"));
+
+         // An object the system manages for itself is hidden unless the user's preference shows it.
+         VirtualMachine vm = Find<VirtualMachine>("web-02");
+         Assert.Contains("web-02", Children("Production"));
+         mServer.AddTag(vm, "system/com.evteto.vim.svimanagedobject");
+         Assert.True(Ui.PumpUntil(() => mView.GetNode(vm) == null && !Children("Production").Contains("web-02")));
+         using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegKey.ClientKeys.PREFERENCES_UI)) {
+            object saved = key.GetValue(RegKey.ClientKeys.SHOW_SVI_OBJECTS_KEY);
+            try {
+               key.SetValue(RegKey.ClientKeys.SHOW_SVI_OBJECTS_KEY, "yes");
+               TagsBasedCustomDisplaySpecPublisher.RefreshSubscribers();
+               Assert.Contains("web-02", Children("Production"));
+            } finally {
+               if (saved == null) {
+                  key.DeleteValue(RegKey.ClientKeys.SHOW_SVI_OBJECTS_KEY, false);
+               } else {
+                  key.SetValue(RegKey.ClientKeys.SHOW_SVI_OBJECTS_KEY, saved);
+               }
+            }
+         }
+
+         // When the server drops, its root says so, greyed, and what it holds is hidden.
+         TreeNode root = mView.NavTree.Nodes[0];
+         mServer.Disconnect();
+         Assert.True(Ui.PumpUntil(() => root.Text == "mgmt-server Disconnected"));
+         Assert.False(((NodeInfo)root.Tag).IsConnected);
+         Assert.Empty(root.Nodes);
+      }
+
+      [Fact]
+      public void RemembersExpandedAndSelectedNodesAndFiltersPerStyle()
+      {
+         try {
+            mView.Serializable = true;
+            Show();
+            Children("Lab");
+            Children("Cluster-A");
+            mView.SelectedObject = Find<VirtualMachine>("web-01");
+
+            // Another style keeps its own state; coming back restores this one.
+            mView.TreeStyle = TreeStyles.VmTemplateFolders;
+            Assert.False(mView.NavTree.Nodes[0].IsExpanded);
+            mView.TreeStyle = TreeStyles.Hosts;
+            Assert.True(Node("Cluster-A").IsExpanded);
+            Assert.Equal("web-01", mView.SelectedNode.Text);
+
+            // So does the style's filter: hosts and clusters without machines.
+            mView.CanShowVMs = false;
+            mView.TreeStyle = TreeStyles.VmTemplateFolders;
+            mView.TreeStyle = TreeStyles.Hosts;
+            Assert.DoesNotContain("web-02", Children("Production"));
+            Assert.Equal("Production", mView.SelectedNode.Text);
+
+            // A tree of the same name, made later, picks it all up from the user's settings.
+            mForm.Dispose();
+            using (Form form = new Form()) {
+               NavView view = new NavView { Dock = DockStyle.Fill, Name = mView.Name };
+               form.Controls.Add(view);
+               form.Show();
+               view.Serializable = true;
+               view.AddInventory(mServer.Service.Inventory);
+               Assert.Equal("Production", view.SelectedNode.Text);
+               Assert.True(view.GetNode(Find<ClusterComputeResource>("Cluster-A")).IsExpanded);
+            }
+         } finally {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegKey.ClientKeys.PREFERENCES_UI)) {
+               foreach (string name in key.GetValueNames().Where(n => n.StartsWith(mView.Name + "."))) {
+                  key.DeleteValue(name);
+               }
+            }
+         }
+      }
+
+      [Fact]
+      public void OpensAnEntityFromALinkOrAReference()
+      {
+         Show();
+         VpxClient.Common.ClientApp app = VpxClient.Common.Globals.TheApp;
+         List<VpxClient.Common.NavigationRequest> requests = new List<VpxClient.Common.NavigationRequest>();
+         Action<VpxClient.Common.NavigationRequest> open = r => { requests.Add(r); mView.SelectedObject = r.Target; };
+         System.Windows.Forms.Control navigator = VpxClient.Common.Globals.TheNavView;
+         app.NavigationRequested += open;
+         try {
+            VirtualMachine vm = Find<VirtualMachine>("web-01");
+            NavHelper.NavigateUsingVpxUrl("vpxclient://localhost/" + vm.Guid + "?view=Triggered");
+            Assert.Same(vm, mView.SelectedObject);
+            Assert.Equal(EvteTo.CustomControls.ViewID.Triggered, requests.Last().ViewId);
+
+            // A standalone host opens as its compute resource.
+            NavHelper.NavigateUsingVpxUrl("vpxclient://localhost/" + Uri.EscapeDataString(Find<HostSystem>("host-03.lab.local").Guid));
+            Assert.Same(Find<ComputeResource>("host-03.lab.local"), mView.SelectedObject);
+            Assert.Throws<VirtualInfrastructure.Exceptions.ServerNotFoundError>(() => NavHelper.ToManagedObject("no-server/VirtualMachine/vm-1"));
+
+            // A plug-in's context made for the machine resolves, for a web page, to its reference.
+            EvteTo.VIClient.Plugins2.ManagedObjectReference reference = NavHelper.ToManagedObjectReference(vm);
+            Assert.True(NavHelper.Equals(reference, NavHelper.ToManagedObjectReference(vm.Guid)));
+            EvteTo.Vim.Ui.Framework.VimContext context = NavHelper.ConstructNewVimContext(mView.VimContext, vm,
+               new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("from", "test") });
+            VpxClientCommon.NGC.FlexNavigationContext flex = new VpxClientCommon.NGC.FlexNavigationContext();
+            EvteTo.VIClient.Plugins2.ManagedObjectReference resolved = null;
+            flex.Resolve += f => resolved = f.ServerObjectReference;
+            flex.VimContext = context;
+            Assert.True(NavHelper.Equals(reference, resolved));
+
+            // The application's navigator follows the link given on the command line ("-e").
+            VpxClient.Common.Globals.TheNavView = mView;
+            mServer.Service.UserOptions.SetValue("e", "vpxclient://localhost/" + Find<VirtualMachine>("web-02").Guid);
+            mView.RefreshTree();
+            Assert.Equal("web-02", mView.SelectedNode.Text);
+         } finally {
+            app.NavigationRequested -= open;
+            VpxClient.Common.Globals.TheNavView = navigator;
+         }
+      }
+
+      [Fact]
+      public void ShowsMachinesAnExtensionManagesWithTheExtensionsIcon()
+      {
+         Show();
+         Children("Lab");
+         Children("Cluster-A");
+         Children("Production");
+         Children("shop");
+         // After the 99 tree images come the two default managed icons (six badges each), then the
+         // extensions' icons, fetched from the server over HTTP.
+         int index = Node("shop-backup").ImageIndex;
+         ImageList images = mView.NavTree.ImageList;
+         Assert.InRange(index, 99 + 12, images.Images.Count - 1);
+         string url = VmomiSupport.VcExtensionManager.GetExtensionManager(mServer.Service).GetExtension("com.example.backup").ManagedEntityInfo[0].SmallIconUrl;
+         Assert.StartsWith("http://*:", url);
+         System.Drawing.Color served = ((System.Drawing.Bitmap)VirtualInfrastructure.Utils.WebQuery.GetHttpImage(url.Replace("*", "localhost"))).GetPixel(8, 8);
+         System.Drawing.Color shown = ((System.Drawing.Bitmap)images.Images[index]).GetPixel(8, 8);
+         Assert.InRange(Math.Abs(served.R - shown.R) + Math.Abs(served.G - shown.G) + Math.Abs(served.B - shown.B), 0, 24);
+         Assert.Equal(TreeImages.VirtualMachineOn, Node("shop-frontend").ImageIndex);
       }
    }
 }

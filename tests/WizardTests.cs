@@ -262,12 +262,14 @@ namespace Tests
             Assert.True(ok);
             Assert.True(w.Finished);
             Assert.Equal(new[] { "topic_Name", "topic_wizard" }, help.Topics);
+            w.Dispose();
 
             ThreeStepWizard cancelled = new ThreeStepWizard();
             Drive(() => ok = cancelled.Run(null), () => { cancelled.Cancel.PerformClick(); return true; });
             Assert.False(ok);
             Assert.True(cancelled.Cancelled);
             Assert.False(cancelled.Finished);
+            cancelled.Dispose();
          } finally {
             VpxClient.Common.Globals.HelpServiceManager.Insert("5.5", before);
          }
@@ -328,6 +330,7 @@ namespace Tests
             Assert.Equal(new[] { false, false, false, true, false, false, false },
                          new[] { weekly.Monday, weekly.Tuesday, weekly.Wednesday, weekly.Thursday, weekly.Friday, weekly.Saturday, weekly.Sunday });
             Assert.Equal(new[] { 3, 30, 1 }, new[] { weekly.Hour, weekly.Minute, weekly.Interval });
+            w.Dispose();
 
             TaskWizard edit = new TaskWizard { IsScheduling = true };
             edit.ScheduledTaskSpec = new ScheduledTaskSpec {
@@ -363,6 +366,7 @@ namespace Tests
             Assert.Equal(MonthlyByWeekdayTaskScheduler.DayOfWeek.Thursday, monthly.Weekday);
             Assert.Equal(MonthlyByWeekdayTaskScheduler.WeekOfMonth.Second, monthly.Offset);
             Assert.Equal(new[] { 3, 0, 3 }, new[] { monthly.Hour, monthly.Minute, monthly.Interval });
+            edit.Dispose();
          } finally {
             Environment.SetEnvironmentVariable("TZ", tz);
             TimeZoneInfo.ClearCachedData();

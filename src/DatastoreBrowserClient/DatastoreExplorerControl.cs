@@ -61,6 +61,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
       private bool mCanBrowse;
       private bool mCanAlter;
       private bool mCanDelete;
+      private bool mRefreshing;
 
       private ToolStrip mToolStrip;
       private SplitContainer mSplit;
@@ -389,12 +390,18 @@ namespace VpxClientCommon.DatastoreBrowserClient {
 
       /// <summary>
       /// Reads the chosen folder again, in the tree and the list. The other folders read so far
-      /// are read again when they are next shown.
+      /// are read again when they are next shown. Asked while a reading is under way (its wait
+      /// lets other events in), it reads again once that one is done.
       /// </summary>
       internal void RefreshFolder() {
          if (mRoot == null || !mCanBrowse) {
             return;
          }
+         if (mRefreshing) {
+            mRefreshTimer.Start();
+            return;
+         }
+         mRefreshing = true;
          try {
             IFolderInfoItem folder = CurrentFolder;
             ForgetContents(mRoot);
@@ -402,6 +409,8 @@ namespace VpxClientCommon.DatastoreBrowserClient {
             ShowFolder(folder);
          } catch (Exception ex) {
             Dialogs.ShowException(ex, VpxClientCommonStrings.DatastoreBrowserClient_DatastoreExplorerControl_Refresh);
+         } finally {
+            mRefreshing = false;
          }
          UpdateCommands();
       }

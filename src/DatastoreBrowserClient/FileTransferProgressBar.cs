@@ -368,7 +368,17 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          CloseStreams();
          mStatusLabel.Text = status;
          mCancelButton.Enabled = false;
-         Close();
+         if (Enabled) {
+            Close();
+         } else {
+            // A modal window (a question about the tasks) keeps this one disabled, and a disabled
+            // window is not closed: it closes once it is enabled again.
+            EnabledChanged += delegate {
+               if (Enabled && !IsDisposed) {
+                  Close();
+               }
+            };
+         }
       }
 
       private void mTimer_Tick(object sender, EventArgs e) {

@@ -76,9 +76,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
          _helpCallback = helpCallback;
          VpxClientCommon.Util.FormDefaults.SetFormDefaults(this);
 
-         // The second assignment is the one that stays in effect; the style ends as Datacenters.
          mNavViewCopy.TreeStyle = TreeStyles.Datastores;
-         mNavViewCopy.TreeStyle = TreeStyles.Datacenters;
 
          mSelectedFiles = files;
 

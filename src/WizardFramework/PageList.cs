@@ -77,7 +77,8 @@ namespace VpxClientCommon.WizardFramework {
       }
 
       /// <summary>
-      /// Moves the page directly after the page given; with null, to the start of the chain.
+      /// Moves the page directly after the page given; with null (or a page not in the chain), to
+      /// the start of the chain.
       /// </summary>
       public void InjectPage(TocWzPage page, TocWzPage after) {
          if (page == after) {
@@ -330,7 +331,7 @@ namespace VpxClientCommon.WizardFramework {
 
       /// <summary>
       /// Takes the page out of the chain if it is there, and links it in after the page given
-      /// (null: first). A page not added before is added to the list.
+      /// (null or not in the chain: first). A page not added before is added to the list.
       /// </summary>
       private void Link(TocWzPage page, TocWzPage after) {
          int index = mPages.IndexOf(page);

@@ -16,7 +16,7 @@ namespace Vmomi.Scheduler
       public bool Enabled { get; set; }
       public TaskScheduler Scheduler { get; set; }
       public Vmomi.Action.Action Action { get; set; }
-      /// <summary>The e-mail addresses told when the task ran, comma separated; empty for none.</summary>
+      /// <summary>The e-mail addresses told when the task ran, separated by semicolons; empty for none.</summary>
       public string Notification { get; set; }
 
       public static ScheduledTaskSpec NewInstance() { return new ScheduledTaskSpec(); }

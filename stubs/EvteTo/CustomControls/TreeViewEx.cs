@@ -45,6 +45,7 @@ namespace EvteTo.CustomControls
       private bool mSettingChecks;
       private bool mIsSelectionOnly;
       private bool mEntered;
+      private bool mCollapsingRemovedNode;
       private bool mNeedRedrawOptimizations = true;
       private int mUpdateCount;
       private bool mUpdateSuspended;
@@ -383,8 +384,32 @@ namespace EvteTo.CustomControls
          CheckVerticallyVisibleNodes();
       }
 
+      /// <summary>
+      /// Taking the selected node out of the tree collapses it first here (Mono's tree does so); the
+      /// native tree raises no collapse for a node it removes, so neither does this one.
+      /// </summary>
+      protected override void OnBeforeCollapse(TreeViewCancelEventArgs e)
+      {
+         mCollapsingRemovedNode = false;
+         foreach (System.Diagnostics.StackFrame frame in new System.Diagnostics.StackTrace().GetFrames())
+         {
+            System.Reflection.MethodBase method = frame.GetMethod();
+            if (method != null && method.DeclaringType == typeof(TreeNodeCollection) && method.Name == "RemoveAt")
+            {
+               mCollapsingRemovedNode = true;
+               return;
+            }
+         }
+         base.OnBeforeCollapse(e);
+      }
+
       protected override void OnAfterCollapse(TreeViewEventArgs e)
       {
+         if (mCollapsingRemovedNode)
+         {
+            mCollapsingRemovedNode = false;
+            return;
+         }
          base.OnAfterCollapse(e);
          CheckVerticallyVisibleNodes();
       }
