@@ -112,10 +112,31 @@ namespace VpxClientCommon
             return;
 
          if (expanded)
-            guids.Add(entity.Guid);
+            guids.Insert(IndexForExpandedNode(guids, entity), entity.Guid);
          else
             guids.Remove(entity.Guid);
          Write(ExpandedName(treeStyle, entity.ServerUuid), guids.ToArray());
+      }
+
+      /// <summary>
+      /// Where a newly expanded entity goes among the Guids: before the first entity below it, so
+      /// that a tree restoring them in order opens each node after its parent. A tree showing a
+      /// selected node opens the node's ancestors from the bottom up.
+      /// </summary>
+      private static int IndexForExpandedNode(List<string> guids, ManagedEntity entity)
+      {
+         VmomiSupport.Inventory.Topology topology = entity.Service.Inventory.Topology;
+         for (int i = 0; i < guids.Count; i++)
+         {
+            ManagedEntity below = entity.Service.ManagedObjects[guids[i]] as ManagedEntity;
+            for (int depth = 0; below != null && depth < 1000; depth++)
+            {
+               below = topology.ParentOf(below);
+               if (below == entity)
+                  return i;
+            }
+         }
+         return guids.Count;
       }
 
       /// <summary>

@@ -22,10 +22,13 @@ namespace Tests
       public NavTests()
       {
          mForm.Controls.Add(mView);
-         int images = mView.NavTree.ImageList.Images.Count;
          mForm.Show();
-         // The server's extension icons arrive (and rebuild the tree) once, soon after it starts.
-         Assert.True(Ui.PumpUntil(() => mView.NavTree.ImageList.Images.Count > images));
+         // Each server's extension icons arrive soon after it starts, and rebuild every tree: after
+         // the 99 tree images and two default managed icons come six images (badges) an icon.
+         int icons = Server.All.Sum(s => ((ExtensionArray)s.Read(s.ExtensionManager, "extensionList")).Sum(e => e.ManagedEntityInfo == null ? 0 :
+            e.ManagedEntityInfo.Count(i => i.SmallIconUrl != null && i.SmallIconUrl.StartsWith("http:"))));
+         Assert.True(Ui.PumpUntil(() => mView.NavTree.ImageList.Images.Count == 99 + 12 + 6 * icons));
+         Ui.PumpUntil(() => false, 200);
       }
 
       public void Dispose()

@@ -366,6 +366,9 @@ namespace Tests
             Assert.Equal(MonthlyByWeekdayTaskScheduler.DayOfWeek.Thursday, monthly.Weekday);
             Assert.Equal(MonthlyByWeekdayTaskScheduler.WeekOfMonth.Second, monthly.Offset);
             Assert.Equal(new[] { 3, 0, 3 }, new[] { monthly.Hour, monthly.Minute, monthly.Interval });
+            edit.ScheduledTaskSpec = new ScheduledTaskSpec { Scheduler = new OnceTaskScheduler { RunAt = new DateTime(2030, 5, 6, 7, 8, 0) } };
+            edit.ScheduledTaskSpec = null;
+            Assert.Equal(new DateTime(2030, 5, 6, 7, 8, 0), ((OnceTaskScheduler)edit.ScheduledTaskSpec.Scheduler).RunAt);
             edit.Dispose();
          } finally {
             Environment.SetEnvironmentVariable("TZ", tz);

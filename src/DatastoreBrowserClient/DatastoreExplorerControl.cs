@@ -58,6 +58,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
       private DatastoreBrowserClipboard mClipboard;
       private IDatastoreBrowserAdapter mAdapter;
       private IFolderInfoItemImpl mRoot;
+      private Hashtable mShownFolders = new Hashtable();
       private bool mCanBrowse;
       private bool mCanAlter;
       private bool mCanDelete;
@@ -276,6 +277,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          mRoot.Browser = mAdapter;
          // The root's subfolders name it by its plain path; they find their parent under it.
          mAdapter.AddFolderToTable(RootPath, mRoot);
+         mShownFolders[mRoot] = mRoot;
          mFolderView.RootFolder = mRoot;
          mFileView.SetListItems(datastore, mDatacenter, mService);
 
@@ -349,6 +351,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
 
       /// <summary>Lists the folder's subfolders, then its files.</summary>
       private void ShowFolder(IFolderInfoItem folder) {
+         mShownFolders[folder] = folder;
          ArrayList items = new ArrayList(folder.GetSubfolders());
          items.AddRange(folder.GetFiles());
          mFileView.Populate(items);
@@ -404,7 +407,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          mRefreshing = true;
          try {
             IFolderInfoItem folder = CurrentFolder;
-            ForgetContents(mRoot);
+            ForgetContents();
             mFolderView.RepopulateFolder(folder);
             ShowFolder(folder);
          } catch (Exception ex) {
@@ -415,17 +418,19 @@ namespace VpxClientCommon.DatastoreBrowserClient {
          UpdateCommands();
       }
 
-      private static void ForgetContents(IFolderInfoItem folder) {
-         if (folder.FilesFetched) {
-            foreach (IFolderInfoItem sub in folder.GetSubfolders()) {
-               ForgetContents(sub);
-            }
+      /// <summary>Every folder shown so far is to be read again when next shown.</summary>
+      private void ForgetContents() {
+         foreach (IFolderInfoItem folder in mShownFolders.Keys) {
+            folder.RefreshCache();
          }
-         folder.RefreshCache();
       }
 
-      /// <summary>A file task ended: the folder is read again once the current call is over.</summary>
+      /// <summary>
+      /// A file task ended: the folders shown so far are out of date, and the chosen one is read
+      /// again once the current call is over.
+      /// </summary>
       private void OnFileTaskCompleted(FileTaskInfo info) {
+         ForgetContents();
          mRefreshTimer.Stop();
          mRefreshTimer.Start();
       }

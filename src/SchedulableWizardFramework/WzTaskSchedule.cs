@@ -1790,7 +1790,7 @@ namespace VpxClientCommon.SchedulableWizardFramework
             // runOnceTimeInitialized stops OnActivate from moving a loaded date forward.
             DateTime val = once.RunAt ?? DateTime.Now;
             this.mOnceTime.Text = val.ToString("t", dtInfo);
-            this.mOnceDate.Text = val.ToString("D", dtInfo);
+            this.mOnceDate.Value = val.Date;
             runOnceTimeInitialized = true;
          }
          else if (mTaskScheduler is AfterStartupTaskScheduler)

@@ -143,6 +143,24 @@ namespace EvteTo.CustomControls
 
       #endregion
 
+      #region Selection
+
+      /// <summary>
+      /// The selected node, as the native tree reports it: none once the node has left the tree
+      /// (Mono's tree keeps it when an ancestor of it is taken out).
+      /// </summary>
+      public new TreeNode SelectedNode
+      {
+         get
+         {
+            TreeNode node = base.SelectedNode;
+            return node != null && node.TreeView != this ? null : node;
+         }
+         set { base.SelectedNode = value; }
+      }
+
+      #endregion
+
       #region Focus
 
       /// <summary>
