@@ -29,6 +29,8 @@ namespace Example
          "  remove-vm NAME... [--delete]  removes the machines from the inventory (deleting their files) after asking, then prints the machines left\n" +
          "  wizard              schedules powering on a virtual machine through the scheduled-task wizard, then prints the task's spec\n" +
          "  inventory [STYLE]   the inventory tree (Hosts, VmTemplateFolders, Datastores, Networks), live; prints it once shown and each selection\n" +
+         "  browse iso|floppy|file|disk|folder [HOST] [START]  picks a datastore file (or folder) of the host's datastores, from START if given; prints the path\n" +
+         "  explore DATASTORE   the datastore's explorer: folders, files, search, file operations, transfers; prints what it hands the client program\n" +
          "  --inventory FILE    the stand-in server's inventory (default: inventory.xml by the program)\n";
 
       [STAThread]
@@ -241,6 +243,51 @@ namespace Example
                   PrintTree(view.NavTree.Nodes, "");
                   Console.Out.Flush();
                });
+               return 0;
+            }
+            case "browse": {
+               // The datastore picker over the datastores the host mounts (the first host by default).
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.HostSystem host = Entities(service).OfType<Vmomi.HostSystem>()
+                  .First(h => args.Length < 3 || service.Inventory.Topology.NameOf(h) == args[2]);
+               Vmomi.Vm.DatastoreInfoArray infos = new Vmomi.Vm.DatastoreInfoArray();
+               foreach (Vmomi.Datastore ds in (Vmomi.DatastoreArray)host.GetPropertyValue("datastore")) {
+                  Vmomi.Datastore.Summary summary = ds.GetSummary();
+                  bool readOnly = ds.GetHost().Any(m => m.Key == host && m.MountInfo.AccessMode_ == "readOnly");
+                  infos.Append(new Vmomi.Vm.DatastoreInfo { Datastore = summary, Mode = readOnly ? "readOnly" : "readWrite" });
+               }
+               var ui = new VpxClientCommon.DatastoreBrowserClient.DatastoreBrowserUserInterface(service, infos, host.GetDatastoreBrowser());
+               string start = args.Length > 3 ? args[3] : string.Empty;
+               string path;
+               bool picked;
+               switch (args[1]) {
+                  case "iso": picked = ui.BrowseForIsoImage(start, out path); break;
+                  case "floppy": picked = ui.BrowseForFloppyImage(start, out path); break;
+                  case "folder": picked = ui.BrowseForFolders(start, out path); break;
+                  case "disk": {
+                     Vmomi.Host.DatastoreBrowser.VmDiskInfo disk;
+                     Vmomi.Vm.DatastoreInfo store;
+                     picked = ui.BrowseForVmDisk(start, out path, new VirtualInfrastructure.TypeArray(), out disk, out store);
+                     if (picked && disk != null) {
+                        Console.WriteLine("capacity " + disk.CapacityKb + " KB, thin " + disk.Thin + ", datastore " + store.Datastore.Name);
+                     }
+                     break;
+                  }
+                  default: picked = ui.BrowseForFiles(start, out path); break;
+               }
+               Console.WriteLine(picked ? path : "(none)");
+               return picked ? 0 : 1;
+            }
+            case "explore": {
+               // The explorer of the datastore named; the client program's commands are printed.
+               VmomiSupport.VcService service = Connect(ref args);
+               Vmomi.Datastore datastore = (Vmomi.Datastore)EntityNamed(service, args[1]);
+               VpxClientCommon.DatastoreBrowserClient.DatastoreBrowserUserInterface.Explore(service, datastore,
+                  (ds, dc, path) => Console.WriteLine("register " + path),
+                  (mode, ds, dc, path) => Console.WriteLine(mode + " to library " + path),
+                  (ds, dc, folder) => Console.WriteLine("from library into " + folder),
+                  VpxClientCommon.DatastoreBrowserClient.DatastoreBrowserClipboard.Instance);
+               Application.Run(Application.OpenForms.OfType<VpxClientCommon.DatastoreBrowserClient.DatastoreExplorerForm>().Single());
                return 0;
             }
             default:

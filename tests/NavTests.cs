@@ -23,11 +23,18 @@ namespace Tests
       {
          mForm.Controls.Add(mView);
          mForm.Show();
-         // Each server's extension icons arrive soon after it starts, and rebuild every tree: after
-         // the 99 tree images and two default managed icons come six images (badges) an icon.
-         int icons = Server.All.Sum(s => ((ExtensionArray)s.Read(s.ExtensionManager, "extensionList")).Sum(e => e.ManagedEntityInfo == null ? 0 :
-            e.ManagedEntityInfo.Count(i => i.SmallIconUrl != null && i.SmallIconUrl.StartsWith("http:"))));
-         Assert.True(Ui.PumpUntil(() => mView.NavTree.ImageList.Images.Count == 99 + 12 + 6 * icons));
+         // The server's extension icons arrive soon after it starts, and rebuild every tree (as
+         // those of the servers before it may): wait until this tree has them, and a little more.
+         ManagedByIcons icons = (ManagedByIcons)typeof(NavViewUtils).GetField("sManagedByIcons", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+         VmomiSupport.VirtualMachineNode3 managed = (VmomiSupport.VirtualMachineNode3)mServer.Service.Inventory.GetNode(Find<VirtualMachine>("shop-backup"));
+         TreeNode probe = new TreeNode();
+         bool ok = Ui.PumpUntil(() => {
+            icons.SetImageIndex(managed, probe);
+            return probe.ImageIndex >= 99 + 12 && probe.ImageIndex < mView.NavTree.ImageList.Images.Count;
+         });
+         int w, c; System.Threading.ThreadPool.GetAvailableThreads(out w, out c);
+         int mw, mc; System.Threading.ThreadPool.GetMaxThreads(out mw, out mc);
+         Assert.True(ok, "DIAG probe=" + probe.ImageIndex + " images=" + mView.NavTree.ImageList.Images.Count + " avail=" + w + "/" + mw + " threads=" + System.Diagnostics.Process.GetCurrentProcess().Threads.Count + " handle=" + mView.NavTree.IsHandleCreated);
          Ui.PumpUntil(() => false, 200);
       }
 
@@ -94,7 +101,7 @@ namespace Tests
          Show();
          Children("Lab");
          TreeNode cluster = Node("Cluster-A");
-         Assert.Equal(1, cluster.Nodes.Count);
+         Assert.Single(cluster.Nodes);
          Assert.Null(NavViewUtils.ToManagedObject(cluster.Nodes[0]));
          Assert.Contains("Production", Children(cluster));
          // What is on screen is followed on the server: the cluster's children, and its pool's.
