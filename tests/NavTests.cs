@@ -28,13 +28,10 @@ namespace Tests
          ManagedByIcons icons = (ManagedByIcons)typeof(NavViewUtils).GetField("sManagedByIcons", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
          VmomiSupport.VirtualMachineNode3 managed = (VmomiSupport.VirtualMachineNode3)mServer.Service.Inventory.GetNode(Find<VirtualMachine>("shop-backup"));
          TreeNode probe = new TreeNode();
-         bool ok = Ui.PumpUntil(() => {
+         Assert.True(Ui.PumpUntil(() => {
             icons.SetImageIndex(managed, probe);
             return probe.ImageIndex >= 99 + 12 && probe.ImageIndex < mView.NavTree.ImageList.Images.Count;
-         });
-         int w, c; System.Threading.ThreadPool.GetAvailableThreads(out w, out c);
-         int mw, mc; System.Threading.ThreadPool.GetMaxThreads(out mw, out mc);
-         Assert.True(ok, "DIAG probe=" + probe.ImageIndex + " images=" + mView.NavTree.ImageList.Images.Count + " avail=" + w + "/" + mw + " threads=" + System.Diagnostics.Process.GetCurrentProcess().Threads.Count + " handle=" + mView.NavTree.IsHandleCreated);
+         }));
          Ui.PumpUntil(() => false, 200);
       }
 

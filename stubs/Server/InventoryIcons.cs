@@ -1,11 +1,14 @@
 // The stand-in server's small web server for extension icons: an extension of the inventory file
 // may name a local image for a type of entity it manages; the server hands it out over HTTP on
-// this machine, at a URL whose host is "*" (the client puts the server's host name there).
+// this machine (the loopback address), at a URL whose host is "*" (the client puts the server's
+// host name there). One thread answers the requests one by one, with blocking sockets, so that
+// serving needs nothing from the thread pool.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace StandInServer
@@ -13,8 +16,7 @@ namespace StandInServer
    public partial class Server
    {
       private readonly Dictionary<string, string> mIconFiles = new Dictionary<string, string>();
-      private HttpListener mIconListener;
-      private int mIconPort;
+      private TcpListener mIconListener;
 
       /// <summary>Serves the local image file; returns its URL, "http://*:port/extensions/...".</summary>
       public string ServeIcon(string extensionKey, string localFile)
@@ -27,7 +29,7 @@ namespace StandInServer
          lock (mIconFiles) {
             mIconFiles[path] = Path.GetFullPath(localFile);
          }
-         return "http://*:" + mIconPort + path;
+         return "http://*:" + ((IPEndPoint)mIconListener.LocalEndpoint).Port + path;
       }
 
       private void StartIconListener()
@@ -35,15 +37,7 @@ namespace StandInServer
          if (mIconListener != null) {
             return;
          }
-         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-         probe.Start();
-         mIconPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-         probe.Stop();
-         mIconListener = new HttpListener();
-         mIconListener.Prefixes.Add("http://localhost:" + mIconPort + "/");
-         if (!string.Equals(Host, "localhost", StringComparison.OrdinalIgnoreCase)) {
-            mIconListener.Prefixes.Add("http://" + Host + ":" + mIconPort + "/");
-         }
+         mIconListener = new TcpListener(IPAddress.Loopback, 0);
          mIconListener.Start();
          Thread thread = new Thread(ServeIcons) { IsBackground = true, Name = "Icons of " + Name };
          thread.Start();
@@ -51,33 +45,58 @@ namespace StandInServer
 
       private void ServeIcons()
       {
-         while (mIconListener.IsListening) {
-            HttpListenerContext context;
+         while (true) {
+            TcpClient client;
             try {
-               context = mIconListener.GetContext();
-            } catch (HttpListenerException) {
+               client = mIconListener.AcceptTcpClient();
+            } catch (SocketException) {
                return;
             } catch (ObjectDisposedException) {
                return;
             }
-            string file;
-            lock (mIconFiles) {
-               mIconFiles.TryGetValue(context.Request.Url.AbsolutePath, out file);
-            }
             try {
-               if (file == null || !File.Exists(file)) {
-                  context.Response.StatusCode = 404;
-               } else {
-                  byte[] data = File.ReadAllBytes(file);
-                  context.Response.ContentType = "image/" + Path.GetExtension(file).TrimStart('.').ToLowerInvariant();
-                  context.Response.ContentLength64 = data.Length;
-                  context.Response.OutputStream.Write(data, 0, data.Length);
+               using (client)
+               using (NetworkStream stream = client.GetStream()) {
+                  client.ReceiveTimeout = 10000;
+                  Answer(stream, RequestedPath(stream));
                }
             } catch (IOException) {
-               context.Response.StatusCode = 500;
-            } finally {
-               context.Response.Close();
+               // The client went away; the next one is served.
             }
+         }
+      }
+
+      /// <summary>The path of the request's first line ("GET /path HTTP/1.x"); the headers are read and dropped.</summary>
+      private static string RequestedPath(NetworkStream stream)
+      {
+         StringBuilder head = new StringBuilder();
+         while (!head.ToString().EndsWith("\r\n\r\n")) {
+            int b = stream.ReadByte();
+            if (b < 0) {
+               break;
+            }
+            head.Append((char)b);
+         }
+         string[] request = head.ToString().Split('\r')[0].Split(' ');
+         return request.Length > 1 && request[0] == "GET" ? request[1].Split('?')[0] : null;
+      }
+
+      private void Answer(NetworkStream stream, string path)
+      {
+         string file = null;
+         if (path != null) {
+            lock (mIconFiles) {
+               mIconFiles.TryGetValue(path, out file);
+            }
+         }
+         byte[] data = file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
+         string head = data == null ? "HTTP/1.0 404 Not Found\r\nContent-Length: 0\r\n\r\n" :
+            "HTTP/1.0 200 OK\r\nContent-Type: image/" + Path.GetExtension(file).TrimStart('.').ToLowerInvariant() +
+            "\r\nContent-Length: " + data.Length + "\r\n\r\n";
+         byte[] bytes = Encoding.ASCII.GetBytes(head);
+         stream.Write(bytes, 0, bytes.Length);
+         if (data != null) {
+            stream.Write(data, 0, data.Length);
          }
       }
    }
