@@ -222,10 +222,12 @@ namespace Example
                // The inventory tree in the style named, following the server live; prints its three
                // top levels once shown, then each node the user selects.
                VmomiSupport.VcService service = Connect(ref args);
-               NavView view = new NavView { Dock = DockStyle.Fill };
-               if (args.Length > 1) {
-                  view.TreeStyle = (TreeStyles)Enum.Parse(typeof(TreeStyles), args[1], true);
+               TreeStyles style = TreeStyles.Hosts;
+               if (args.Length > 1 && !Enum.TryParse(args[1], true, out style)) {
+                  Console.Error.Write(Usage);
+                  return 2;
                }
+               NavView view = new NavView { Dock = DockStyle.Fill, TreeStyle = style };
                string selected = null;
                view.SelectionChanged += v => {
                   // A rebuild of the tree (the extension icons arriving) selects the same node again.
