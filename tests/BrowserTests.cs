@@ -535,6 +535,17 @@ namespace Tests
             Assert.True(Ui.PumpUntil(() => done.Count == 4));
             Assert.Equal(new[] { "moved.flp" }, Directory.GetFiles(Local("[local-store] work")).Select(Path.GetFileName));
             Assert.Contains("Delete [local-store] work/copy.vmdk", done);
+
+            // A delete the server can't do (the disk is gone) shows why, and completes as the others do.
+            int before = all;
+            string shown = null;
+            Assert.Equal(1, Ui.Answer<Form>(() => {
+               FileManagerCommands.DeleteItem(service, dc, "[local-store] work/copy.vmdk", DatastoreBrowserClipboard.ItemType.Disk,
+                                              DatastoreBrowserClipboard.OperationType.Delete, mClipboard);
+               Ui.PumpUntil(() => done.Count == 5);
+            }, box => shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)));
+            Assert.Equal("File Not Found: [local-store] work/copy.vmdk", shown);
+            Assert.Equal(before + 1, all);
          } finally {
             mClipboard.OnAnyFileTaskCompletion -= any;
             mClipboard.OnAllFileTasksCompletion -= last;

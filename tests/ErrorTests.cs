@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -113,6 +114,11 @@ namespace Tests
             Assert.Equal("Space", form.Text);
             Assert.Equal("Low space", Text(form, "mMessage"));
             Assert.Equal("2 MB left", Text(form, "mDetails"));
+            // The details lie between the message and OK, all inside the form.
+            Control details = Ui.Find<Control>(form, "mDetails"), ok = Ui.Find<Control>(form, "mOk");
+            int detailsEnd = form.PointToClient(details.PointToScreen(new Point(0, details.Height))).Y;
+            int okTop = form.PointToClient(ok.PointToScreen(Point.Empty)).Y;
+            Assert.True(details.Height > 0 && detailsEnd <= okTop && okTop + ok.Height <= form.ClientSize.Height);
          }));
          Assert.Equal(Tuple.Create("Saved", DialogResult.OK), Press(() => Dialogs.ShowInfo("Settings saved", "Saved"), "OK"));
          Assert.Equal(Tuple.Create("Remove", DialogResult.No), Press(() => Dialogs.ShowYesNoQs("Remove web-02?", "Remove"), "No"));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -135,14 +136,15 @@ namespace Tests
       public void ABatchShowsHowManyTasksFailedWithEachFailureInTheErrorForm()
       {
          Server server = Sample.Load();
-         VirtualMachine web01 = server.Find<VirtualMachine>("web-01");
          VirtualMachine web02 = server.Find<VirtualMachine>("web-02");
          VirtualMachine db01 = server.Find<VirtualMachine>("db-01");
+         VirtualMachine build01 = server.Find<VirtualMachine>("build-01");
          TaskBatch batch = new TaskBatch();
          batch.AddTask(web02, web02.Rename("web-03"));
          batch.AddTask(db01, db01.Rename("db-01 (secondary)"));
-         BatchTaskInfo destroy = batch.AddAsyncTask(web01);
-         web01.Destroy(destroy.InvocationHandler);
+         db01.PowerOn(batch.AddAsyncTask(db01).InvocationHandler);
+         // The server refuses this call outright: no task, only the invocation's fault.
+         build01.Destroy(batch.AddAsyncTask(build01).InvocationHandler);
 
          string[][] rows = null;
          string details = null;
@@ -154,15 +156,22 @@ namespace Tests
             rows = errors.Items.Cast<ListViewItem>()
                .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
             details = Ui.Find<TextBox>(form, "mDetails").Text;
+            // The list, the details and OK all lie inside the form, and the list grows with it.
+            Button ok = Ui.Find<Button>(form, "mOk");
+            int height = errors.Height;
+            Assert.True(height > 0);
+            Assert.True(form.PointToClient(ok.PointToScreen(new Point(0, ok.Height))).Y <= form.ClientSize.Height);
+            form.Height += 100;
+            Assert.True(errors.Height > height);
          });
 
-         Assert.Equal(new[] { "2 of 3 tasks failed." }, texts);
-         Assert.Equal(2, rows.Length);
-         Assert.Equal(new[] { "1", "db-01" }, rows[0].Take(2));
-         Assert.Contains("already exists", rows[0][2]);
-         Assert.Equal(new[] { "2", "web-01" }, rows[1].Take(2));
-         Assert.Contains("powered on", rows[1][2]);
-         Assert.Contains("already exists", details);
+         Assert.Equal(new[] { "3 of 4 tasks failed." }, texts);
+         Assert.Equal(new[] { "1", "build-01" }, rows[0].Take(2));
+         Assert.Contains("VirtualMachine.Inventory.Delete on 'build-01'", rows[0][2]);
+         Assert.Equal(new[] { "db-01", "db-01" }, rows.Skip(1).Select(r => r[1]));
+         Assert.Contains(rows, r => r[2].Contains("already exists"));
+         Assert.Contains(rows, r => r[2].Contains("already poweredOn"));
+         Assert.Contains("Error Stack:" + Environment.NewLine + "No permission: ", details);
          Assert.Equal("web-03", web02.GetPropertyValue("name"));
       }
 

@@ -29,12 +29,18 @@ namespace Tests
       public static int Answer<T>(Action show, Action<T> answer) where T : Form
       {
          int answered = 0;
+         Exception failed = null;
          using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 }) {
             timer.Tick += delegate {
                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal);
                if (form != null) {
                   answered++;
-                  answer(form);
+                  try {
+                     answer(form);
+                  } catch (Exception e) {
+                     // The message loop would swallow it: the test sees it once the window is gone.
+                     failed = failed ?? e;
+                  }
                   if (form.Visible) {
                      form.Close();
                   }
@@ -42,6 +48,9 @@ namespace Tests
             };
             timer.Start();
             show();
+         }
+         if (failed != null) {
+            throw new Exception("A window's check failed", failed);
          }
          return answered;
       }

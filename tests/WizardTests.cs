@@ -320,7 +320,7 @@ namespace Tests
                });
             Assert.Equal(new[] { VpxClientCommonStrings.TaskScheduler_WzTaskSchedule_Future,
                                  VpxClientCommonStrings.TaskScheduler_WzTaskSchedule_WeeklyDay,
-                                 VpxClientCommonStrings.TaskScheduler_WzTaskNotification_InvalidEmail }, messages);
+                                 "\"ops.example.com\" is not a valid email address." }, messages);
             Assert.True(ok);
             ScheduledTaskSpec spec = w.ScheduledTaskSpec;
             Assert.Equal("Nightly", spec.Name);

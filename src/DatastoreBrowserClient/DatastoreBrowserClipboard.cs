@@ -378,8 +378,9 @@ namespace VpxClientCommon.DatastoreBrowserClient {
             // Tasks that are not in the table are ignored, and no events are raised for them.
             if (fileInfo != null) {
                if (info.State_ == Vmomi.TaskInfo.State.error) {
-                  // Errors are reported against the service of the destination datacenter.
-                  service = fileInfo.DestinationDatacenter.Service;
+                  // Errors are reported against the service of the destination datacenter, or of
+                  // the source datacenter for a delete, which has no destination.
+                  service = (fileInfo.DestinationDatacenter ?? fileInfo.SourceDatacenter).Service;
                   FileOperationErrorHandler.HandleError(service, fileInfo, info, this);
                }
 

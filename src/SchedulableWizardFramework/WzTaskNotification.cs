@@ -100,7 +100,7 @@ namespace VpxClientCommon.SchedulableWizardFramework {
                 return PageValidationResult.OK;
             }
 
-            Dialogs.ShowError(VpxClientCommonStrings.TaskScheduler_WzTaskNotification_InvalidEmail);
+            Dialogs.ShowError(string.Format(VpxClientCommonStrings.TaskScheduler_WzTaskNotification_InvalidEmail, mTxtEmail.Text));
             return PageValidationResult.Invalid;
         }
 

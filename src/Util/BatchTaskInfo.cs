@@ -203,7 +203,7 @@ namespace VpxClientCommon.Util
             if (mi.Error != null)
             {
                // A successful non-task call completes with no error and no message.
-               _error = mi.Error;
+               SetError(mi.Error);
             }
             OnCompleted();
             return;
