@@ -57,12 +57,17 @@ namespace Tests
       /// </summary>
       private static void OnModal(Func<Form, bool> which, Action show, Action<Form> answer)
       {
+         Exception failed = null;
          using (Timer timer = new Timer { Interval = 50 }) {
             timer.Tick += delegate {
                Form form = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && f.Modal && which(f));
                if (form != null) {
                   timer.Stop();
-                  answer(form);
+                  try {
+                     answer(form);
+                  } catch (Exception e) {
+                     failed = e;
+                  }
                   if (form.Visible) {
                      form.Close();
                   }
@@ -70,6 +75,9 @@ namespace Tests
             };
             timer.Start();
             show();
+         }
+         if (failed != null) {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failed).Throw();
          }
       }
 

@@ -50,7 +50,7 @@ namespace Tests
             show();
          }
          if (failed != null) {
-            throw new Exception("A window's check failed", failed);
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failed).Throw();
          }
          return answered;
       }
