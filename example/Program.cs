@@ -227,7 +227,9 @@ namespace Example
                   Console.Error.Write(Usage);
                   return 2;
                }
-               NavView view = new NavView { Dock = DockStyle.Fill, TreeStyle = style };
+               // Serializable: the tree keeps its expanded nodes and selection in the user's
+               // settings, per server uuid (stable for one inventory file), for the next run.
+               NavView view = new NavView { Dock = DockStyle.Fill, Name = "ExampleInventory", Serializable = true, TreeStyle = style };
                string selected = null;
                view.SelectionChanged += v => {
                   // A rebuild of the tree (the extension icons arriving) selects the same node again.

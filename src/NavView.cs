@@ -1214,10 +1214,13 @@ namespace VpxClientCommon
          set
          {
             // If the style changes, the filter is reset to Datacenter|Folder before value is ORed
-            // in. If the style is already Custom, the bits add to the existing filter. Nothing
-            // here clears bits.
+            // in: it is stored as Custom's filter, which switching to Custom restores in place of
+            // the one saved when Custom was left. If the style is already Custom, the bits add to
+            // the existing filter. Nothing here clears bits.
+            TreeFilters filter = (this.TreeStyle == TreeStyles.Custom ? this.mTreeFilter : ToTreeFilter(TreeStyles.Custom)) | value;
+            mSettings.SaveFilterSettingForTreeStyle(filter, TreeStyles.Custom);
             this.TreeStyle = TreeStyles.Custom;
-            this.mTreeFilter |= value;
+            this.mTreeFilter = filter;
          }
       }
 

@@ -459,7 +459,7 @@ namespace VpxClientCommon {
             if (mHasHeaderLabel) {
                // The label gives up the counter's width and the counter is placed 4 px after the
                // label's right edge. For example, a 96 px label with a 40 px counter becomes 56
-               // px, and the counter sits at x = 4 + 56 + 4 = 64.
+               // px, and the counter sits at x = 4 + 56 + 4 = 64 until OnUpdates first shows it.
                int width = mHeaderLabel.Size.Width - mAlarmCounter.Width;
                mHeaderLabel.Size = new Size(width, mHeaderLabel.Size.Height);
                width = mHeaderLabel.Location.X + mHeaderLabel.Size.Width + 4;
@@ -1173,6 +1173,9 @@ namespace VpxClientCommon {
             if (mRedAlarmKeys.Count == 0 && mYellowAlarmKeys.Count == 0) {
                mAlarmCounter.Visible = false;
             } else {
+               // Mono leaves a hidden anchored control where it was when the panel is resized:
+               // the counter is put at the top right each time it is shown.
+               mAlarmCounter.Left = ClientSize.Width - mAlarmCounter.Width - 4;
                mAlarmCounter.Visible = true;
             }
             mAlarmCounter.UpdateValues(mRedAlarmKeys.Count, mYellowAlarmKeys.Count);

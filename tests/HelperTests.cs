@@ -247,14 +247,14 @@ namespace Tests
 
          Assert.False(VmHelper.CheckIfVmIsFtCompliant(server.Find<Vmomi.VirtualMachine>("web-01")));   // thin disk
          Assert.False(VmHelper.CheckIfVmIsFtCompliant(server.Find<Vmomi.VirtualMachine>("db-01")));    // no disk
-         Assert.False(VmHelper.CheckIfVmIsFtCompliant(build01));                                          // thick, not scrubbed
+         Assert.True(VmHelper.CheckIfVmIsFtCompliant(build01));                                           // thick, scrubbed (the file says)
 
          Vmomi.Vm.ConfigInfo config = (Vmomi.Vm.ConfigInfo)build01.GetConfig().ValueClone();
          foreach (Vmomi.Vm.Device.VirtualDisk disk in config.Hardware.Device.OfType<Vmomi.Vm.Device.VirtualDisk>()) {
-            ((Vmomi.Vm.Device.VirtualDisk.FlatVer2BackingInfo)disk.Backing).EagerlyScrub = true;
+            ((Vmomi.Vm.Device.VirtualDisk.FlatVer2BackingInfo)disk.Backing).EagerlyScrub = false;
          }
          server.Set(build01, "config", config);
-         Assert.True(VmHelper.CheckIfVmIsFtCompliant(build01));
+         Assert.False(VmHelper.CheckIfVmIsFtCompliant(build01));                                          // thick, not scrubbed
       }
 
       /// <summary>Gives the machine one network card with the MAC, and the guest's report of it with the addresses (none: no report).</summary>

@@ -88,6 +88,16 @@ namespace Tests
             Assert.Equal("20.00 GB", Cell(list, "datastore1", DatastoreList.FREE_SPACE_COLUMN_INDEX));
             Assert.Equal("VMFS5", Cell(list, "datastore1", DatastoreList.FILE_SYSTEM_COLUMN_INDEX));
             Assert.StartsWith("Disk of datastore1", Cell(list, "datastore1", DatastoreList.DEVICE_COLUMN_INDEX));
+            // The sample's datastore1 is on SSD, hardware-accelerated, with its alarm actions off.
+            Assert.Equal("SSD", Cell(list, "datastore1", DatastoreList.DRIVE_TYPE_COLUMN_INDEX));
+            Assert.Equal("Supported", Cell(list, "datastore1", DatastoreList.HARDWARE_ACCELERATION_COLUMN_INDEX));
+            Assert.Equal("Disabled", Cell(list, "datastore1", DatastoreList.ALARM_ACTIONS_COLUMN_INDEX));
+
+            // The pointer left of or above the items (as over the filter bar) is over no item.
+            foreach (string handler in new[] { "OnMouseMove", "OnMouseClick" }) {
+               typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                  .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 340, -18, 0) });
+            }
 
             ds.Rename("fast-store");
             Assert.True(Ui.PumpUntil(() => Names(list) == "fast-store"));
@@ -101,6 +111,9 @@ namespace Tests
             Assert.Equal("10.00 MB", Cell(list, "nfs-store Read-Only", DatastoreList.CAPACITY_COLUMN_INDEX));
             Assert.Equal("6.00 MB", Cell(list, "nfs-store Read-Only", DatastoreList.FREE_SPACE_COLUMN_INDEX));
             Assert.Equal("NFS", Cell(list, "nfs-store Read-Only", DatastoreList.FILE_SYSTEM_COLUMN_INDEX));
+            Assert.Equal("Unknown", Cell(list, "nfs-store Read-Only", DatastoreList.DRIVE_TYPE_COLUMN_INDEX));
+            Assert.Equal("Not supported", Cell(list, "nfs-store Read-Only", DatastoreList.HARDWARE_ACCELERATION_COLUMN_INDEX));
+            Assert.Equal("Enabled", Cell(list, "nfs-store Read-Only", DatastoreList.ALARM_ACTIONS_COLUMN_INDEX));
 
             added.Destroy();
             Assert.True(Ui.PumpUntil(() => Names(list) == "fast-store"));
@@ -109,7 +122,7 @@ namespace Tests
 
       [Theory]
       [InlineData("host", "local-store")]
-      [InlineData("cluster", "datastore1")]
+      [InlineData("cluster", "datastore1,local-store")]
       [InlineData("computeResource", "local-store")]
       [InlineData("datacenter", "datastore1,local-store")]
       [InlineData("folder", "datastore1,local-store")]
@@ -377,7 +390,7 @@ namespace Tests
             clientKeyWasThere = key != null;
          }
          try {
-            using (Form form = new Form()) {
+            using (Form form = new Form { ClientSize = new Size(900, 340) }) {
                Panel panel = new Panel { Dock = DockStyle.Fill };
                form.Controls.Add(panel);
                panel.AddTabButton("Getting Started", ViewID.GettingStarted, typeof(ViewData));
@@ -399,6 +412,14 @@ namespace Tests
                Assert.True(Ui.PumpUntil(() => counter.NumRed == 0 && counter.NumYellow == 1));
                vm.Rename("web-01a");
                Assert.True(Ui.PumpUntil(() => panel.HeaderText == "web-01a"));
+
+               // The sample's host-02 comes with a red and a yellow alarm; the counter shows at
+               // the panel's top right, clear of the tabs.
+               panel.VimContext = ContextOf(server, server.Find<HostSystem>("host-02.lab.local"));
+               Assert.True(Ui.PumpUntil(() => panel.HeaderText == "host-02.lab.local" && counter.Visible &&
+                                              counter.NumRed == 1 && counter.NumYellow == 1));
+               Assert.Equal(panel.ClientSize.Width - 4, counter.Right);
+               Assert.All(panel.Buttons.Cast<ButtonEx>(), b => Assert.False(b.Bounds.IntersectsWith(counter.Bounds)));
 
                panel.RemoveTab(ViewID.VM);
                Assert.Equal("Getting Started", Tabs(panel));

@@ -15,12 +15,14 @@ namespace Tests
    /// <summary>The inventory tree (NavView) over the sample inventory.</summary>
    public class NavTests : IDisposable
    {
-      private readonly Server mServer = Sample.Load();
+      private readonly string mFile = Sample.NewCopy();
+      private readonly Server mServer;
       private readonly Form mForm = new Form { ClientSize = new System.Drawing.Size(300, 700) };
       private readonly NavView mView = new NavView { Dock = DockStyle.Fill, Name = "NavTest" + Guid.NewGuid().ToString("N") };
 
       public NavTests()
       {
+         mServer = Server.Load(mFile);
          mForm.Controls.Add(mView);
          mForm.Show();
          // The server's extension icons arrive soon after it starts, and rebuild every tree (as
@@ -75,6 +77,7 @@ namespace Tests
          Assert.Equal(TreeImages.VirtualMachineOn, Node("web-01").ImageIndex);
          Assert.Equal(TreeImages.VirtualMachine, Node("web-02").ImageIndex);
          Assert.Equal(TreeImages.VirtualMachineOnPrimaryFT, Node("db-01").ImageIndex);
+         Assert.Equal(TreeImages.HostRed, Node("host-02.lab.local").ImageIndex);   // its alarms in the file
 
          mView.TreeStyle = TreeStyles.VmTemplateFolders;
          Children(mView.NavTree.Nodes[0]);
@@ -156,6 +159,13 @@ namespace Tests
          Children(mView.NavTree.Nodes[0]);
          Assert.Equal(new[] { "datastore1", "local-store" }, Children("Lab"));
          Assert.Equal(2, styleChanges);
+
+         // From another style the filter starts again from Custom's base, not from the Custom
+         // filter saved when Custom was left.
+         mView.TreeStyle = TreeStyles.Hosts;
+         mView.TreeFilter = TreeFilters.Network;
+         Children(mView.NavTree.Nodes[0]);
+         Assert.Equal(new[] { "Lab Network", "VM Network", "dvSwitch-1" }, Children("Lab"));
       }
 
       /// <summary>Puts the focus in the tree, as a click into it does.</summary>
@@ -324,16 +334,20 @@ namespace Tests
             Assert.DoesNotContain("web-02", Children("Production"));
             Assert.Equal("Production", mView.SelectedNode.Text);
 
-            // A tree of the same name, made later, picks it all up from the user's settings.
+            // A tree of the same name, made later for the server started again from the same
+            // file (whose uuid is the same), picks it all up from the user's settings.
             mForm.Dispose();
+            mServer.Service.Dispose();
+            Server again = Server.Load(mFile);
+            Assert.Equal(mServer.Uuid, again.Uuid);
             using (Form form = new Form()) {
                NavView view = new NavView { Dock = DockStyle.Fill, Name = mView.Name };
                form.Controls.Add(view);
                form.Show();
                view.Serializable = true;
-               view.AddInventory(mServer.Service.Inventory);
+               view.AddInventory(again.Service.Inventory);
                Assert.Equal("Production", view.SelectedNode.Text);
-               Assert.True(view.GetNode(Find<ClusterComputeResource>("Cluster-A")).IsExpanded);
+               Assert.True(view.GetNode(again.Find<ClusterComputeResource>("Cluster-A")).IsExpanded);
             }
          } finally {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegKey.ClientKeys.PREFERENCES_UI)) {
@@ -342,6 +356,15 @@ namespace Tests
                }
             }
          }
+      }
+
+      [Fact]
+      public void TheServerUuidIsTheInventoryFilesOwnOrMadeFromItsPath()
+      {
+         string other = Sample.NewCopy();
+         Assert.NotEqual(mServer.Uuid, Server.Load(other).Uuid);
+         System.IO.File.WriteAllText(other, System.IO.File.ReadAllText(other).Replace("<inventory ", "<inventory uuid=\"lab-server-1\" "));
+         Assert.Equal("lab-server-1", Server.Load(other).Uuid);
       }
 
       [Fact]

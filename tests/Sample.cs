@@ -23,9 +23,15 @@ namespace Tests
 
       public static Server Load()
       {
+         return Server.Load(NewCopy());
+      }
+
+      /// <summary>The inventory file of a new copy of the sample.</summary>
+      public static string NewCopy()
+      {
          string dir = Path.Combine(Path.GetTempPath(), "vpxsample-" + Guid.NewGuid().ToString("N"));
          Copy(ExampleDir, dir);
-         return Server.Load(Path.Combine(dir, "inventory.xml"));
+         return Path.Combine(dir, "inventory.xml");
       }
 
       private static void Copy(string from, string to)

@@ -31,6 +31,8 @@ namespace StandInServer
          public bool ReadOnly;
          public string Type;
          public bool Offline;
+         public bool? Ssd;
+         public HostInfo.FileSystemMountInfo.VStorageSupportStatus VStorageSupport;
          public readonly List<HostSystem> Hosts = new List<HostSystem>();
          public bool Accessible { get { return !Offline && Directory.Exists(Folder); } }
       }
@@ -129,8 +131,12 @@ namespace StandInServer
       /// <summary>
       /// Makes a datastore of dc whose files are in folder, with its browser, summary, volume
       /// (type "VMFS", "NFS" or "local") and capabilities. Mount it on hosts with MountDatastore.
+      /// ssd: whether a VMFS volume is on a solid-state drive (null: not known); vStorageSupport:
+      /// its hardware acceleration on the hosts; alarmActions: whether its alarms' actions run.
       /// </summary>
-      public Datastore AddDatastore(Datacenter dc, string name, string folder, long capacity, bool readOnly, string type = "VMFS")
+      public Datastore AddDatastore(Datacenter dc, string name, string folder, long capacity, bool readOnly, string type = "VMFS",
+         bool? ssd = null, HostInfo.FileSystemMountInfo.VStorageSupportStatus vStorageSupport =
+            HostInfo.FileSystemMountInfo.VStorageSupportStatus.vStorageUnsupported, bool alarmActions = true)
       {
          if (string.IsNullOrEmpty(name) || name.IndexOfAny(new[] { '[', ']', '/' }) >= 0) {
             throw NewFault(new InvalidName("The datastore name '" + name + "' is not valid.") { Name = name });
@@ -147,7 +153,7 @@ namespace StandInServer
          Datastore ds = Create<Datastore>();
          Store store = new Store {
             Datastore = ds, Datacenter = dc, Name = name, Folder = Path.GetFullPath(folder),
-            Capacity = capacity, ReadOnly = readOnly, Type = volumeType
+            Capacity = capacity, ReadOnly = readOnly, Type = volumeType, Ssd = ssd, VStorageSupport = vStorageSupport
          };
          mStores.Add(store);
 
@@ -158,7 +164,7 @@ namespace StandInServer
          Set(ds, "browser", browser);
          Set(ds, "vm", new VirtualMachineArray());
          Set(ds, "capability", new Datastore.Capability { StorageIORMSupported = false });
-         Set(ds, "alarmActionsEnabled", true);
+         Set(ds, "alarmActionsEnabled", alarmActions);
          Refresh(store);
          Set(ds, "parent", Read(dc, "datastoreFolder") as Folder ?? (ManagedEntity)dc);
          AppendTo(dc, "datastore", ds);
@@ -374,9 +380,9 @@ namespace StandInServer
          if (store.Type == "VMFS") {
             HostInfo.ScsiDisk.PartitionArray extent = new HostInfo.ScsiDisk.PartitionArray();
             extent.Append(new HostInfo.ScsiDisk.Partition { DiskName = DiskNameOf(store), Partition_ = 1 });
-            string id = IdOf(store);
+            string id = IdOf(store.Folder);
             return new HostInfo.VmfsVolume {
-               Type = store.Type, Name = store.Name, Capacity = capacity, MajorVersion = 5, Extent = extent,
+               Type = store.Type, Name = store.Name, Capacity = capacity, MajorVersion = 5, Extent = extent, Ssd = store.Ssd,
                Uuid = id.Substring(0, 8) + "-" + id.Substring(8, 8) + "-" + id.Substring(16, 4) + "-" + id.Substring(20, 12)
             };
          }
@@ -389,18 +395,18 @@ namespace StandInServer
          return new HostInfo.FileSystemVolume { Type = store.Type, Name = store.Name, Capacity = capacity };
       }
 
-      /// <summary>32 hex digits that stay the same for the same folder.</summary>
-      private static string IdOf(Store store)
+      /// <summary>32 hex digits that stay the same for the same text (a datastore's folder, an inventory file's path).</summary>
+      private static string IdOf(string text)
       {
          using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create()) {
-            byte[] hash = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(store.Folder));
+            byte[] hash = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text));
             return string.Concat(hash.Select(b => b.ToString("x2")));
          }
       }
 
       private static string DiskNameOf(Store store)
       {
-         return "naa." + IdOf(store);
+         return "naa." + IdOf(store.Folder);
       }
 
       /// <summary>Lists the volumes the host mounts and the disks under its VMFS volumes.</summary>
@@ -412,12 +418,12 @@ namespace StandInServer
             Datastore.Summary summary = (Datastore.Summary)Read(store.Datastore, "summary");
             volumes.Append(new HostInfo.FileSystemMountInfo {
                MountInfo = MountOf(store), Volume = VolumeOf(store, summary.Capacity),
-               VStorageSupport = HostInfo.FileSystemMountInfo.VStorageSupportStatus.vStorageUnsupported.ToString()
+               VStorageSupport = store.VStorageSupport.ToString()
             });
             if (store.Type == "VMFS") {
                luns.Append(new HostInfo.ScsiDisk {
                   CanonicalName = DiskNameOf(store), DisplayName = "Disk of " + store.Name + " (" + DiskNameOf(store) + ")",
-                  VStorageSupport = HostInfo.ScsiLun.VStorageSupportStatus.vStorageUnsupported.ToString()
+                  VStorageSupport = store.VStorageSupport.ToString()
                });
             }
          }

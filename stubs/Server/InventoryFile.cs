@@ -1,8 +1,10 @@
 // The stand-in server's inventory file: an XML file naming what the server manages. Elements are
 // named after the kinds of entity, attributes carry their values:
 //
-//   <inventory name= host= singleHost= vmimages=>  the server (host: its host name, default localhost;
-//                                                  vmimages: the local folder of its vmimages store)
+//   <inventory name= uuid= host= singleHost= vmimages=>  the server (uuid: its instance uuid, by default
+//                                                  one made from the file's full path; host: its host
+//                                                  name, default localhost; vmimages: the local folder
+//                                                  of its vmimages store)
 //     <about name= fullName= version= build= productLineId= apiType= apiVersion= osType=/>
 //     <endpoint key= protocol= url=/>              a service of the service directory
 //     <customField name= type= key=/>              a custom attribute (type: entity kind, e.g. VirtualMachine)
@@ -22,10 +24,14 @@
 //       <vm name= host= pool= template= powerState= connectionState= guestId= guestFullName= hostName=
 //           cpus= memoryMB= ftRole="primary|secondary" ftPrimary= ftState= question= managedBy="key:type"
 //           datastores= networks=>
-//         <nic mac= ip= network=/>  <disk label= file="[ds] dir/x.vmdk" capacityKB= thin=/>
+//         <nic mac= ip= network=/>  <disk label= file="[ds] dir/x.vmdk" capacityKB= thin= eagerlyScrub=/>
 //       </vm>
-//       <datastore name= folder= capacity= readOnly= type="VMFS|NFS|local" hosts= accessible= iorm=/>
-//                                                  folder: a local folder, relative to the inventory file
+//       <datastore name= folder= capacity= readOnly= type="VMFS|NFS|local" hosts= accessible= iorm=
+//                  ssd= vStorageSupport="vStorageSupported|vStorageUnsupported|vStorageUnknown" alarmActions=/>
+//                                                  folder: a local folder, relative to the inventory file;
+//                                                  ssd: a VMFS volume's drive (default: not known);
+//                                                  vStorageSupport: hardware acceleration (default:
+//                                                  unsupported); alarmActions default true
 //       <network name= hosts=/>
 //       <dvSwitch name= hosts= dvsOperations= portgroupOperations= portOperations=>
 //         <portgroup name= uplink= ports= type=/>  <port key= portgroup= connected= active= uplink= vm=/>
@@ -34,8 +40,10 @@
 //   </inventory>
 //
 // Every entity element may carry status= (gray|green|yellow|red), tags= and disabledMethods= (comma
-// lists), and hold <value field= value=/> (a custom attribute's value) and <withhold privilege=/>
-// (withheld on it and everything under it). hosts= lists default to every host of the datacenter.
+// lists), and hold <value field= value=/> (a custom attribute's value), <withhold privilege=/>
+// (withheld on it and everything under it) and <alarm name= status="red|yellow"/> (an alarm
+// triggered on it; without status= it also raises the entity's status to its own). hosts= lists
+// default to every host of the datacenter.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -58,7 +66,8 @@ namespace StandInServer
          if (root == null || root.Name.LocalName != "inventory") {
             throw new FormatException(path + ": the root element must be <inventory>.");
          }
-         Server server = new Server(Text(root, "name") ?? Path.GetFileNameWithoutExtension(path));
+         Server server = new Server(Text(root, "name") ?? Path.GetFileNameWithoutExtension(path),
+                                   Text(root, "uuid") ?? new Guid(IdOf(Path.GetFullPath(path))).ToString());
          new InventoryReader(server, Path.GetDirectoryName(Path.GetFullPath(path))).Read(root);
          return server;
       }
@@ -232,7 +241,10 @@ namespace StandInServer
             string name = Required(e, "name");
             string local = Text(e, "folder") ?? Path.Combine("datastores", name);
             Datastore ds = mServer.AddDatastore(dc, name, Path.Combine(mBase, local), Size(Text(e, "capacity") ?? "10GB"),
-                                                Bool(e, "readOnly", false), Text(e, "type") ?? "VMFS");
+                                                Bool(e, "readOnly", false), Text(e, "type") ?? "VMFS", OptionalBool(e, "ssd"),
+                                                Enum<Vmomi.Host.FileSystemMountInfo.VStorageSupportStatus>(e, "vStorageSupport",
+                                                   Vmomi.Host.FileSystemMountInfo.VStorageSupportStatus.vStorageUnsupported),
+                                                Bool(e, "alarmActions", true));
             Note(e, ds);
             if (folder != null && folder != mServer.Read(dc, "datastoreFolder")) {
                mServer.Set(ds, "parent", folder);
@@ -352,7 +364,9 @@ namespace StandInServer
                devices.Append(new Vmomi.Vm.Device.VirtualDisk {
                   Key = 2000 + index, Label = Text(disk, "label") ?? "Hard disk " + (index + 1),
                   CapacityInKB = (long)Int(disk, "capacityKB", 1048576),
-                  Backing = new Vmomi.Vm.Device.VirtualDisk.FlatVer2BackingInfo { FileName = file, ThinProvisioned = Bool(disk, "thin", false) }
+                  Backing = new Vmomi.Vm.Device.VirtualDisk.FlatVer2BackingInfo {
+                     FileName = file, ThinProvisioned = Bool(disk, "thin", false), EagerlyScrub = OptionalBool(disk, "eagerlyScrub")
+                  }
                });
                if (file.StartsWith("[") && file.IndexOf(']') > 1) {
                   datastores.Add(file.Substring(1, file.IndexOf(']') - 1));
@@ -425,7 +439,7 @@ namespace StandInServer
             mServer.Set(vm, "config", config);
          }
 
-         /// <summary>status=, tags=, disabledMethods=, and the &lt;value&gt; and &lt;withhold&gt; children of an entity element.</summary>
+         /// <summary>status=, tags=, disabledMethods=, and the &lt;value&gt;, &lt;withhold&gt; and &lt;alarm&gt; children of an entity element.</summary>
          private void ReadCommon(XElement e, ManagedEntity entity)
          {
             if (Text(e, "status") != null) {
@@ -442,6 +456,17 @@ namespace StandInServer
             }
             foreach (XElement w in e.Elements("withhold")) {
                mServer.WithholdPrivilege(Required(w, "privilege"), entity);
+            }
+            foreach (XElement alarm in e.Elements("alarm")) {
+               ManagedEntity.Status status = Enum<ManagedEntity.Status>(alarm, "status", ManagedEntity.Status.gray);
+               if (status != ManagedEntity.Status.red && status != ManagedEntity.Status.yellow) {
+                  throw new FormatException("<alarm> needs status=\"red\" or status=\"yellow\".");
+               }
+               mServer.TriggerAlarm(entity, Required(alarm, "name"), status);
+               // Without status= the alarm raises the entity's status (the values run from gray to red).
+               if (Text(e, "status") == null && status > (mServer.Read(entity, "overallStatus") as ManagedEntity.Status? ?? ManagedEntity.Status.gray)) {
+                  mServer.Set(entity, "overallStatus", status);
+               }
             }
          }
 
@@ -581,7 +606,8 @@ namespace StandInServer
 
          private static bool IsEntity(XElement e)
          {
-            return e.Name.LocalName != "value" && e.Name.LocalName != "withhold" && e.Name.LocalName != "nic" && e.Name.LocalName != "disk";
+            return e.Name.LocalName != "value" && e.Name.LocalName != "withhold" && e.Name.LocalName != "nic" && e.Name.LocalName != "disk"
+               && e.Name.LocalName != "alarm";
          }
 
          private static string FolderProperty(string type)
@@ -608,6 +634,12 @@ namespace StandInServer
          {
             string value = Text(e, attribute);
             return value == null ? missing : bool.Parse(value);
+         }
+
+         /// <summary>The attribute's true or false; null when it is missing.</summary>
+         private static bool? OptionalBool(XElement e, string attribute)
+         {
+            return Text(e, attribute) == null ? (bool?)null : Bool(e, attribute, false);
          }
 
          private static int Int(XElement e, string attribute, int missing)

@@ -18,10 +18,11 @@ namespace StandInServer
       private readonly List<KeyValuePair<ManagedEntity, string>> mWithheld = new List<KeyValuePair<ManagedEntity, string>>();
       private int mNextId;
 
-      public Server(string name)
+      /// <summary>A server of the name; its uuid is new unless given.</summary>
+      public Server(string name, string uuid = null)
       {
          Name = name;
-         Uuid = Guid.NewGuid().ToString();
+         Uuid = uuid ?? Guid.NewGuid().ToString();
          Host = "localhost";
          Catalog = new CatalogManager2();
          About = new AboutInfo {

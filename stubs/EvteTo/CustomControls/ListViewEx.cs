@@ -1525,8 +1525,9 @@ namespace EvteTo.CustomControls
          {
             return;
          }
-         ListViewHitTestInfo hit = HitTest(e.Location);
-         LinkObject link = hit.SubItem != null ? hit.SubItem.Tag as LinkObject : null;
+         // HitTest refuses a point left of or above the items' area, where Mono's events can be.
+         ListViewItem.ListViewSubItem subItem = e.X < 0 || e.Y < 0 ? null : HitTest(e.Location).SubItem;
+         LinkObject link = subItem != null ? subItem.Tag as LinkObject : null;
          if (link != null && link.IsLink)
          {
             link.OnLinkLabelClicked(this);
@@ -1536,8 +1537,7 @@ namespace EvteTo.CustomControls
       protected override void OnMouseMove(MouseEventArgs e)
       {
          base.OnMouseMove(e);
-         ListViewHitTestInfo hit = HitTest(e.Location);
-         ListViewItem.ListViewSubItem subItem = hit.SubItem;
+         ListViewItem.ListViewSubItem subItem = e.X < 0 || e.Y < 0 ? null : HitTest(e.Location).SubItem;
          if (subItem != mHoverSubItem)
          {
             InvalidateRowOf(mHoverSubItem);
