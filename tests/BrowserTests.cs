@@ -479,6 +479,19 @@ namespace Tests
          explorer.Download(Selection(form), there);
          Assert.True(Ui.PumpUntil(() => TransfersDone() && File.Exists(Path.Combine(there, "kit", "docs", "readme.txt"))));
          Assert.Equal(File.ReadAllBytes(Local("[datastore1] iso/tools-installer.iso")), File.ReadAllBytes(Path.Combine(there, "tools-installer.iso")));
+
+         // A disk comes with its extent, alone and inside a folder.
+         ChooseFolder(form, "");
+         SelectRows(form, "web-01");
+         explorer.Download(Selection(form), there);
+         Assert.True(Ui.PumpUntil(TransfersDone));
+         ChooseFolder(form, "web-01");
+         SelectRows(form, "web-01.vmdk");
+         explorer.Download(Selection(form), there);
+         Assert.True(Ui.PumpUntil(TransfersDone));
+         foreach (string name in new[] { "web-01/web-01.vmdk", "web-01/web-01-flat.vmdk", "web-01-flat.vmdk" }) {
+            Assert.Equal(File.ReadAllBytes(Local("[datastore1] web-01/" + Path.GetFileName(name))), File.ReadAllBytes(Path.Combine(there, name)));
+         }
       }
 
       [Fact]

@@ -102,6 +102,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
 
             QueryArray queryArr = new Vmomi.Host.DatastoreBrowser.QueryArray();
             queryArr.Append(new FolderQuery());
+            queryArr.Append(ExtentsQuery());
             queryArr.Append(new Query());
             searchSpec.Query = queryArr;
             // With file types requested, the results come back as typed entries.
@@ -161,6 +162,7 @@ namespace VpxClientCommon.DatastoreBrowserClient {
                } else {
                   FileTaskInfo fi = new FileTaskInfo(sPath, fInfo.SourceDatacenter, dPath, fInfo.DestinationDatacenter, ItemType.File, fInfo.OpType);
                   filetaskInfoArray.Add(fi);
+                  AddExtents(fileInf, fi, filetaskInfoArray);
                }
             }
          } catch (Exception e) {
@@ -168,6 +170,31 @@ namespace VpxClientCommon.DatastoreBrowserClient {
             return false;
          }
          return true;
+      }
+
+      /// <summary>A disk query that asks for the files holding each disk's data.</summary>
+      public static VmDiskQuery ExtentsQuery() {
+         VmDiskQuery query = new VmDiskQuery();
+         query.Details_ = VmDiskQuery.Details.NewInstance();
+         query.Details_.DiskExtents = true;
+         return query;
+      }
+
+      /// <summary>
+      /// For a disk found with its extents, adds the download of each extent other than the
+      /// descriptor itself, saved under its own name beside the descriptor.
+      /// </summary>
+      public static void AddExtents(Vmomi.Host.DatastoreBrowser.FileInfo file, FileTaskInfo descriptor, ArrayList filetaskInfoArray) {
+         VmDiskInfo disk = file as VmDiskInfo;
+         if (disk == null || disk.DiskExtents == null) {
+            return;
+         }
+         foreach (string extent in disk.DiskExtents) {
+            if (extent != descriptor.SourcePath) {
+               string local = Path.Combine(Path.GetDirectoryName(descriptor.DestinationPath), DatastorePathHelper.StripPath(extent).Trim());
+               filetaskInfoArray.Add(new FileTaskInfo(extent, descriptor.SourceDatacenter, local, descriptor.DestinationDatacenter, ItemType.File, descriptor.OpType));
+            }
+         }
       }
 
       /// <summary>

@@ -690,15 +690,23 @@ namespace VpxClientCommon.DatastoreBrowserClient {
       }
 
       /// <summary>
-      /// Downloads the items (folders with all they hold) into a folder of this machine, under
-      /// the progress window.
+      /// Downloads the items (folders with all they hold, disks with their extents) into a folder
+      /// of this machine, under the progress window.
       /// </summary>
       internal void Download(ICollection items, string localFolder) {
          ArrayList infos = new ArrayList();
          foreach (IStorageItemInfo item in items) {
             string name = item == mRoot ? mDatastoreName : item.Name;
-            infos.Add(new FileTaskInfo(item == mRoot ? RootPath : item.FullPath, mDatacenter, Path.Combine(localFolder, name), null,
-                                       item is IFolderInfoItem ? ItemType.Folder : ItemType.File, OperationType.Download));
+            FileTaskInfo info = new FileTaskInfo(item == mRoot ? RootPath : item.FullPath, mDatacenter, Path.Combine(localFolder, name), null,
+                                                 TypeOf(item), OperationType.Download);
+            infos.Add(info);
+            if (info.FileType == ItemType.Disk) {
+               Vmomi.Host.DatastoreBrowser.QueryArray query = new Vmomi.Host.DatastoreBrowser.QueryArray();
+               query.Append(RecursiveFolderOperations.ExtentsQuery());
+               foreach (IFileInfoItem disk in mAdapter.SearchFiles(item.Path, query, item.Name, false)) {
+                  RecursiveFolderOperations.AddExtents(disk.FileInfo, info, infos);
+               }
+            }
          }
          new FileTransferProgressBar(mService, null, null, null, OperationType.Download, infos, mDatastore, mClipboard, mBrowser).Show();
       }
