@@ -39,6 +39,10 @@ namespace Tests
          File.Delete(opened);
          Dialogs.PopupMessagesEnabled = false;
          try {
+            help.ShowHelp("index.html", Path.Combine(dir, "VIC55"), "5.5");
+            Assert.True(Ui.PumpUntil(() => File.Exists(opened) && new FileInfo(opened).Length > 0));
+            Assert.Equal("file:///" + Path.Combine(dir, "VIC55", "index.html"), File.ReadAllText(opened).Trim());
+            File.Delete(opened);
             help.ShowHelp("missing.html", "", "5.5");
          } finally {
             Dialogs.PopupMessagesEnabled = true;

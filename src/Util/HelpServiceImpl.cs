@@ -132,8 +132,8 @@ namespace VpxClientCommon.Util
          else if (Directory.Exists(helpFileDirectory) && !System.IO.Directory.Exists(Directory.GetCurrentDirectory() + helpFileDirectory))
          {
             // everything checked out, so take the given path
-            if (!helpFileDirectory.EndsWith("\\"))
-               helpFileDirectory += "\\";
+            if (!helpFileDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
+               helpFileDirectory += Path.DirectorySeparatorChar;
 
             pPath = helpFileDirectory + helpFileName;
          }
