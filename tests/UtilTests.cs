@@ -57,6 +57,10 @@ namespace Tests
          Assert.Equal(42, RegKey.GetUIIntProp(name));
          RegKey.SaveUIIntProp(name, null);
          Assert.Null(RegKey.GetUIIntProp(name));
+         RegKey.RemoveUIProp(name);
+         string ui = string.Empty;
+         RegKey.GetUIProp(name, ref ui);
+         Assert.Null(ui);
 
          int? timeout = RegKey.ClientKeys.CmdTimeout;
          RegKey.ClientKeys.CmdTimeout = 90;
@@ -69,14 +73,13 @@ namespace Tests
       {
          string key = RegKey.ClientKeys.PREFERENCES_UI_SAVEDRESPONSES;
          string name = "hint-" + Guid.NewGuid().ToString("N");
-         RegKey.SaveProp(key + "\\" + name, "response", "Yes");
+         RegKey.SaveProp(key, name, "Yes");
          object read = null;
-         RegKey.GetProp(key + "\\" + name, "response", ref read);
+         RegKey.GetProp(key, name, ref read);
          Assert.Equal("Yes", read);
 
          RegKey.RemoveProp(key, name);
-         read = null;
-         RegKey.GetProp(key + "\\" + name, "response", ref read);
+         RegKey.GetProp(key, name, ref read);
          Assert.Null(read);
       }
 

@@ -133,9 +133,9 @@ namespace VpxClientCommon.Util
             RegistryKey rk = rkTemp.CreateSubKey("UI");
             if (rk != null)
             {
-               // Deletes a subkey with this name, not a value; a missing subkey is ignored because
-               // throwOnMissing is false.
-               rk.DeleteSubKey(name, false);
+               // Deletes the value of this name; a missing value is ignored because
+               // throwOnMissingValue is false.
+               rk.DeleteValue(name, false);
                rk.Close();
             }
             rkTemp.Close();
@@ -147,7 +147,7 @@ namespace VpxClientCommon.Util
          RegistryKey rk = Registry.CurrentUser.CreateSubKey(keyName);
          if (rk != null)
          {
-            rk.DeleteSubKey(propName, false);
+            rk.DeleteValue(propName, false);
             rk.Close();
          }
       }
