@@ -25,8 +25,8 @@ namespace VpxClientCommon.Util
         private PerformanceManager.SampleInfoArray mTimes;
 
         /// <summary>
-        /// The group name and unit arguments are not stored here, so GroupName stays null and Times
-        /// stays null until set elsewhere; only the line list is created.
+        /// Stores the group name and makes an empty line list; the unit arguments are not stored,
+        /// and Times stays null.
         /// </summary>
         public PerfGroup(string group, string unit, string unitLabel)
         {
