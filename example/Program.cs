@@ -33,8 +33,28 @@ namespace Example
          "  explore DATASTORE   the datastore's explorer: folders, files, search, file operations, transfers; prints what it hands the client program\n" +
          "  --inventory FILE    the stand-in server's inventory (default: inventory.xml by the program)\n";
 
+      /// <summary>A name the inventory lacks.</summary>
+      private class UnknownName : Exception
+      {
+         public UnknownName(string name) : base("no inventory object named \"" + name + "\"") { }
+      }
+
+      /// <summary>
+      /// Runs the job; the example's own mistakes (an argument missing or not a number, a name the
+      /// inventory lacks) print a line, or the usage, and exit 2.
+      /// </summary>
       [STAThread]
       private static int Main(string[] args)
+      {
+         try {
+            return Run(args);
+         } catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is UnknownName) {
+            Console.Error.Write(e is UnknownName ? e.Message + "\n" : Usage);
+            return 2;
+         }
+      }
+
+      private static int Run(string[] args)
       {
          if (args.Length == 0) {
             Console.Error.Write(Usage);
@@ -250,8 +270,8 @@ namespace Example
             case "browse": {
                // The datastore picker over the datastores the host mounts (the first host by default).
                VmomiSupport.VcService service = Connect(ref args);
-               Vmomi.HostSystem host = Entities(service).OfType<Vmomi.HostSystem>()
-                  .First(h => args.Length < 3 || service.Inventory.Topology.NameOf(h) == args[2]);
+               Vmomi.HostSystem host = args.Length < 3 ? Entities(service).OfType<Vmomi.HostSystem>().First()
+                  : (Vmomi.HostSystem)EntityNamed(service, args[2]);
                Vmomi.Vm.DatastoreInfoArray infos = new Vmomi.Vm.DatastoreInfoArray();
                foreach (Vmomi.Datastore ds in (Vmomi.DatastoreArray)host.GetPropertyValue("datastore")) {
                   Vmomi.Datastore.Summary summary = ds.GetSummary();
@@ -332,7 +352,11 @@ namespace Example
       /// <summary>The inventory entity with the name.</summary>
       private static Vmomi.ManagedEntity EntityNamed(VmomiSupport.VcService service, string name)
       {
-         return Entities(service).First(e => service.Inventory.Topology.NameOf(e) == name);
+         Vmomi.ManagedEntity entity = Entities(service).FirstOrDefault(e => service.Inventory.Topology.NameOf(e) == name);
+         if (entity == null) {
+            throw new UnknownName(name);
+         }
+         return entity;
       }
 
       /// <summary>A view's context: the connection and the entity it shows.</summary>

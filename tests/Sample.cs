@@ -9,7 +9,7 @@ namespace Tests
    /// <summary>The example's sample inventory, loaded into a new stand-in server over a copy of its datastores.</summary>
    internal static class Sample
    {
-      private static string ExampleDir
+      internal static string ExampleDir
       {
          get
          {
