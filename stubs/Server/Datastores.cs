@@ -229,12 +229,6 @@ namespace StandInServer
          AppendTo(vm, "datastore", ds);
       }
 
-      /// <summary>Computes the datastore's summary, volume and mounts again from its folder.</summary>
-      public void RefreshDatastore(Datastore ds)
-      {
-         Refresh(StoreOf(ds));
-      }
-
       /// <summary>The datastores a virtual machine on host may use, with their access modes.</summary>
       public Vmomi.Vm.DatastoreInfoArray DatastoreInfosFor(HostSystem host)
       {

@@ -24,13 +24,6 @@ namespace StandInServer
 
       #region Checks
 
-      /// <summary>Refuses with ManagedObjectNotFound when the entity left the model, and with NoPermission when the privilege is withheld on it.</summary>
-      public void Demand(ManagedEntity entity, string privilegeId)
-      {
-         DemandPresent(entity);
-         CheckPrivilege(entity, privilegeId);
-      }
-
       private void DemandPresent(ManagedObject mo)
       {
          if (!Contains(mo)) {
@@ -510,15 +503,6 @@ namespace StandInServer
          return def;
       }
 
-      private void SetFieldDefs(IEnumerable<CustomFieldsManager.FieldDef> defs)
-      {
-         CustomFieldsManager.FieldDefArray fields = new CustomFieldsManager.FieldDefArray();
-         foreach (CustomFieldsManager.FieldDef f in defs) {
-            fields.Append(f);
-         }
-         Set(CustomFieldsManager, "field", fields);
-      }
-
       /// <summary>Sets the entity's value of attribute key.</summary>
       internal void SetCustomField(ManagedEntity entity, int key, string value)
       {
@@ -536,66 +520,6 @@ namespace StandInServer
          Set(entity, "customValue", values);
          LogEntityEvent("customField.valueChanged", "info", entity, 0,
             "Changed custom field " + def.Name + " on " + EntityName(entity) + " to " + value);
-      }
-
-      internal CustomFieldsManager.FieldDef AddCustomFieldDef(string name, Type moType)
-      {
-         DemandManageFields("AddCustomFieldDef");
-         CheckFieldName(name, moType, 0, "AddCustomFieldDef");
-         CustomFieldsManager.FieldDef def = new CustomFieldsManager.FieldDef {
-            Key = FieldDefs().Select(f => f.Key).DefaultIfEmpty(0).Max() + 1, Name = name, ManagedObjectType = moType
-         };
-         SetFieldDefs(FieldDefs().Concat(new[] { def }));
-         LogEntityEvent("customField.defAdded", "info", null, 0, "Created new custom field definition " + name);
-         return def;
-      }
-
-      internal void RenameCustomFieldDef(int key, string name)
-      {
-         DemandManageFields("RenameCustomFieldDef");
-         CustomFieldsManager.FieldDef def = FieldDefOf(key, "RenameCustomFieldDef");
-         CheckFieldName(name, def.ManagedObjectType, key, "RenameCustomFieldDef");
-         CustomFieldsManager.FieldDef renamed = (CustomFieldsManager.FieldDef)def.ValueClone();
-         renamed.Name = name;
-         SetFieldDefs(FieldDefs().Select(f => f.Key == key ? renamed : f));
-         LogEntityEvent("customField.defRenamed", "info", null, 0, "Renamed field " + def.Name + " to " + name);
-      }
-
-      internal void RemoveCustomFieldDef(int key)
-      {
-         DemandManageFields("RemoveCustomFieldDef");
-         CustomFieldsManager.FieldDef def = FieldDefOf(key, "RemoveCustomFieldDef");
-         SetFieldDefs(FieldDefs().Where(f => f.Key != key));
-         foreach (ManagedEntity e in Objects.OfType<ManagedEntity>().ToList()) {
-            object[] values = ItemsOf(e, "customValue").ToArray();
-            if (values.OfType<CustomFieldsManager.Value>().Any(v => v.Key == key)) {
-               CustomFieldsManager.ValueArray kept = new CustomFieldsManager.ValueArray();
-               foreach (CustomFieldsManager.Value v in values.OfType<CustomFieldsManager.Value>().Where(v => v.Key != key)) {
-                  kept.Append(v);
-               }
-               Set(e, "customValue", kept);
-            }
-         }
-         LogEntityEvent("customField.defRemoved", "info", null, 0, "Removed field definition " + def.Name);
-      }
-
-      private void DemandManageFields(string method)
-      {
-         try {
-            CheckPrivilege(RootFolder, "Global.ManageCustomFields");
-         } catch (FaultObject fault) {
-            throw Stamped(fault, CustomFieldsManager, method);
-         }
-      }
-
-      private void CheckFieldName(string name, Type moType, int key, string method)
-      {
-         if (string.IsNullOrEmpty(name) || name.Trim().Length == 0) {
-            throw Stamped(new InvalidName("The attribute name '" + name + "' is not valid.") { Name = name }, CustomFieldsManager, method);
-         }
-         if (FieldDefs().Any(f => f.Key != key && f.ManagedObjectType == moType && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase))) {
-            throw Stamped(new DuplicateName("The attribute name '" + name + "' already exists.") { Name = name }, CustomFieldsManager, method);
-         }
       }
 
       #endregion

@@ -237,12 +237,6 @@ namespace StandInServer
          }
       }
 
-      /// <summary>Gives back a privilege withheld with WithholdPrivilege.</summary>
-      public void GrantPrivilege(string privilegeId, ManagedEntity entity = null)
-      {
-         mWithheld.RemoveAll(w => w.Key == entity && w.Value == privilegeId);
-      }
-
       /// <summary>Every privilege is granted unless withheld globally, on the entity or on an ancestor of it.</summary>
       public bool IsPrivilegeGranted(ManagedEntity entity, string privilegeId)
       {

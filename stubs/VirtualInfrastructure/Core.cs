@@ -98,9 +98,8 @@ namespace VirtualInfrastructure
       public ArrayObject(IEnumerable<T> items) { foreach (T item in items) { mItems.Add(item); } }
 
       public override Type ElementType { get { return typeof(T); } }
-      public T this[int index] { get { return (T)mItems[index]; } set { mItems[index] = value; } }
+      public T this[int index] { get { return (T)mItems[index]; } }
       public void Append(T item) { mItems.Add(item); }
-      public void Remove(T item) { mItems.Remove(item); }
       public bool Contains(T item) { return mItems.Contains(item); }
       public T[] ToArray() { return mItems.Cast<T>().ToArray(); }
       IEnumerator<T> IEnumerable<T>.GetEnumerator() { return mItems.Cast<T>().GetEnumerator(); }

@@ -143,10 +143,7 @@ namespace VirtualInfrastructure.Utils
       protected readonly Dictionary<K, V> mItems;
       protected ReadOnlyMap(IDictionary<K, V> items) { mItems = new Dictionary<K, V>(items); }
       public V this[K key] { get { V v; return mItems.TryGetValue(key, out v) ? v : default(V); } }
-      public bool ContainsKey(K key) { return mItems.ContainsKey(key); }
       public ICollection<K> Keys { get { return mItems.Keys; } }
-      public ICollection<V> Values { get { return mItems.Values; } }
-      public int Count { get { return mItems.Count; } }
       public IEnumerator<KeyValuePair<K, V>> GetEnumerator() { return mItems.GetEnumerator(); }
       IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
    }
@@ -163,8 +160,6 @@ namespace VirtualInfrastructure.Utils
       public T this[int index] { get { return mItems[index]; } }
       public int Count { get { return mItems.Count; } }
       public bool Contains(T item) { return mItems.Contains(item); }
-      public int IndexOf(T item) { return mItems.IndexOf(item); }
-      public T[] ToArray() { return mItems.ToArray(); }
       public IEnumerator<T> GetEnumerator() { return mItems.GetEnumerator(); }
       IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
    }

@@ -3,7 +3,6 @@
 // cluster, switch and port group configuration, extensions and server settings). The stand-in
 // server (stubs/Server) fills them in from its inventory file.
 using System;
-using System.Linq;
 using VirtualInfrastructure;
 
 namespace Vmomi
@@ -71,12 +70,6 @@ namespace Vmomi
    public class ExtensionManager : ManagedObject
    {
       public ExtensionArray GetExtensionList() { return Get<ExtensionArray>("extensionList"); }
-
-      public Extension FindExtension(string key)
-      {
-         ExtensionArray list = GetExtensionList();
-         return list == null ? null : list.FirstOrDefault(e => e.Key == key);
-      }
    }
 }
 
@@ -128,13 +121,6 @@ namespace Vmomi.Option
    {
       public OptionValueArray GetSetting() { return Get<OptionValueArray>("setting"); }
 
-      /// <summary>The settings whose key starts with name (all for null or empty).</summary>
-      public OptionValueArray QueryView(string name)
-      {
-         OptionValueArray all = GetSetting() ?? new OptionValueArray();
-         return new OptionValueArray().With(all.Where(v => string.IsNullOrEmpty(name) || v.Key.StartsWith(name)));
-      }
-
       /// <summary>Sets the given values, replacing those with the same key.</summary>
       public void UpdateValues(OptionValueArray changedValue)
       {
@@ -149,17 +135,6 @@ namespace Vmomi.Option
             updated.Append((OptionValue)v.ValueClone());
          }
          server.Set(this, "setting", updated);
-      }
-   }
-
-   internal static class OptionValueArrays
-   {
-      public static OptionValueArray With(this OptionValueArray array, System.Collections.Generic.IEnumerable<OptionValue> items)
-      {
-         foreach (OptionValue v in items) {
-            array.Append(v);
-         }
-         return array;
       }
    }
 }

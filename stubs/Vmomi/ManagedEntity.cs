@@ -196,14 +196,6 @@ namespace Vmomi
 
       /// <summary>Sets the entity's value of the attribute key; an empty value clears it.</summary>
       public void SetField(ManagedEntity entity, int key, string value) { Service.Server.SetCustomField(entity, key, value); }
-
-      /// <summary>Defines an attribute for entities of moType (null: every type).</summary>
-      public FieldDef AddCustomFieldDef(string name, Type moType) { return Service.Server.AddCustomFieldDef(name, moType); }
-
-      public void RenameCustomFieldDef(int key, string name) { Service.Server.RenameCustomFieldDef(key, name); }
-
-      /// <summary>Removes the attribute and every entity's value of it.</summary>
-      public void RemoveCustomFieldDef(int key) { Service.Server.RemoveCustomFieldDef(key); }
    }
 }
 

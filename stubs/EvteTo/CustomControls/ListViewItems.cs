@@ -444,7 +444,6 @@ namespace EvteTo.CustomControls
       public ColumnHeaderEx this[int index]
       {
          get { return mItems[index]; }
-         set { mItems[index] = value; }
       }
 
       public int Add(ColumnHeaderEx column)
@@ -466,16 +465,6 @@ namespace EvteTo.CustomControls
       public void Clear()
       {
          mItems.Clear();
-      }
-
-      public bool Contains(ColumnHeaderEx column)
-      {
-         return mItems.Contains(column);
-      }
-
-      public int IndexOf(ColumnHeaderEx column)
-      {
-         return mItems.IndexOf(column);
       }
 
       public IEnumerator<ColumnHeaderEx> GetEnumerator()

@@ -136,16 +136,6 @@ namespace EvteTo.CustomControls
          return mItems.Remove(view);
       }
 
-      public bool Contains(ViewEx view)
-      {
-         return mItems.Contains(view);
-      }
-
-      public int IndexOf(ViewEx view)
-      {
-         return mItems.IndexOf(view);
-      }
-
       public IEnumerator<ViewEx> GetEnumerator()
       {
          return mItems.GetEnumerator();
