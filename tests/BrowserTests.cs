@@ -207,9 +207,9 @@ namespace Tests
          Directory.CreateDirectory(Path.Combine(dir, "images", "floppies"));
          File.WriteAllText(Path.Combine(dir, "images", "floppies", "boot.flp"), "floppy");
          File.WriteAllText(Path.Combine(dir, "inventory.xml"),
-            "<inventory name='esx-01' singleHost='true' vmimages='images'>" +
+            "<inventory name='host-a' singleHost='true' vmimages='images'>" +
             "<about name='Host Server' version='1.0.0' build='2001' productLineId='esx' apiType='HostAgent' apiVersion='1.0'/>" +
-            "<datacenter name='ha-datacenter'><host name='esx-01' productLineId='esx'/><datastore name='store1' folder='store1'/></datacenter>" +
+            "<datacenter name='dc-a'><host name='host-a' productLineId='esx'/><datastore name='store1' folder='store1'/></datacenter>" +
             "</inventory>");
          Server server = Server.Load(Path.Combine(dir, "inventory.xml"));
          Vmomi.Datastore store1 = server.Objects.OfType<Vmomi.Datastore>().Single();

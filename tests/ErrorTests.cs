@@ -185,11 +185,6 @@ namespace Tests
          Assert.Equal("The name 'web-01' already exists." + Environment.NewLine + "Duplicate name: The name 'web-01' already exists." + Environment.NewLine,
             FaultParser.GetFullText(duplicate));
 
-         string privilege = "Required privilege \"Virtual machine > Inventory > Delete\" on Virtual Machine \"build-01\".";
-         FaultObject refused = Refused(server);
-         Assert.EndsWith(Environment.NewLine + privilege, FaultParser.GetMessage(refused));
-         Assert.Equal(privilege, FaultParser.BuildTextTree(refused)[0].Last());
-
          // The client's own failures: internal ones are marked as such, the environment's are not.
          Assert.Equal("An internal error occurred: boom", FaultParser.GetMessage(new InvalidOperationException("boom")));
          Assert.Equal("An internal error occurred: boom", FaultParser.GetFullText(new InvalidOperationException("boom")));

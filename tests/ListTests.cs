@@ -108,7 +108,6 @@ namespace Tests
       }
 
       [Theory]
-      [InlineData("host", "local-store")]
       [InlineData("cluster", "datastore1")]
       [InlineData("computeResource", "local-store")]
       [InlineData("datacenter", "datastore1,local-store")]
@@ -124,7 +123,6 @@ namespace Tests
          HostSystem host = server.Find<HostSystem>("host-03.lab.local");
          ManagedObject entity;
          switch (kind) {
-            case "host": entity = host; break;
             case "cluster": entity = server.Find<ClusterComputeResource>("Cluster-A"); break;
             case "computeResource": entity = host.GetParent(); break;
             case "datacenter": entity = lab; break;

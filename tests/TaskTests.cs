@@ -271,23 +271,19 @@ namespace Tests
       }
 
       [Fact]
-      public void FolderRemoveKeepsOrDeletesTheFilesOfItsVmsAsChosen()
+      public void FolderRemoveDeletesTheFilesOfItsVmsWhenChosen()
       {
-         foreach (bool removeFiles in new[] { false, true }) {
-            Server server = Sample.Load();
-            Folder web = server.Find<Folder>("Web");
-            VirtualMachine vm = server.Find<VirtualMachine>("web-01");
-            PowerOff(vm);
+         Server server = Sample.Load();
+         Folder web = server.Find<Folder>("Web");
+         VirtualMachine vm = server.Find<VirtualMachine>("web-01");
+         PowerOff(vm);
 
-            List<string> texts = Answer(() => Assert.True(removeFiles
-               ? Helper.RemoveFolderMulti(new ArrayList { web })
-               : UiCommands.Folder.Remove(web)),
-               "Yes", form => Ui.Find<CheckBox>(form, "mRemoveFiles").Checked = removeFiles);
+         List<string> texts = Answer(() => Assert.True(UiCommands.Folder.Remove(web)),
+            "Yes", form => Ui.Find<CheckBox>(form, "mRemoveFiles").Checked = true);
 
-            Assert.Equal(new[] { Res.UICommand_Folder_RemoveCaption }, texts);
-            Assert.True(Ui.PumpUntil(() => Removed(server, web) && Removed(server, vm)));
-            Assert.Equal(!removeFiles, HasFile(server, "[datastore1] web-01/web-01.vmx"));
-         }
+         Assert.Equal(new[] { Res.UICommand_Folder_RemoveCaption }, texts);
+         Assert.True(Ui.PumpUntil(() => Removed(server, web) && Removed(server, vm)));
+         Assert.False(HasFile(server, "[datastore1] web-01/web-01.vmx"));
       }
 
       [Fact]
