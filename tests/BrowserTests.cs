@@ -215,9 +215,9 @@ namespace Tests
          Directory.CreateDirectory(Path.Combine(dir, "images", "floppies"));
          File.WriteAllText(Path.Combine(dir, "images", "floppies", "boot.flp"), "floppy");
          File.WriteAllText(Path.Combine(dir, "inventory.xml"),
-            "<inventory name='esx-01' singleHost='true' vmimages='images'>" +
+            "<inventory name='host-a' singleHost='true' vmimages='images'>" +
             "<about name='Host Server' version='1.0.0' build='2001' productLineId='esx' apiType='HostAgent' apiVersion='1.0'/>" +
-            "<datacenter name='ha-datacenter'><host name='esx-01' productLineId='esx'/><datastore name='store1' folder='store1'/></datacenter>" +
+            "<datacenter name='dc-a'><host name='host-a' productLineId='esx'/><datastore name='store1' folder='store1'/></datacenter>" +
             "</inventory>");
          Server server = Server.Load(Path.Combine(dir, "inventory.xml"));
          Vmomi.Datastore store1 = server.Objects.OfType<Vmomi.Datastore>().Single();
@@ -487,6 +487,19 @@ namespace Tests
          explorer.Download(Selection(form), there);
          Assert.True(Ui.PumpUntil(() => TransfersDone() && File.Exists(Path.Combine(there, "kit", "docs", "readme.txt"))));
          Assert.Equal(File.ReadAllBytes(Local("[datastore1] iso/tools-installer.iso")), File.ReadAllBytes(Path.Combine(there, "tools-installer.iso")));
+
+         // A disk comes with its extent, alone and inside a folder.
+         ChooseFolder(form, "");
+         SelectRows(form, "web-01");
+         explorer.Download(Selection(form), there);
+         Assert.True(Ui.PumpUntil(TransfersDone));
+         ChooseFolder(form, "web-01");
+         SelectRows(form, "web-01.vmdk");
+         explorer.Download(Selection(form), there);
+         Assert.True(Ui.PumpUntil(TransfersDone));
+         foreach (string name in new[] { "web-01/web-01.vmdk", "web-01/web-01-flat.vmdk", "web-01-flat.vmdk" }) {
+            Assert.Equal(File.ReadAllBytes(Local("[datastore1] web-01/" + Path.GetFileName(name))), File.ReadAllBytes(Path.Combine(there, name)));
+         }
       }
 
       [Fact]

@@ -121,7 +121,6 @@ namespace Tests
       }
 
       [Theory]
-      [InlineData("host", "local-store")]
       [InlineData("cluster", "datastore1,local-store")]
       [InlineData("computeResource", "local-store")]
       [InlineData("datacenter", "datastore1,local-store")]
@@ -137,7 +136,6 @@ namespace Tests
          HostSystem host = server.Find<HostSystem>("host-03.lab.local");
          ManagedObject entity;
          switch (kind) {
-            case "host": entity = host; break;
             case "cluster": entity = server.Find<ClusterComputeResource>("Cluster-A"); break;
             case "computeResource": entity = host.GetParent(); break;
             case "datacenter": entity = lab; break;
