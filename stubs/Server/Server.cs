@@ -12,8 +12,6 @@ namespace StandInServer
 {
    public partial class Server
    {
-      private static readonly List<Server> sServers = new List<Server>();
-
       private readonly Dictionary<string, ManagedObject> mObjects = new Dictionary<string, ManagedObject>();
       private readonly List<KeyValuePair<ManagedEntity, string>> mWithheld = new List<KeyValuePair<ManagedEntity, string>>();
       private int mNextId;
@@ -44,9 +42,6 @@ namespace StandInServer
          RootFolder.Properties["name"] = "Datacenters";
          RootFolder.Properties["childType"] = typeof(Datacenter);
          RootFolder.Properties["overallStatus"] = ManagedEntity.Status.green;
-         lock (sServers) {
-            sServers.Add(this);
-         }
          VmomiSupport.VcExtensionManager.GetExtensionManager(Service);
       }
 
@@ -67,9 +62,6 @@ namespace StandInServer
       public Folder RootFolder { get; private set; }
       /// <summary>True for a connection to one host rather than to a server managing many.</summary>
       public bool IsSingleHost { get; set; }
-
-      /// <summary>Every server started in this process, in the order they were made.</summary>
-      public static Server[] All { get { lock (sServers) { return sServers.ToArray(); } } }
 
       /// <summary>Raised after a property of an object changed: the object and the property's name.</summary>
       public event Action<ManagedObject, string> PropertyChanged;

@@ -108,14 +108,12 @@ namespace VirtualInfrastructure
    public class StringArray : ArrayObject<string>
    {
       public StringArray() { }
-      public StringArray(int capacity) : base(capacity) { }
       public StringArray(IEnumerable<string> items) : base(items) { }
    }
 
    public class TypeArray : ArrayObject<Type>
    {
       public TypeArray() { }
-      public TypeArray(int capacity) : base(capacity) { }
    }
 
    /// <summary>
@@ -138,15 +136,8 @@ namespace VirtualInfrastructure
       /// <summary>A path of one of MetaTypes' path classes takes the server type its class is named after.</summary>
       public PropertyPath(string path) { Path = path; DeclaringType = TypeOfPathClass(GetType()); }
       public PropertyPath(string path, Type declaringType) { Path = path; DeclaringType = declaringType; }
-      /// <summary>Another path's text and declaring type, for path classes built on a child path.</summary>
-      protected PropertyPath(PropertyPath path)
-      {
-         Path = path.Path;
-         DeclaringType = path.DeclaringType ?? TypeOfPathClass(GetType());
-      }
 
       public PropertyPath Child(string name) { return new PropertyPath(Path.Length == 0 ? name : Path + "." + name, DeclaringType); }
-      public string[] Parts { get { return Path.Length == 0 ? new string[0] : Path.Split('.'); } }
 
       /// <summary>The path to the element of this array property whose key is given, or whose Key property is.</summary>
       public PropertyPath this[object element]
@@ -266,7 +257,6 @@ namespace VirtualInfrastructure
       public override int GetHashCode() { return Path.GetHashCode(); }
       public static bool operator ==(PropertyPath a, PropertyPath b) { return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b); }
       public static bool operator !=(PropertyPath a, PropertyPath b) { return !(a == b); }
-      public static implicit operator PropertyPath(string path) { return path == null ? null : new PropertyPath(path); }
    }
 
    /// <summary>A server method: the managed type that declares it and its name.</summary>
@@ -327,7 +317,6 @@ namespace VirtualInfrastructure
    {
       public FaultObject() { }
       public FaultObject(string message) : base(message) { }
-      public FaultObject(string message, Exception inner) : base(message, inner) { }
 
       public VmomiSupport.Service Service { get; set; }
       public MethodInvocationInfo InvocationInfo { get; set; }

@@ -7,8 +7,6 @@ namespace VirtualInfrastructure.Exceptions
    public class VIException : Exception
    {
       public VIException(string message) : base(message) { }
-      public VIException(string title, string message) : base(message) { Title = title; }
-      public VIException(string message, Exception inner) : base(message, inner) { }
       public string Title { get; set; }
    }
 
@@ -16,7 +14,6 @@ namespace VirtualInfrastructure.Exceptions
    public class InternalError : VIException
    {
       public InternalError(string message) : base(message) { }
-      public InternalError(string message, Exception inner) : base(message, inner) { }
    }
 
    /// <summary>An error that is logged and not shown.</summary>

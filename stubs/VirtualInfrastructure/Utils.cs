@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 
 namespace VirtualInfrastructure.Utils
 {
@@ -45,7 +44,6 @@ namespace VirtualInfrastructure.Utils
       public static void Trace(string message, Exception e, string category) { Trace(category + ": " + message + ": " + e, TraceType.Error); }
       public static void Trace(string message, string category, TraceType type) { Trace(category + ": " + message, type); }
       public static void Trace(string message, string category) { Trace(category + ": " + message, TraceType.Trace); }
-      public static void Trace(string format, params object[] args) { Trace(args.Length == 0 ? format : string.Format(format, args), TraceType.Trace); }
 
       public static void WriteStackTrace(TextWriter writer, StackTrace trace, bool withFileInfo)
       {
@@ -128,7 +126,6 @@ namespace VirtualInfrastructure.Utils
    public class Map<K, V> : Dictionary<K, V>
    {
       public Map() { }
-      public Map(IDictionary<K, V> other) : base(other) { }
       public new V this[K key]
       {
          get { V v; return TryGetValue(key, out v) ? v : default(V); }
@@ -166,9 +163,7 @@ namespace VirtualInfrastructure.Utils
 
    public class ImmutableList<T> : ReadOnlyList<T>
    {
-      public static readonly ImmutableList<T> Empty = new ImmutableList<T>(new T[0]);
       public ImmutableList(IEnumerable<T> items) : base(items) { }
-      public ImmutableList(IEnumerable items) : base(items.Cast<T>()) { }
    }
 
    public class ReadOnlySet<T> : IEnumerable<T>

@@ -19,9 +19,6 @@ namespace VirtualInfrastructure.Xml
          set { mItems[key] = value; }
       }
 
-      public int Count { get { return mItems.Count; } }
-      public ICollection Keys { get { return mItems.Keys; } }
-
       public bool Contains(object key) { return mItems.ContainsKey(key); }
 
       public void Remove(object key)

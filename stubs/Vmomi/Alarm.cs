@@ -16,6 +16,5 @@ namespace Vmomi.Alarm
    public class AlarmStateArray : ArrayObject<AlarmState>
    {
       public AlarmStateArray() { }
-      public AlarmStateArray(int capacity) : base(capacity) { }
    }
 }

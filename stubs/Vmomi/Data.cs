@@ -15,7 +15,6 @@ namespace Vmomi
    public class KeyAnyValueArray : ArrayObject<KeyAnyValue>
    {
       public KeyAnyValueArray() { }
-      public KeyAnyValueArray(int capacity) : base(capacity) { }
    }
 
    /// <summary>A message the client localizes through the server's catalog, by key and arguments.</summary>
@@ -36,7 +35,6 @@ namespace Vmomi
    public class AnyArray : ArrayObject<object>
    {
       public AnyArray() { }
-      public AnyArray(int capacity) : base(capacity) { }
    }
 
    public class Tag : DataObject
@@ -47,7 +45,6 @@ namespace Vmomi
    public class TagArray : ArrayObject<Tag>
    {
       public TagArray() { }
-      public TagArray(int capacity) : base(capacity) { }
    }
 
    public class DynamicProperty : DataObject
@@ -59,7 +56,6 @@ namespace Vmomi
    public class DynamicPropertyArray : ArrayObject<DynamicProperty>
    {
       public DynamicPropertyArray() { }
-      public DynamicPropertyArray(int capacity) : base(capacity) { }
    }
 }
 
@@ -77,13 +73,11 @@ namespace VirtualInfrastructure
    public class PropertyPathArray : ArrayObject<PropertyPath>
    {
       public PropertyPathArray() { }
-      public PropertyPathArray(int capacity) : base(capacity) { }
    }
 
    public class ManagedObjectArray : ArrayObject<ManagedObject>
    {
       public ManagedObjectArray() { }
-      public ManagedObjectArray(int capacity) : base(capacity) { }
       public ManagedObjectArray(IEnumerable<ManagedObject> items) : base(items) { }
    }
 }
@@ -103,6 +97,5 @@ namespace Vmomi.Vm
    public class MessageArray : ArrayObject<Message>
    {
       public MessageArray() { }
-      public MessageArray(int capacity) : base(capacity) { }
    }
 }

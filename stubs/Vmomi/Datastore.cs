@@ -43,7 +43,6 @@ namespace Vmomi
       public class HostMountArray : ArrayObject<HostMount>
       {
          public HostMountArray() { }
-         public HostMountArray(int capacity) : base(capacity) { }
       }
 
       public class Capability : DataObject
@@ -78,6 +77,5 @@ namespace Vmomi.Vm
    public class DatastoreInfoArray : ArrayObject<DatastoreInfo>
    {
       public DatastoreInfoArray() { }
-      public DatastoreInfoArray(int capacity) : base(capacity) { }
    }
 }

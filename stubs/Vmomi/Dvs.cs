@@ -45,7 +45,6 @@ namespace Vmomi.Dvs
    public class DistributedVirtualPortgroupArray : ArrayObject<DistributedVirtualPortgroup>
    {
       public DistributedVirtualPortgroupArray() { }
-      public DistributedVirtualPortgroupArray(int capacity) : base(capacity) { }
    }
 }
 

@@ -69,7 +69,6 @@ namespace Vmomi.Event
    public class EventArray : ArrayObject<Event>
    {
       public EventArray() { }
-      public EventArray(int capacity) : base(capacity) { }
       public EventArray(System.Collections.Generic.IEnumerable<Event> items) : base(items) { }
    }
 
@@ -132,7 +131,6 @@ namespace Vmomi.Event
       public class EventDetailArray : ArrayObject<EventDetail>
       {
          public EventDetailArray() { }
-         public EventDetailArray(int capacity) : base(capacity) { }
       }
 
       public EventDetailArray EventInfo { get; set; }
@@ -166,8 +164,6 @@ namespace Vmomi.Event
    /// <summary>The server's event history (property "description": the kinds of events).</summary>
    public class EventManager : ManagedObject
    {
-      public EventDescription GetDescription() { return Get<EventDescription>("description"); }
-
       public EventHistoryCollector CreateCollector(EventFilterSpec filter)
       {
          return Service.Server.CreateEventCollector(this, filter);

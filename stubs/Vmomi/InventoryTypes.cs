@@ -41,7 +41,6 @@ namespace Vmomi
    public class NetworkArray : ArrayObject<Network>
    {
       public NetworkArray() { }
-      public NetworkArray(int capacity) : base(capacity) { }
    }
 
    /// <summary>A label and a summary for the user.</summary>
@@ -63,7 +62,6 @@ namespace Vmomi
    public class ExtensionArray : ArrayObject<Extension>
    {
       public ExtensionArray() { }
-      public ExtensionArray(int capacity) : base(capacity) { }
    }
 
    /// <summary>The server's list of extensions (property "extensionList").</summary>
@@ -95,7 +93,6 @@ namespace Vmomi.Ext
    public class ManagedEntityInfoArray : ArrayObject<ManagedEntityInfo>
    {
       public ManagedEntityInfoArray() { }
-      public ManagedEntityInfoArray(int capacity) : base(capacity) { }
    }
 }
 
@@ -113,7 +110,6 @@ namespace Vmomi.Option
    public class OptionValueArray : ArrayObject<OptionValue>
    {
       public OptionValueArray() { }
-      public OptionValueArray(int capacity) : base(capacity) { }
    }
 
    /// <summary>The server's settings (property "setting"); changing them needs Global.Settings on the root folder.</summary>

@@ -128,28 +128,23 @@ namespace Vmomi
    public class VirtualMachineArray : ArrayObject<VirtualMachine>
    {
       public VirtualMachineArray() { }
-      public VirtualMachineArray(int capacity) : base(capacity) { }
    }
    public class HostSystemArray : ArrayObject<HostSystem>
    {
       public HostSystemArray() { }
-      public HostSystemArray(int capacity) : base(capacity) { }
       public void Clear() { mItems.Clear(); }
    }
    public class ResourcePoolArray : ArrayObject<ResourcePool>
    {
       public ResourcePoolArray() { }
-      public ResourcePoolArray(int capacity) : base(capacity) { }
    }
    public class DatastoreArray : ArrayObject<Datastore>
    {
       public DatastoreArray() { }
-      public DatastoreArray(int capacity) : base(capacity) { }
    }
    public class ManagedEntityArray : ArrayObject<ManagedEntity>
    {
       public ManagedEntityArray() { }
-      public ManagedEntityArray(int capacity) : base(capacity) { }
       public ManagedEntityArray(System.Collections.Generic.IEnumerable<ManagedEntity> items) : base(items) { }
    }
 
@@ -178,7 +173,6 @@ namespace Vmomi
       public class FieldDefArray : ArrayObject<FieldDef>
       {
          public FieldDefArray() { }
-         public FieldDefArray(int capacity) : base(capacity) { }
       }
       public class Value : DataObject
       {
@@ -191,7 +185,6 @@ namespace Vmomi
       public class ValueArray : ArrayObject<Value>
       {
          public ValueArray() { }
-         public ValueArray(int capacity) : base(capacity) { }
       }
 
       /// <summary>Sets the entity's value of the attribute key; an empty value clears it.</summary>

@@ -15,13 +15,8 @@ namespace Vmomi
       public class SampleInfoArray : ArrayObject<SampleInfo>
       {
          public SampleInfoArray() { }
-         public SampleInfoArray(int capacity) : base(capacity) { }
       }
-      public class LongArray : ArrayObject<long>
-      {
-         public LongArray() { }
-         public LongArray(int capacity) : base(capacity) { }
-      }
+      public class LongArray : ArrayObject<long> { }
       /// <summary>One counter's values, one a sample.</summary>
       public class IntSeries : DataObject
       {

@@ -18,7 +18,6 @@ namespace Vmomi.Core
       public class SelectionSpecArray : ArrayObject<SelectionSpec>
       {
          public SelectionSpecArray() { }
-         public SelectionSpecArray(int capacity) : base(capacity) { }
       }
       /// <summary>From an object of Type, go on to the objects in its property Path.</summary>
       public class TraversalSpec : SelectionSpec
@@ -39,7 +38,6 @@ namespace Vmomi.Core
       public class ObjectSpecArray : ArrayObject<ObjectSpec>
       {
          public ObjectSpecArray() { }
-         public ObjectSpecArray(int capacity) : base(capacity) { }
       }
       public class PropertySpec : DataObject
       {
@@ -51,7 +49,6 @@ namespace Vmomi.Core
       public class PropertySpecArray : ArrayObject<PropertySpec>
       {
          public PropertySpecArray() { }
-         public PropertySpecArray(int capacity) : base(capacity) { }
       }
       public class FilterSpec : DataObject
       {
@@ -62,7 +59,6 @@ namespace Vmomi.Core
       public class FilterSpecArray : ArrayObject<FilterSpec>
       {
          public FilterSpecArray() { }
-         public FilterSpecArray(int capacity) : base(capacity) { }
       }
       public class ObjectContent : DataObject
       {
@@ -72,7 +68,6 @@ namespace Vmomi.Core
       public class ObjectContentArray : ArrayObject<ObjectContent>
       {
          public ObjectContentArray() { }
-         public ObjectContentArray(int capacity) : base(capacity) { }
       }
 
       /// <summary>One property's change; an object's changes; a filter's updates.</summary>
@@ -86,7 +81,6 @@ namespace Vmomi.Core
       public class ChangeArray : ArrayObject<Change>
       {
          public ChangeArray() { }
-         public ChangeArray(int capacity) : base(capacity) { }
       }
       public class ObjectUpdate : DataObject
       {
@@ -98,7 +92,6 @@ namespace Vmomi.Core
       public class ObjectUpdateArray : ArrayObject<ObjectUpdate>
       {
          public ObjectUpdateArray() { }
-         public ObjectUpdateArray(int capacity) : base(capacity) { }
       }
       public class FilterUpdate : DataObject
       {
@@ -107,7 +100,6 @@ namespace Vmomi.Core
       public class FilterUpdateArray : ArrayObject<FilterUpdate>
       {
          public FilterUpdateArray() { }
-         public FilterUpdateArray(int capacity) : base(capacity) { }
       }
 
       /// <summary>The properties the specs ask for, of every object they reach.</summary>

@@ -16,7 +16,6 @@ namespace Vmomi.ServiceDirectory
    public class ServiceEndpointArray : ArrayObject<ServiceEndpoint>
    {
       public ServiceEndpointArray() { }
-      public ServiceEndpointArray(int capacity) : base(capacity) { }
    }
 
    public class ServiceDirectory : ManagedObject

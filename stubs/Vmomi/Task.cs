@@ -44,14 +44,12 @@ namespace Vmomi
    public class TaskInfoArray : ArrayObject<TaskInfo>
    {
       public TaskInfoArray() { }
-      public TaskInfoArray(int capacity) : base(capacity) { }
       public TaskInfoArray(System.Collections.Generic.IEnumerable<TaskInfo> items) : base(items) { }
    }
 
    public class TaskArray : ArrayObject<Task>
    {
       public TaskArray() { }
-      public TaskArray(int capacity) : base(capacity) { }
       public TaskArray(System.Collections.Generic.IEnumerable<Task> items) : base(items) { }
    }
 

@@ -33,7 +33,6 @@ namespace Vmomi.Vm
       public class NicInfoArray : ArrayObject<NicInfo>
       {
          public NicInfoArray() { }
-         public NicInfoArray(int capacity) : base(capacity) { }
       }
       public string HostName { get; set; }
       public string IpAddress { get; set; }
@@ -55,7 +54,6 @@ namespace Vmomi.Vm.Device
    public class VirtualDeviceArray : ArrayObject<VirtualDevice>
    {
       public VirtualDeviceArray() { }
-      public VirtualDeviceArray(int capacity) : base(capacity) { }
    }
 
    public class VirtualEthernetCard : VirtualDevice

@@ -21,7 +21,6 @@ namespace VmomiSupport
       public override string ToString() { return Value; }
       public override bool Equals(object obj) { PrivilegeId p = obj as PrivilegeId; return p != null && p.Value == Value; }
       public override int GetHashCode() { return Value.GetHashCode(); }
-      public static implicit operator string(PrivilegeId id) { return id == null ? null : id.Value; }
    }
 
    /// <summary>Enum values by the names the server gives them.</summary>
@@ -409,7 +408,6 @@ namespace VmomiSupport
    /// <summary>What a client connection is made with.</summary>
    public class ClientSpec
    {
-      public string ClientName { get; set; }
       /// <summary>The name of the server to start; its host name is "localhost".</summary>
       public string ServerName { get; set; }
       /// <summary>An inventory file for the server to read (see StandInServer.Server.Load).</summary>
@@ -438,17 +436,7 @@ namespace VmomiSupport
    }
 
    /// <summary>One login attempt of a service.</summary>
-   public class LoginWorker
-   {
-      public LoginWorker(VcService service, LoginSpec spec)
-      {
-         Service = service;
-         Spec = spec;
-      }
-
-      public VcService Service { get; private set; }
-      public LoginSpec Spec { get; private set; }
-   }
+   public class LoginWorker { }
 
    public delegate void LoginCompletedEventHandler(LoginWorker worker, LoginCompletedEventArgs args);
 }

@@ -61,7 +61,6 @@ namespace VmomiSupport
          public class ComputeResource : ManagedEntity
          {
             public ComputeResource(string path) : base(path) { }
-            public static new readonly ComputeResource PropertyPath = new ComputeResource("");
             public ArrayPath Datastore { get { return new ArrayPath(Child("datastore").Path); } }
          }
 
@@ -88,7 +87,6 @@ namespace VmomiSupport
          public class ResourcePool : ManagedEntity
          {
             public ResourcePool(string path) : base(path) { }
-            public static new readonly ResourcePool PropertyPath = new ResourcePool("");
             public static readonly MethodName MoveInto = M(typeof(global::Vmomi.ResourcePool), "MoveInto");
          }
 
@@ -149,7 +147,6 @@ namespace VmomiSupport
          public class Network : ManagedEntity
          {
             public Network(string path) : base(path) { }
-            public static new readonly Network PropertyPath = new Network("");
             public ArrayPath Vm { get { return new ArrayPath(Child("vm").Path); } }
          }
 
@@ -165,7 +162,6 @@ namespace VmomiSupport
          public class DistributedVirtualSwitch : ManagedEntity
          {
             public DistributedVirtualSwitch(string path) : base(path) { }
-            public static new readonly DistributedVirtualSwitch PropertyPath = new DistributedVirtualSwitch("");
             public static readonly MethodName FetchPorts = M(typeof(global::Vmomi.DistributedVirtualSwitch), "FetchPorts");
          }
 

@@ -131,13 +131,12 @@ namespace VmomiSupport.Providers
       private System.Threading.Timer mTimer;
       private bool mDirty;
 
-      internal LiveFilterOrderObjectSetProvider(Service service, bool useQueryService, T container, Type type, int interval)
+      internal LiveFilterOrderObjectSetProvider(Service service, T container, Type type, int interval)
       {
          mService = service;
          mContainer = container;
          mType = type;
          mInterval = interval;
-         UsesQueryService = useQueryService;
          PropertiesToRetrieve = ImmutableSet<PropertyPath>.Empty;
          FilteringCriteria = ImmutableSet<FilterCriterion>.Empty;
          OrderingCriteria = new OrderingCriteria();
@@ -145,8 +144,6 @@ namespace VmomiSupport.Providers
          mService.Server.ObjectRemoved += OnObjectRemoved;
       }
 
-      /// <summary>Whether the provider was asked to use the server's query service (the stand-in answers the same either way).</summary>
-      public bool UsesQueryService { get; private set; }
       public ReadOnlySet<PropertyPath> PropertiesToRetrieve { get; set; }
       public ReadOnlySet<FilterCriterion> FilteringCriteria { get; set; }
       public OrderingCriteria OrderingCriteria { get; set; }
@@ -328,11 +325,12 @@ namespace VmomiSupport.Providers
 
       public static class Factory
       {
+         /// <summary>The stand-in answers the same with or without the server's query service.</summary>
          public static LiveFilterOrderObjectSetProvider<T> NewLiveFilterOrderObjectSetProvider<T>(Service service, bool useQueryService,
                                                                                                T container, Type type, int interval)
             where T : ManagedEntity
          {
-            return new LiveFilterOrderObjectSetProvider<T>(service, useQueryService, container, type, interval);
+            return new LiveFilterOrderObjectSetProvider<T>(service, container, type, interval);
          }
 
          /// <summary>Makes a delta provider of the container's entities of the types; the handler gets it (or the fault) posted.</summary>

@@ -262,7 +262,7 @@ namespace VmomiSupport
       /// </summary>
       public void StartLogin(LoginSpec spec, LoginCompletedEventHandler handler, bool silent)
       {
-         LoginWorker worker = new LoginWorker(this, spec);
+         LoginWorker worker = new LoginWorker();
          LoginCompletedEventArgs args;
          string host = spec.Url == null ? null : spec.Url.Host;
          if (string.IsNullOrEmpty(spec.UserName)) {

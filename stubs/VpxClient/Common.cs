@@ -61,16 +61,8 @@ namespace VpxClient.Common
    /// <summary>The client application as the library sees it.</summary>
    public class ClientApp
    {
-      private readonly List<NavigationRequest> mNavigations = new List<NavigationRequest>();
-
       /// <summary>Raised for each navigation request.</summary>
       public event Action<NavigationRequest> NavigationRequested;
-
-      /// <summary>The navigation requests so far, oldest first.</summary>
-      public IList<NavigationRequest> Navigations
-      {
-         get { return mNavigations.AsReadOnly(); }
-      }
 
       /// <summary>The property view the user is looking at, set by the host.</summary>
       public Control ActivePropView { get; set; }
@@ -97,7 +89,6 @@ namespace VpxClient.Common
 
       private void Navigate(NavigationRequest request)
       {
-         mNavigations.Add(request);
          if (NavigationRequested != null) {
             NavigationRequested(request);
          }

@@ -153,10 +153,6 @@ namespace EvteTo.CustomControls
    /// <summary>Tool tip component of the library's forms.</summary>
    public class ToolTipEx : ToolTip
    {
-      public ToolTipEx()
-      {
-      }
-
       public ToolTipEx(IContainer container)
          : base(container)
       {

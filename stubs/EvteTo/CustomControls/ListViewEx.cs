@@ -24,34 +24,18 @@ namespace EvteTo.CustomControls
    /// <summary>A row's selection changed.</summary>
    public class ItemSelectionChangedEventArgs : EventArgs
    {
-      private readonly ListViewItem mItem;
-      private readonly int mItemIndex;
       private readonly bool mIsSelected;
 
-      public ItemSelectionChangedEventArgs(ListViewItem item, int itemIndex, bool isSelected)
+      public ItemSelectionChangedEventArgs(bool isSelected)
       {
-         mItem = item;
-         mItemIndex = itemIndex;
          mIsSelected = isSelected;
       }
 
-      public ListViewItem Item { get { return mItem; } }
-      public int ItemIndex { get { return mItemIndex; } }
       public bool IsSelected { get { return mIsSelected; } }
    }
 
-   /// <summary>The selection of a list settled; Item is the focused row, if any.</summary>
-   public class ListViewEventArgs : EventArgs
-   {
-      private readonly ListViewItem mItem;
-
-      public ListViewEventArgs(ListViewItem item)
-      {
-         mItem = item;
-      }
-
-      public ListViewItem Item { get { return mItem; } }
-   }
+   /// <summary>The selection of a list settled.</summary>
+   public class ListViewEventArgs : EventArgs { }
 
    /// <summary>
    /// Rows StartIndexIn..EndIndexIn are now on screen and rows StartIndexOut..EndIndexOut left it
@@ -1390,14 +1374,14 @@ namespace EvteTo.CustomControls
          base.OnItemSelectionChanged(e);
          if (ItemSelectionChangedEx != null)
          {
-            ItemSelectionChangedEx(new ItemSelectionChangedEventArgs(e.Item, e.ItemIndex, e.IsSelected));
+            ItemSelectionChangedEx(new ItemSelectionChangedEventArgs(e.IsSelected));
          }
       }
 
       protected override void OnSelectedIndexChanged(EventArgs e)
       {
          base.OnSelectedIndexChanged(e);
-         OnAfterSelectionChanged(this, new ListViewEventArgs(FocusedItem));
+         OnAfterSelectionChanged(this, new ListViewEventArgs());
       }
 
       /// <summary>Called once the selection has changed; the base list has nothing more to do.</summary>

@@ -14,7 +14,6 @@ namespace Vmomi.Host
       public class QueryArray : ArrayObject<Query>
       {
          public QueryArray() { }
-         public QueryArray(int capacity) : base(capacity) { }
       }
 
       public class FolderQuery : Query { }
@@ -74,7 +73,6 @@ namespace Vmomi.Host
       public class FileInfoArray : ArrayObject<FileInfo>
       {
          public FileInfoArray() { }
-         public FileInfoArray(int capacity) : base(capacity) { }
       }
 
       public class FolderInfo : FileInfo { }
@@ -124,7 +122,6 @@ namespace Vmomi.Host
       public class SearchResultsArray : ArrayObject<SearchResults>
       {
          public SearchResultsArray() { }
-         public SearchResultsArray(int capacity) : base(capacity) { }
       }
 
       /// <summary>The kinds of query this browser answers.</summary>

@@ -70,7 +70,6 @@ namespace Vmomi.Host
    public class FileSystemMountInfoArray : ArrayObject<FileSystemMountInfo>
    {
       public FileSystemMountInfoArray() { }
-      public FileSystemMountInfoArray(int capacity) : base(capacity) { }
    }
 
    /// <summary>The volumes a host has mounted.</summary>
@@ -93,7 +92,6 @@ namespace Vmomi.Host
    public class ScsiLunArray : ArrayObject<ScsiLun>
    {
       public ScsiLunArray() { }
-      public ScsiLunArray(int capacity) : base(capacity) { }
    }
 
    public class ScsiDisk : ScsiLun
@@ -108,7 +106,6 @@ namespace Vmomi.Host
       public class PartitionArray : ArrayObject<Partition>
       {
          public PartitionArray() { }
-         public PartitionArray(int capacity) : base(capacity) { }
       }
    }
 
