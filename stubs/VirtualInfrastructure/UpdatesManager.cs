@@ -18,7 +18,6 @@ namespace VirtualInfrastructure
    public class CreateFilterArgs
    {
       public Exception Error { get; set; }
-      public PropertyCollector.FilterSpec Spec { get; set; }
    }
 
    public class UpdatesManager
@@ -62,7 +61,7 @@ namespace VirtualInfrastructure
             error = e;
          }
          if (onCreated != null) {
-            mService.Post(() => onCreated(new CreateFilterArgs { Error = error, Spec = spec }));
+            mService.Post(() => onCreated(new CreateFilterArgs { Error = error }));
          }
          if (error == null) {
             Deliver(filter, enter);

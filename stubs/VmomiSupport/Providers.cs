@@ -1,8 +1,8 @@
 // Stand-in for the client's query-service providers (VmomiSupport.Providers): live sets of the
 // entities of some types that a container holds, answered from the stand-in server's model. A
-// filter-order provider hands out the entities that pass its filter criteria, sorted and with the
-// asked property values; a delta provider hands out the set, then what joins and leaves it. Every
-// answer is posted to the service's thread.
+// filter-order provider hands out the entities that pass its filter criteria, sorted; a delta
+// provider hands out the set, then what joins and leaves it. Every answer is posted to the
+// service's thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,17 +13,15 @@ using Vmomi;
 
 namespace VmomiSupport.Providers
 {
-   /// <summary>An entity with the values of the properties the provider was asked for.</summary>
+   /// <summary>An entity the provider hands out.</summary>
    public class ObjectView<T> where T : ManagedEntity
    {
-      public ObjectView(T entity, IDictionary<PropertyPath, object> values)
+      public ObjectView(T entity)
       {
          Entity = entity;
-         Properties = new ImmutableMap<PropertyPath, object>(values);
       }
 
       public T Entity { get; private set; }
-      public ReadOnlyMap<PropertyPath, object> Properties { get; private set; }
    }
 
    public class ObjectSetEventArgs<V> : EventArgs
@@ -201,7 +199,7 @@ namespace VmomiSupport.Providers
                ? entities.OrderByDescending(key, StringComparer.CurrentCultureIgnoreCase)
                : entities.OrderBy(key, StringComparer.CurrentCultureIgnoreCase);
          }
-         return entities.Select(e => new ObjectView<T>(e, PropertiesToRetrieve.ToDictionary(p => p, p => Contents.ValueAt(e, p)))).ToList();
+         return entities.Select(e => new ObjectView<T>(e)).ToList();
       }
 
       /// <summary>Numbers sort by value: they are padded to a fixed width.</summary>
