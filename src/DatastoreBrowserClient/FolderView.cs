@@ -204,6 +204,14 @@ namespace VpxClientCommon.DatastoreBrowserClient
 		/// </summary>
 		private void PopulateTreeView()
 		{
+			// The subfolders are fetched before the tree is touched. The fetch pumps messages, so
+			// another population can run meanwhile: for the same root it must not be undone here, and
+			// for a newer root it shows the tree.
+			VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem root = mRootFolder;
+			ICollection subfolders = root != null ? root.GetSubfolders() : null;
+			if (root != mRootFolder)
+				return;
+
 			// Reset all sub-objects
 			mTreeView.Nodes.Clear();
 
@@ -213,7 +221,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
 				mTreeView.Nodes.Add(rootNode);
 				// Populate Child Nodes
 				TreeNodeCollection topNodes = rootNode.Nodes;
-				foreach (Object obj in mRootFolder.GetSubfolders())
+				foreach (Object obj in subfolders)
 				{
 					VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem folder = obj as VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem;
 					if (obj != null)
