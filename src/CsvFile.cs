@@ -33,7 +33,7 @@ namespace VpxClientCommon {
          var text = field.Replace('\r',' ').Replace('\n',' ');
 
          //if there are commas in the line, we must wrap them in quotes
-         if (text.Contains(","))
+         if (text.Contains(",") || text.Contains("\""))
             text = string.Format("\"{0}\"", text.Replace("\"", "\"\""));
 
          

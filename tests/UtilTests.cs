@@ -119,9 +119,12 @@ namespace Tests
          csv.Add("vm1");
          csv.Add("on");
          csv.Add("a, \"b\"\r\nc");
+         csv.Add("\"db\"");
+         csv.Add("off");
+         csv.Add("");
          csv.SaveFile();
 
-         Assert.Equal("NAME,STATE,NOTE\r\nvm1,on,\"a, \"\"b\"\"  c\"\r\n", File.ReadAllText(path));
+         Assert.Equal("NAME,STATE,NOTE\r\nvm1,on,\"a, \"\"b\"\"  c\"\r\n\"\"\"db\"\"\",off,\r\n", File.ReadAllText(path));
       }
 
       private class Loader : BaseLoader
