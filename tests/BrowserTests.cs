@@ -201,10 +201,19 @@ namespace Tests
             folders = Listed(picker);
             DoubleClick(picker, "iso");
          });
+         // After a folder browse, a file browse opens the folder that is double-clicked.
+         string iso = null;
+         Pick(() => ui.BrowseForFiles("[datastore1] web-01/web-01.vmx", out iso), picker => {
+            Listed(picker);
+            Ui.Find<Button>(picker, "mButtonUpOneLevel").PerformClick();
+            DoubleClick(picker, "iso");
+            Open(picker, "tools-installer.iso");
+         });
          Assert.Equal(new[] { "web-01.log", "web-01.nvram", "web-01.vmdk", "web-01.vmx" }, files);
          Assert.Equal("[datastore1] web-01/web-01.log", file);
          Assert.Equal(new[] { "iso", "web-01" }, folders);
          Assert.Equal("[datastore1] iso", folder);
+         Assert.Equal("[datastore1] iso/tools-installer.iso", iso);
       }
 
       [Fact]

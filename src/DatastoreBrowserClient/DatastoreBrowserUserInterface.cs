@@ -179,11 +179,12 @@ namespace VpxClientCommon.DatastoreBrowserClient
       string selectedPath = existingPath;
 
       _skipReadonlyDataStores = true;
-      // _returnFolderOnDblClick is only ever set to true and nothing here clears it. Once a folder
-      // browse has run, later browses on this instance also return a folder on double click.
+      // _returnFolderOnDblClick is set only for the folder browse and cleared when it returns, so
+      // later browses on this instance open folders on double click.
       _returnFolderOnDblClick = true;
 
       bool IsSelected = BrowserHelper(new Vmomi.Host.DatastoreBrowser.FolderQuery(), ref selectedPath);
+      _returnFolderOnDblClick = false;
 
       filePath = selectedPath;
       return IsSelected;
