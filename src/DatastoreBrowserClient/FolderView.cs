@@ -214,6 +214,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
 
 			// Reset all sub-objects
 			mTreeView.Nodes.Clear();
+			mFolderNodeMap.Clear();
 
 			if (mRootFolder != null)
 			{
@@ -224,7 +225,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
 				foreach (Object obj in subfolders)
 				{
 					VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem folder = obj as VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem;
-					if (obj != null)
+					if (folder != null)
 					{
 						TreeNode folderNode = CreateTreeViewNode(folder);
 						topNodes.Add(folderNode);
@@ -247,17 +248,27 @@ namespace VpxClientCommon.DatastoreBrowserClient
 				TreeNode node = GetNodeFromFolderMap(folder);
 				if (node != null)
 				{
-					// Unmapping the children first makes PopulateTreeViewSubfolders build fresh
-					// nodes instead of re-adding the ones being cleared.
-					foreach (TreeNode child in node.Nodes)
-					{
-						VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem folderInfo = mTreeView_GetFolderInfoFromNode(child);
-						RemoveNodeFromFolderMap(folderInfo);
-					}
+					// Unmapping the children and their descendants first makes
+					// PopulateTreeViewSubfolders build fresh nodes instead of re-adding the ones
+					// being cleared.
+					RemoveSubtreeFromFolderMap(node);
 					node.Nodes.Clear();
 					PopulateTreeViewSubfolders(node);
 					node.Expand();
 				}
+			}
+		}
+
+		private void RemoveSubtreeFromFolderMap(TreeNode node)
+		{
+			foreach (TreeNode child in node.Nodes)
+			{
+				VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItem folderInfo = mTreeView_GetFolderInfoFromNode(child);
+				if (folderInfo != null)
+				{
+					RemoveNodeFromFolderMap(folderInfo);
+				}
+				RemoveSubtreeFromFolderMap(child);
 			}
 		}
 
@@ -436,7 +447,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
 		// so it preserves some logic.
 		private void HackAfterSelectEvent(Object sender, TreeViewEventArgs e)
 		{
-			BeginInvoke(new TreeViewEventHandler(HandleAfterSelectEvent), new Object[] { sender, e });
+			BeginInvoke(new TreeViewEventHandler(HandleAfterSelectEvent), new Object[] { sender, new TreeViewEventArgs(e.Node ?? mTreeView.SelectedNode, e.Action) });
 		}
 
 		private void mTreeView_NodeMouseClick(Object sender, TreeNodeMouseClickEventArgs e)
