@@ -11,9 +11,8 @@ namespace VpxClientCommon.DatastoreBrowserClient
       [Conditional("DEBUG")]
       public static void DebugDestructor(object obj)
       {
-         // Asks the runtime to call obj's finalizer again. When this is called from inside a
-         // finalizer, that finalizer runs once more on a later collection.
-         GC.ReRegisterForFinalize(obj);
+         // Writes a debug line naming the type of the object being finalized.
+         Debug.WriteLine("Finalizing " + obj.GetType().FullName);
       }
 
       /// <summary>
