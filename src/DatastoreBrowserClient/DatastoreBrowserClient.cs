@@ -135,6 +135,10 @@ namespace VpxClientCommon.DatastoreBrowserClient {
       /// </summary>
       private static bool ProcessSearchResults(SearchResults results, ArrayList filetaskInfoArray, FileTaskInfo fInfo) {
          try {
+            // An empty folder's result carries no file list.
+            if (results.File == null) {
+               return true;
+            }
             foreach (Vmomi.Host.DatastoreBrowser.FileInfo fileInf in results.File) {
                String path = results.FolderPath;
                // Ensures a single '/' between the folder path and the file name.

@@ -419,7 +419,7 @@ namespace VpxClientCommon.DatastoreBrowserClient
       {
          ArrayList infoType = new ArrayList();
          string sFolderPath = searchResults.FolderPath;
-         if (searchResults != null)
+         if (searchResults != null && searchResults.File != null)
          foreach (Vmomi.Host.DatastoreBrowser.FileInfo fileInfo in searchResults.File)
          {
             if (fileInfo is Vmomi.Host.DatastoreBrowser.FolderInfo)
