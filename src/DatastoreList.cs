@@ -1120,10 +1120,9 @@ namespace VpxClientCommon
                 VpxClientCommonStrings.Datastore_StorageIorm_Enabled : VpxClientCommonStrings.Datastore_StorageIorm_Disabled;
          }
 
-         // An item with no mount info yet counts as unmounted here, unlike the summary path, where
-         // missing mount info counts as mounted; a null Mounted flag counts as mounted in both
-         // places.
-         bool mounted = (info.mountInfo != null) ? info.mountInfo.Mounted.GetValueOrDefault(true) : false;
+         // An item with no mount info yet counts as mounted here, as in the summary path; a null
+         // Mounted flag counts as mounted in both places.
+         bool mounted = (info.mountInfo != null) ? info.mountInfo.Mounted.GetValueOrDefault(true) : true;
 
          int iormIndex;
 
