@@ -675,6 +675,7 @@ namespace VpxClientCommon.Forms
          if (errorStack != null && errorStack.HasMessages)
          {
             mSend.Text = Strings.ErrorForm_SubmitToEvteTo;
+            this.mSend.LinkClicked -= new LinkLabelLinkClickedEventHandler(OnAskEvteTo);
             this.mSend.LinkClicked += new LinkLabelLinkClickedEventHandler(OnAskEvteTo);
             mSend.Visible = true;
 
