@@ -46,8 +46,10 @@ namespace VpxClientCommon
       {
          get
          {
-            // Copies the list without taking the lock that the other members use.
-            return new ImmutableList<CustomDisplaySpecPublisher>(_publishers);
+            lock (this)
+            {
+               return new ImmutableList<CustomDisplaySpecPublisher>(_publishers);
+            }
          }
       }
 
@@ -113,10 +115,12 @@ namespace VpxClientCommon
       {
          if (null != publisher)
          {
-            // Adds without the lock the other members take, and does not check for duplicates, so
-            // adding the same publisher twice subscribes twice.
-            _publishers.Add(publisher);
-            publisher.Listeners += OnPublisherChanged;
+            // Does not check for duplicates, so adding the same publisher twice subscribes twice.
+            lock (this)
+            {
+               _publishers.Add(publisher);
+               publisher.Listeners += OnPublisherChanged;
+            }
          }
       }
       public bool Remove(CustomDisplaySpecPublisher publisher)
