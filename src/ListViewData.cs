@@ -1849,7 +1849,7 @@ namespace VpxClientCommon {
 
                } catch (Vmomi.Fault.ManagedObjectNotFound e) {
                   Log.Trace(e);
-                  return null;
+                  return new Utils.ImmutableMap<VmomiSupport.Service, Vmomi.Core.PropertyCollector.FilterSpec>(serviceToFilterSpec);
                }
                PopulatingList = true;
             }
