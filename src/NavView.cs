@@ -466,8 +466,7 @@ namespace VpxClientCommon
 
       private void DoServiceEvent(ServiceEventArgs args)
       {
-         InventoryInfo invtInfo;
-         _inventoriesInfo.TryGetValue(args.Service.Inventory, out invtInfo);
+         InventoryInfo invtInfo = GetInventoryInfo(args.Service.Inventory);
          // Events for services whose inventory is not in this view are ignored.
          if (invtInfo == null)
             return;
@@ -711,12 +710,13 @@ namespace VpxClientCommon
             ManagedObject selectedEntity = SelectedObject;
 
             // Climbs from the selected node to the first ancestor whose type passes the new
-            // filter. This needs a current selection and at least one visible ancestor.
-            while (!EntityTypePotentiallyBelongsInView(selectedEntity))
+            // filter. With no current selection nothing is climbed.
+            TreeNode selectedNode = SelectedNode;
+            while (selectedNode != null && !EntityTypePotentiallyBelongsInView(selectedEntity))
             {
-               TreeNode selectedNode = SelectedNode.Parent;
+               selectedNode = selectedNode.Parent;
                VpxDebug.Assert(selectedNode != null, "At least one ancestor should be visible!");
-               selectedEntity = ((NodeInfo)selectedNode.Tag).Node.Entity;
+               selectedEntity = (selectedNode != null) ? ((NodeInfo)selectedNode.Tag).Node.Entity : null;
             }
 
             SelectedObject = selectedEntity;
@@ -843,6 +843,7 @@ namespace VpxClientCommon
             }
 
             NavViewUtils.ManagedByIconsChangeListeners -= OnManagedByIconsChanged;
+            TaskMonitor.OnAnyTaskCompletion -= OnAnyTaskCompletion;
          }
          base.Dispose(disposing);
       }
@@ -1979,8 +1980,7 @@ namespace VpxClientCommon
 
       public void RemoveInventory(InventoryData inventory)
       {
-         InventoryInfo inventoryInfo;
-         _inventoriesInfo.TryGetValue(inventory, out inventoryInfo);
+         InventoryInfo inventoryInfo = GetInventoryInfo(inventory);
          if (inventoryInfo == null)
             return;
 
@@ -1990,6 +1990,9 @@ namespace VpxClientCommon
 
          RemoveNode(rootNode);
          _inventoriesInfo.Remove(inventory);
+         inventory.InventoryChangeListeners -= OnInventoryChanged;
+         inventory.Topology.ChangeListeners -= OnInventoryTopologyChange;
+         inventory.Service.EventListeners -= OnServiceEvent;
          if (inventoryInfo.DisposeHandler != null)
          {
             inventoryInfo.DisposeHandler.Dispose();
@@ -3178,6 +3181,8 @@ namespace VpxClientCommon
             if (_jointCustomDisplaySpecPublisher != null)
             {
                displaySpec = _jointCustomDisplaySpecPublisher.SpecFor(nodeInfo.Node.Entity);
+               if (displaySpec == null)
+                  return;
             }
             else // All nodes should be enabled...
             {
@@ -3762,6 +3767,7 @@ namespace VpxClientCommon
                   return;
 
                // Change service in the context to the next available one, if available... 
+               if (_navView._inventoriesInfo != null)
                foreach (InventoryData inventory in _navView._inventoriesInfo.Keys)
                {
                   // The context moves to the service of the first other inventory found.
@@ -4037,7 +4043,7 @@ namespace VpxClientCommon
       public override bool DoRemove()
       {
          // Acts only with the tree focused and not in selection-only mode.
-         if (!mTree.Focused || mTree.IsSelectionOnly)
+         if (!mTree.Focused || mTree.IsSelectionOnly || mTree.SelectedNode == null)
             return false;
 
          ManagedObject entity = ((NodeInfo)mTree.SelectedNode.Tag).Node.Entity;

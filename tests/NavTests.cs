@@ -238,6 +238,17 @@ namespace Tests
          Assert.Equal(2, steps.Count);
       }
 
+      [Fact]
+      public void WithNothingSelectedDeleteAndHidingATypeLeaveTheTreeAsItIs()
+      {
+         Show();
+         Focus();
+         Assert.Null(mView.SelectedNode);
+         Assert.False(mView.DoRemove());
+         mView.ShowType(VpxClientCommon.Util.Inventory.Types.Template, false);
+         Assert.Null(mView.SelectedNode);
+      }
+
       /// <summary>Drags the object over the node (dropping it when drop is set); the effect the tree shows.</summary>
       private DragDropEffects Drag(object dragged, string target, bool drop = false)
       {
