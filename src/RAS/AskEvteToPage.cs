@@ -371,8 +371,9 @@ namespace VpxClientCommon.RAS
             if ( host != null )
             {
                HostSystemNode node = Service.Inventory.GetNode<HostSystemNode>( host );
-               // Assumes the inventory has a node for this host.
-               AddManagedObject( RASStrings.AskEvteToPage_Event_Host, "host", node.Name, host );
+               // The inventory may not have a node for this host yet.
+               if ( node != null )
+                  AddManagedObject( RASStrings.AskEvteToPage_Event_Host, "host", node.Name, host );
                AddHostBuildInfo( host );
             }
          }
