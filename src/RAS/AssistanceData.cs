@@ -294,7 +294,7 @@ namespace VpxClientCommon.RAS
                if (null != (object)_m.Arg) {
                   List<KeyValue> kvList = new List<KeyValue>(((ArrayObject)_m.Arg).Count);
                   foreach (KeyAnyValue m in (ArrayObject)_m.Arg) {
-                     kvList.Add(new KeyValue(m));
+                     kvList.Add(null == (object)m ? new KeyValue() : new KeyValue(m));
                   }
                   return kvList.ToArray();
                }
@@ -315,11 +315,19 @@ namespace VpxClientCommon.RAS
             sb.AppendFormat(RASStrings.AssistanceData_MessageArguments, Id);
             sb.AppendLine();
             int n = 0;
+            if (null == (object)_m.Arg) {
+               sb.AppendLine();
+               return;
+            }
             // Arguments with no key are numbered from 1, so the third unnamed argument shows as
             // "#3".
             foreach (KeyAnyValue m in (ArrayObject)_m.Arg) {
-               string name = m.Key;
                ++n;
+               // A null entry counts toward the numbering but shows no row.
+               if (null == (object)m) {
+                  continue;
+               }
+               string name = m.Key;
                if (String.IsNullOrEmpty(name)) {
                   name = "#" + n.ToString();
                }
@@ -471,7 +479,7 @@ namespace VpxClientCommon.RAS
          }
          if (val is DateTime) {
             DateTime d = (DateTime)val;
-            return d.ToUniversalTime().ToString(FORMAT_TIME);
+            return d.ToUniversalTime().ToString(FORMAT_TIME, CultureInfo.InvariantCulture);
          }
          return val.ToString();
       }
