@@ -751,7 +751,7 @@ namespace VpxClientCommon.Util
          int windowDeltaX = this.Width - ClientSize.Width;
          int windowDeltaY = this.Height - ClientSize.Height;
          int messageWidth = mLabelMessage.Width + ICON_MESSAGE_PADDING + mPanelIcon.Width;
-         int checkboxWidth = mChbSaveResponse.Width + mPanelIcon.Width / 2;
+         int checkboxWidth = mChbSaveResponse.Width + mPanelIcon.Width + (mPanelIcon.Width == 0 ? 0 : ICON_MESSAGE_PADDING);
          int totalButtonWidth = GetWidthOfAllButtons();
          Size captionSize = GetCaptionSize();
          int captionWidth = captionSize.Width;
