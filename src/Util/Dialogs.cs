@@ -401,8 +401,14 @@ namespace VpxClientCommon.Util
          
          Trace(text, caption, "ShowYNQ", TraceType.Information);
 
-         // The dialog is shown with the caller's owner as given, before ResolveOwner runs, and it
-         // is shown even when PopupMessagesEnabled is false. Button2 makes No the default answer.
+         // With popups disabled, no dialog is shown and the default answer No is returned.
+         if( !PopupMessagesEnabled )
+         {
+            return DialogResult.No;
+         }
+
+         // The dialog is shown with the caller's owner as given, before ResolveOwner runs.
+         // Button2 makes No the default answer.
          DialogResult result =  MessageBox.Show( 
             owner, text, caption,
             MessageBoxButtons.YesNo,  MessageBoxIcon.Question,
