@@ -135,7 +135,7 @@ namespace VpxClientCommon.Util
             if (cause == null)
             {
                // Trace cause,
-               ArrayObject nestedExceptions = obj as VirtualInfrastructure.ArrayObject;
+               ArrayObject nestedExceptions = msg as VirtualInfrastructure.ArrayObject;
                if (msg is VirtualInfrastructure.IDataObject)
                {
                   // Recursion runs on each nested data object. For an array of faults, the last
