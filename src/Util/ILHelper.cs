@@ -19,9 +19,11 @@ namespace VpxClientCommon.Util
       /// </summary>
       public static Int32 GetLibraryCount(Service service)
       {
-         // The service is cast to VcService without a null check, so any other service type fails
-         // on the next line.
+         // The service is cast to VcService; any other service type has no linked
+         // management servers in its library.
          VcService vcService = service as VcService;
+         if (vcService == null)
+            return 0;
 
          ServiceEndpointArray endPoints = vcService.InternalContent.ServiceDirectory.QueryServiceEndpointList();
          int retVal = 0;
