@@ -185,7 +185,7 @@ namespace VpxClientCommon.Util
                         foreach( Vmomi.Vm.GuestInfo.NicInfo nicInfo in nic2mgr ) {
                            // Guest NICs whose MAC is not one of the VM's configured cards are
                            // ignored, so guest-internal adapters never cause a match.
-                           string mac = nicInfo.MacAddress.ToLower();
+                           string mac = ( nicInfo.MacAddress ?? string.Empty ).ToLower();
 
                            // ips is reused per NIC and must be cleared so addresses of one NIC are
                            // not checked against another.
