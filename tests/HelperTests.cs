@@ -14,7 +14,7 @@ using Ev = Vmomi.Event;
 
 namespace Tests
 {
-   /// <summary>Issue 3, jobs 8-11: describing, allowing, fault tolerance and the client's own VM, formatting and validating.</summary>
+   /// <summary>The helpers: describing, allowing, fault tolerance and the client's own VM, formatting and validating.</summary>
    public class HelperTests
    {
       /// <summary>Runs the task to its end, pumping the server's callbacks; its final info.</summary>
