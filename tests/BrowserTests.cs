@@ -392,6 +392,14 @@ namespace Tests
          Search(form, VpxClientCommonStrings.DatastoreBrowserClient_SearchControl_FilesAndFolders, "web-01.v*");
          Assert.Equal(new[] { "web-01.vmdk", "web-01.vmx" }, Names(List(form)));
          Assert.Equal("[datastore1] web-01", Row(form, "web-01.vmx")[4]);
+
+         // A FetchCompleted handler that asks again, with no browser to fetch from, is answered
+         // without another fetch.
+         var loose = new VpxClientCommon.DatastoreBrowserClient.Private.IFolderInfoItemImpl("/", "[datastore1]");
+         int fired = 0;
+         loose.FetchCompleted += delegate { if (++fired < 3) loose.GetFiles(); };
+         Assert.Empty(loose.GetFiles());
+         Assert.Equal(1, fired);
       }
 
       [Fact]

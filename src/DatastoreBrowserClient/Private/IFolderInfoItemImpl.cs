@@ -64,8 +64,9 @@ namespace VpxClientCommon.DatastoreBrowserClient.Private {
 
       /// <summary>
       /// A call made while a fetch is running returns at once, for example from a FetchCompleted
-      /// handler. The finally clears the busy flag even when the fetch throws, so the next call can
-      /// retry. The event fires only when the fetch did not throw.
+      /// handler, since the busy flag stays set until the event has fired. The finally clears it
+      /// even when the fetch throws, so the next call can retry. The event fires only when the
+      /// fetch did not throw.
       /// </summary>
       private void AsyncFetchFiles() {
          if (mFilesFetched)
@@ -78,7 +79,6 @@ namespace VpxClientCommon.DatastoreBrowserClient.Private {
          try {
             mFetchingFiles = true;
             FetchFiles();
-            mFetchingFiles = false;
 
             FireFetchCompleted();
          } finally {
