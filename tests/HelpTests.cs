@@ -29,6 +29,14 @@ namespace Tests
 
          Assert.Equal(opener, DefaultApplication.DefaultApplicationCommand(".html").ExecutablePath);
          Assert.Null(DefaultApplication.DefaultApplicationCommand(".none" + fileType));
+         // A class or a command key without its default value gives no application, or an empty command.
+         Registry.ClassesRoot.CreateSubKey(".nodefault" + fileType).Close();
+         Assert.Null(DefaultApplication.DefaultApplicationCommand(".nodefault" + fileType));
+         using (RegistryKey ext = Registry.ClassesRoot.CreateSubKey(".nocommand" + fileType)) {
+            ext.SetValue(null, fileType + "-nocommand");
+         }
+         Registry.ClassesRoot.CreateSubKey(fileType + @"-nocommand\shell\open\command").Close();
+         Assert.Equal("", DefaultApplication.DefaultApplicationCommand(".nocommand" + fileType).ExecutablePath);
 
          HelpServiceImpl help = new HelpServiceImpl(dir);
          help.ShowHelp("vm_create", "5.5");
@@ -50,6 +58,9 @@ namespace Tests
          System.Threading.Thread.Sleep(300);
          Assert.False(File.Exists(opened));
          Registry.ClassesRoot.DeleteSubKeyTree(fileType);
+         Registry.ClassesRoot.DeleteSubKeyTree(fileType + "-nocommand");
+         Registry.ClassesRoot.DeleteSubKeyTree(".nodefault" + fileType);
+         Registry.ClassesRoot.DeleteSubKeyTree(".nocommand" + fileType);
          Registry.ClassesRoot.DeleteSubKeyTree(".html");
       }
    }

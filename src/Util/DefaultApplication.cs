@@ -30,9 +30,13 @@ namespace VpxClientCommon.Util
           return null;
         
         // lookup a shell command to run in the default value
-        string extensionShellCommand = extensionRootKey.GetValue(null).ToString() + @"\shell\open\command";
+        object extensionClass = extensionRootKey.GetValue(null);
+        // Without a default value the extension names no file-type class, so null is returned.
+        if ( extensionClass == null )
+          return null;
+        string extensionShellCommand = extensionClass.ToString() + @"\shell\open\command";
         // The default value names a file-type class; its shell\open\command default value is the
-        // command line. A missing default value would fail at ToString.
+        // command line.
         extensionRootKey = Registry.ClassesRoot.OpenSubKey(extensionShellCommand);
         if ( extensionRootKey == null  )
           return null;
@@ -48,7 +52,8 @@ namespace VpxClientCommon.Util
         // has two locations for the executable:
         // ...\SOFTWARE\Microsoft\Internet Explorer
         // ...\SOFTWARE\Microsoft\IntranetExplorer
-        string commandToExecute = extensionRootKey.GetValue(null).ToString();
+        // A missing default value reads as an empty command.
+        string commandToExecute = System.Convert.ToString(extensionRootKey.GetValue(null));
 
         string executablePath = string.Empty;
 
