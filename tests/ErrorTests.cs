@@ -135,6 +135,7 @@ namespace Tests
                Assert.Equal(DialogResult.None, Dialogs.ShowInfo("Quiet info", "Q"));
                Assert.Equal(DialogResult.Yes, Dialogs.ShowWarning("Quiet warning", "Q", MessageBoxButtons.YesNo, MessageBoxDefaultButton.Button2));
                Assert.Equal(DialogResult.Retry, Dialogs.ShowWarning("Quiet retry", "Q", MessageBoxButtons.RetryCancel, MessageBoxDefaultButton.Button2));
+               Dialogs.ShowWarning(null, "Quiet details", "none", "Q");
             }, form => { }));
          } finally {
             Dialogs.PopupMessagesEnabled = true;
@@ -143,6 +144,7 @@ namespace Tests
          Assert.Contains("Q: Quiet error", logged);
          Assert.Contains("Q: Quiet info", logged);
          Assert.Contains("Q: Quiet warning", logged);
+         Assert.Contains("Q: Quiet details", logged);
          Assert.Contains("VirtualMachine.Inventory.Delete on 'build-01'", logged);
       }
 

@@ -188,7 +188,7 @@ namespace VpxClientCommon.Util
       }
 
       /// <summary>
-      /// This overload does not check PopupMessagesEnabled, so it always reaches ErrorForm.
+      /// With popups disabled, the warning is only logged.
       /// </summary>
       public static void ShowWarning(IWin32Window owner,
           string message, string details, string title)
@@ -198,6 +198,10 @@ namespace VpxClientCommon.Util
          b.AppendFormat("Details: {0}", details);
 
          Trace(b.ToString(), title, "ShowWarn", TraceType.Information);
+         if( !PopupMessagesEnabled )
+         {
+            return;
+         }
          ErrorForm.ShowWarning(owner, message, details, title);
       }
 
